@@ -1,0 +1,22 @@
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Content.Pipeline;
+
+namespace Prilerel.Items
+{
+    /// <summary>
+    /// This mirrors SpaceMiner.GameObjects.GearType by order, so add or move members in both.
+    /// </summary>
+    public enum GearType
+    {
+        None,
+        Head,
+        Body,
+        Feet,
+        Storage,
+        Tank,
+        Belt,
+        Tool,
+        Item,
+        Battery,
+    }
+}

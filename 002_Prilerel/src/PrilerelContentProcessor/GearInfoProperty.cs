@@ -1,0 +1,26 @@
+using System;
+using SpaceMiner.GameObjects;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Graphics;
+using Microsoft.Xna.Framework.Content.Pipeline;
+using Microsoft.Xna.Framework.Content.Pipeline.Graphics;
+using Microsoft.Xna.Framework.Content.Pipeline.Processors;
+
+
+using SpaceMiner;
+
+namespace PrilerelContentProcessor
+{
+    /// <summary>
+    /// Up, Down, Left and Right are read as plain ints.
+    /// </summary>
+    public class GearInfoProperty
+    {
+        public Rectangle Bounds { get; set; }
+        public GearType Type { get; set; }
+        public int Up { get; set; }
+        public int Down { get; set; }
+        public int Left { get; set; }
+        public int Right { get; set; }
+    }
+}

@@ -1,0 +1,9 @@
+namespace Prilerel.Items
+{
+    /// <summary>
+    /// Has no members; nothing here holds state.
+    /// </summary>
+    public class PowerGrid
+    {
+    }
+}

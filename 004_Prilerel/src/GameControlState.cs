@@ -1,0 +1,20 @@
+namespace Prilerel
+
+{
+    /// <summary>
+    /// Phases of a networked match session.
+    /// </summary>
+    public enum GameControlState
+    {
+        None,
+        StartSession,
+        Lobby,
+        Joining,
+        WaitForStart,
+        WaitForBeginBattle,
+        Running,
+        DisplayStats,
+        ReturnToLobby,
+        Close
+    }
+}

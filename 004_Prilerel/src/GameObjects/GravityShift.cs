@@ -1,0 +1,12 @@
+namespace Prilerel.GameObjects
+{
+    public enum GravityShift
+    {
+        None,
+        Reset,
+        Up,
+        Down,
+        Left,
+        Right
+    }
+}

@@ -1,0 +1,9 @@
+namespace Prilerel.GameObjects.Organics.Attributes.Traits
+{
+    public enum GenderType
+    {
+        MALE,
+        FEMALE,
+        NONE
+    }
+}

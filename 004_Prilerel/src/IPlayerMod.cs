@@ -1,0 +1,7 @@
+namespace Prilerel
+{
+    public interface IPlayerMod
+    {
+        int PlayerLevel { get; }
+    }
+}

@@ -1,0 +1,9 @@
+namespace Prilerel.Network
+{
+    public enum Privacy
+    {
+        FriendsOnly,
+        Public,
+        InviteOnly
+    }
+}

@@ -1,0 +1,8 @@
+namespace Prilerel.Network
+{
+    public enum SessionProperties
+    {
+        Privacy,
+        Difficulty
+    }
+}

@@ -1,0 +1,13 @@
+namespace Prilerel.Network
+{
+    /// <summary>
+    /// The state of a network session
+    /// </summary>
+    public enum SessionState
+    {
+        None,
+        Lobby,
+        Playing,
+        Ended
+    }
+}

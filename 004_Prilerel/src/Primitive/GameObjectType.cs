@@ -1,0 +1,12 @@
+namespace Prilerel.Primitive
+{
+    public enum GameObjectType
+    {
+        MAP,
+        REGION,
+        CONSTRUCT,
+        VLOCK,
+        DYNAMIC_CONSTRUCT,
+        ACTOR
+    }
+}

@@ -1,0 +1,7 @@
+namespace Prilerel.Primitive
+{
+    public interface ILightItem
+    {
+        Vector3b Color { get; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace Prilerel.Primitive
+{
+    public interface INetworkObject
+    {
+        int NetworkId { get; set; }
+    }
+}

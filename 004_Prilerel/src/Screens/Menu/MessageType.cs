@@ -1,0 +1,8 @@
+namespace Prilerel.Screens.Menu
+{
+    public enum MessageType
+    {
+        Ok,
+        YesNo
+    }
+}

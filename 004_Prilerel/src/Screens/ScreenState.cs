@@ -1,0 +1,10 @@
+namespace Prilerel.Screens
+{
+    public enum ScreenState
+    {
+        TransitionOn,
+        Active,
+        TransitionOff,
+        Hidden,
+    }
+}
