@@ -11,6 +11,15 @@ namespace Prilerel
         InnerRings,
         OuterRings,
         OuterRings2,
-        None
+        None,
+        // Drawn by EnergyCrosshairs, which builds its own rings and text panels.
+        NewSpike,
+
+        // Names the weapon setups use for the textures above.
+        Kmer = Diamond,
+        Squared = Square,
+        TShape = InnerRings,
+        TShapeOld = OuterRings,
+        TShapeOld2 = OuterRings2
     }
 }

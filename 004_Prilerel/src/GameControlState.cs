@@ -15,6 +15,11 @@ namespace Prilerel
         Running,
         DisplayStats,
         ReturnToLobby,
-        Close
+        Close,
+
+        // Names the game controller reads for the same phases.
+        Paused = WaitForBeginBattle,
+        PostGame = DisplayStats,
+        ReturnLobby = ReturnToLobby
     }
 }

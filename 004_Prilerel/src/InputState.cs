@@ -1357,6 +1357,26 @@ namespace Prilerel
             return IsKeyDown(ActionMap.Map[GameActions.Jump], playerIndex) || IsButtonDown(Buttons.A, playerIndex);
         }
 
+        /// <summary>
+        /// The left trigger past the same 0.7 edge as IsLeftTrigger; while it is idle the right
+        /// mouse button stands in for it.
+        /// </summary>
+        public PressState GetLeftTriggerState(PlayerIndex playerIndex)
+        {
+            var state = GetLeftTriggerState(playerIndex, .7f);
+            return state != PressState.NONE ? state : GetRightMouseState();
+        }
+
+        /// <summary>
+        /// The right trigger past the same 0.1 edge as IsRightTrigger; while it is idle the left
+        /// mouse button stands in for it.
+        /// </summary>
+        public PressState GetRightTriggerState(PlayerIndex playerIndex)
+        {
+            var state = GetRightTriggerState(playerIndex, .1f);
+            return state != PressState.NONE ? state : GetLeftMouseState();
+        }
+
         public PressState GetLeftTriggerState(PlayerIndex playerIndex, float threshold)
         {
             var index = (int) playerIndex;

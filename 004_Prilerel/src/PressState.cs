@@ -9,6 +9,15 @@ namespace Prilerel
         NONE,
         NEW_PRESS,
         HELD,
-        RELEASED
+        RELEASED,
+
+        // Names the callers read for the same states.
+        None = NONE,
+        NEW = NEW_PRESS,
+        Pressed = NEW_PRESS,
+        Start = NEW_PRESS,
+        Held = HELD,
+        Hold = HELD,
+        Released = RELEASED
     }
 }

@@ -8,7 +8,6 @@ using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Net;
 using Microsoft.Xna.Framework.Storage;
 using Prilerel.Audio;
-using Prilerel.ComponentModel;
 using Prilerel.GameObjects;
 using Prilerel.IO;
 using Prilerel.MiniMapBase;

@@ -6,17 +6,8 @@ using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Media;
 using Prilerel.Audio;
-using Prilerel.Config;
-using Prilerel.Controls;
-using Prilerel.GamerServices;
-using Prilerel.GUI.HUDs;
 using Prilerel.Maps;
-using Prilerel.SceneManagement;
-using Prilerel.StartMenu;
-using Prilerel.Weapons;
 using Prilerel.World;
-using Prilerel.Introspection;
-using Prilerel.Art.Particles;
 
 namespace Prilerel
 {

@@ -1073,7 +1073,7 @@ namespace AiLab.Networking.Mobs
             Prilerel.Network.NetworkMessage msg = new Prilerel.Network.NetworkMessage()
             {
                 BigEndian = Prilerel.Network.NetworkMessage.EndianNess,
-                Code = (byte)Prilerel.Network.NetworkMessage.MessageType.AILabMobMoveUpdate,
+                Code = Prilerel.Network.MobNetCode.MOBUPDATE,
                 Buffer = buffer
             };
             return msg;
@@ -1123,7 +1123,7 @@ namespace AiLab.Networking.Mobs
             Prilerel.Network.NetworkMessage msg = new Prilerel.Network.NetworkMessage()
             {
                 BigEndian = Prilerel.Network.NetworkMessage.EndianNess,
-                Code = (byte)Prilerel.Network.NetworkMessage.MessageType.AILabMobHitPlayer,
+                Code = Prilerel.Network.MobNetCode.MOB_HITPLAYER,
                 Buffer = buffer
             };
             return msg;

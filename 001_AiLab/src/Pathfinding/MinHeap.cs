@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 
 using System.Linq;
-using AiLab.Extensions;
 using Prilerel.Primitive;
 
 namespace AiLab.Pathfinding {

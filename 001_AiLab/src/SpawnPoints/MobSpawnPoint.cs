@@ -1,9 +1,9 @@
 using MachineAIGame.WorldModel;
 using Prilerel.GameObjects;
-using Prilerel.GlobalHelpers;
+using static Prilerel.GlobalHelpers;
 using Prilerel.Maps;
 using Prilerel.Mobs;
-using Prilerel.Network.PrilerelNetworkHandler;
+using static Prilerel.Network.PrilerelNetworkHandler;
 using Prilerel.Primitive;
 using Prilerel.TerrainSystem;
 using Prilerel.World;

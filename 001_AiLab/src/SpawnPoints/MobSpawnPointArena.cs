@@ -1,5 +1,4 @@
 using MachineAIGame.WorldModel;
-using Prilerel.GlobalHelpers;
 using Prilerel.GameObjects;
 using Prilerel.Maps;
 using Prilerel.Mobs;
@@ -8,10 +7,8 @@ using Prilerel.TerrainSystem;
 using Prilerel.World;
 using Prilerel.Messaging;
 using Microsoft.Xna.Framework;
-using Prilerel.RenderSystem;
 using Microsoft.Xna.Framework.Graphics;
 using Prilerel.Network;
-using Prilerel.Network.PrilerelNetworkHandler;
 
 
 namespace AiLab.SpawnPoints

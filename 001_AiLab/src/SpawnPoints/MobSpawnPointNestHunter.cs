@@ -1,6 +1,6 @@
 using System;
 using Prilerel.Primitive;
-using Prilerel.GlobalHelpers;
+using static Prilerel.GlobalHelpers;
 using Prilerel.Mobs;
 
 namespace AiLab.SpawnPoints {

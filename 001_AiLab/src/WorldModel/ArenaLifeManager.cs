@@ -4,7 +4,6 @@ using System.Linq;
 using AiLab.EntityObjects;
 using AiLab.Networking;
 using Prilerel.GameObjects;
-using AiLab.Networking.Containers;
 using AiLab.Networking.Mobs;
 using AiLab.SpawnPoints;
 using AiLab.StateMachines.States.GoalStates;
@@ -17,7 +16,6 @@ using Prilerel.World;
 using Prilerel.Messaging;
 using AiLab.NeedMachines;
 using Prilerel.Network;
-using Prilerel.Network.PrilerelNetworkHandler;
 using Prilerel;
 
 

@@ -6,20 +6,13 @@ using Prilerel;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
 using AiLab.EntityObjects;
-using Prilerel.Math;
 using Prilerel.GameObjects;
 using Prilerel.Primitive;
-using Prilerel.GameObjects.Blocks;
-using Prilerel.Primitive.Chunks;
-using Prilerel.CharacterStats;
 using AiLab.SpawnPoints;
 using System.Threading;
-using Prilerel.Network.Messages;
 using AiLab.Networking.Mobs;
-using AiLab.EntityObjects.AI;
 using Prilerel.Messaging;
 using Prilerel.Network;
-using Prilerel.Network.PrilerelNetworkHandler;
 using System.Diagnostics;
 
 namespace AiLab.WorldModel

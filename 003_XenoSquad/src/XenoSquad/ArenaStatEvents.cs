@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Prilerel;
 using Prilerel.GameObjects;
-using Prilerel.Groups;
 using Prilerel.IO;
 using Prilerel.Network;
 using Prilerel.ParticleSystems;
@@ -10,7 +9,6 @@ using Prilerel.World;
 using XenoSquad.GameObjects.Items;
 using XenoSquad.GameObjects.Mobs;
 using XenoSquad.GameObjects.Player;
-using XenoSquad.Helpers;
 
 namespace XenoSquad
 {

@@ -8,10 +8,8 @@ using XenoSquad.GameObjects;
 using Prilerel.Primitive;
 using XenoSquad.GameObjects.Items;
 using Prilerel.Screens;
-using Prilerel.Network.PrilerelNetworkHandler;
 using Prilerel.Network;
 using XenoSquad.Screens;
-using Prilerel.Source;
 
 namespace XenoSquad
 {

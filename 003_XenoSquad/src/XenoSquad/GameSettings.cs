@@ -3,7 +3,6 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Graphics;
-using Prilerel.Cache;
 using Prilerel.Items;
 using XenoSquad.ClassSystem;
 using Prilerel.Network;

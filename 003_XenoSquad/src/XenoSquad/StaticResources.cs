@@ -5,10 +5,9 @@ namespace XenoSquad {
     using Prilerel;
     using Prilerel.ParticleSystems;
     using Prilerel.Screens.Menu;
-    using Prilerel.Screens.GameStates;
     using Prilerel.Screens;
     using PrilerelResources = Prilerel.PrilerelResources;
-    using Prilerel.PrilerelResources;
+    using static Prilerel.PrilerelResources;
 
     public static class StaticResources {
         public static Texture2D MenuBackground { get; private set; }

@@ -2,42 +2,23 @@
 
 using Microsoft.Xna.Framework.Input;
 using Prilerel;
-using Prilerel.Geom;
 using Prilerel.Input;
 using Prilerel.Network;
-using Prilerel.Network.Avatar;
-using Prilerel.PostProcess;
 using Prilerel.Primitive;
 using Prilerel.Screens;
 using Prilerel.Screens.Menu;
 using Prilerel.World;
 using XenoSquad.GameObjects.Items;
-using XenoSquad.GameObjects.Mobile;
 using XenoSquad.GameObjects.Mobs;
 using XenoSquad.GameObjects.Player;
-using XenoSquad.Maps;
-using XenoSquad.Resources;
 using XenoSquad.Screens;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
-using XenoSquad.Screens.GamePlay;
 using Terrain.XM_TerrainSystem;
 using XenoSquad.Screens.Hud;
-using XenoSquad.GameObjects.Projectiles;
-using XenoSquad.GameObjects.Effects;
 using Prilerel.Helpers;
-using Prilerel.Input.Gestures;
-using XenoSquad.Screens.Menu;
-using XenoSquad.Screens.Postgame;
 using XenoSquad.Network;
-using Prilerel.Biome;
-using Prilerel.Collision.Trigger;
 using Prilerel.Items;
-using Prilerel.Layout;
-using Prilerel.Multiplayer.Menu.Pause;
-using Prilerel.Network.GameState;
-using Prilerel.Storage;
-using GameObjects = Prilerel.Items.GameObjects;
 
 #endregion
 

@@ -40,7 +40,9 @@ namespace Prilerel.Audio
 
         public enum MusicState
         {
-            NOT_READY, TITLE, MAIN
+            NOT_READY, TITLE, MAIN,
+            // Names the menus and the game screen set the music by.
+            Menu = TITLE, Begin = MAIN
         }
 
         public static void LoadAudioContent(string filename)

@@ -21,7 +21,31 @@ namespace Prilerel.GameObjects
             Chemical,
             Plasma,
             EMP,
-            PICK
+            PICK,
+            Wrip,
+            PhysicalExplosive,
+            Disarming,
+            Cold,
+            Lightning,
+            Stun,
+            Vehicular,
+            RADIATION,
+
+            // Names the bullet system, the players and the armour read for the types above.
+            NONE = None,
+            CONCUSSIVE = Concussive,
+            PIERCING = Piercing,
+            EXPLOSIVE = Explosive,
+            EXPLOSION = Explosive,
+            INCENDIARY = Incendiary,
+            Incindiary = Incendiary,
+            FIRE = Incendiary,
+            Burning = Incendiary,
+            CHEMICAL = Chemical,
+            Gas = Chemical,
+            PLASMA = Plasma,
+            Laser = Plasma,
+            Electric = EMP
         };
 
         public int Pellets { get; set; }

@@ -7,6 +7,13 @@ namespace Prilerel.GameObjects
         Up,
         Down,
         Left,
-        Right
+        Right,
+
+        // Names the players request the shifts by.
+        ResetGravity = Reset,
+        RotateUp = Up,
+        RotateDown = Down,
+        RotateLeft = Left,
+        RotateRight = Right
     }
 }

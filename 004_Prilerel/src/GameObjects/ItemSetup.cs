@@ -29,7 +29,15 @@ namespace Prilerel.GameObjects
             FlameThrower = 1024,
             Energy = 2048,
             Melee = 4096,
-            Submachine = 8192
+            Submachine = 8192,
+            Miscellaneous = 16384,
+
+            // Names the game code reads: the helmet, hand-thrown gear (grenades) and every weapon
+            // type at once (the same set as ItemSetup.Weapon).
+            HELMET = Helmet,
+            HAND = Grenade,
+            Weapon = Pistol | Rifle | MachineGun | Shotgun | Sniper | GrenadeLauncher | RocketLauncher
+                | FlameThrower | Energy | Melee | Submachine
         }
         /// <summary>
         /// Every type that counts as a weapon; Armor, Helmet and Grenade are not included.

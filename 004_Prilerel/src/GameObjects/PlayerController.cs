@@ -11,9 +11,6 @@ using Prilerel.Primitive;
 using Prilerel.TerrainSystem;
 using Prilerel.World;
 using PrilerelContentProcesser;
-using XnaAux;
-using Prilerel.Miscellaneous;
-using Prilerel.Camera;
 #endregion
 
 namespace Prilerel.GameObjects
@@ -56,7 +53,7 @@ namespace Prilerel.GameObjects
 
         public PlayerController(Vector3i spawn)
         {
-            Camera = new Primitive.Camera();
+            Camera = new Prilerel.Camera();
             Camera.currentCameraMode = Prilerel.Camera.CameraMode.firstPerson;
 
             Down = Vector3.Down;
@@ -143,7 +140,7 @@ namespace Prilerel.GameObjects
             }
         }
 
-        public Primitive.Camera Camera { get; private set; }
+        public Prilerel.Camera Camera { get; private set; }
 
         public Vector3 Position { get { return _position.asVector3(); } }
         

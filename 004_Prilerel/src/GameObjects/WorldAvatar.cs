@@ -10,7 +10,6 @@ using Prilerel.Helpers;
 using Prilerel.Network;
 using Prilerel.IO;
 using Prilerel.Primitive;
-using Prilerel.Physics;
 using Prilerel.Primitive.Animated;
 using Prilerel.Primitive.Models;
 

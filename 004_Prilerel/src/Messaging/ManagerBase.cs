@@ -113,7 +113,8 @@ namespace Prilerel.Messaging
         {
             // Run keeps looping while DoWork returns true, with a 1 ms sleep between calls. When
             // DoWork returns false it waits for the event, or up to 500 ms.
-            Thread.CurrentThread.SetProcessorAffinity(m_threadAfinity);
+            // Thread.SetProcessorAffinity(m_threadAfinity) pinned the worker to an Xbox 360 hardware
+            // thread; desktop .NET has no such call, and the OS places the thread.
 
             // Get thread ID
             m_threadID = Thread.CurrentThread.ManagedThreadId;

@@ -6,8 +6,6 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 
-using Prilerel.Graphics;
-using PrilerelContentProcessor.Utilities;
 
 namespace Prilerel.MiniMapBase
 {

@@ -11,6 +11,8 @@ namespace Prilerel.MiniMapBase
         {
             SpawnPoint,
             ControlPoint,
+            PLAYER,
+            CONTROLPOINT = ControlPoint
         };
 
         virtual public Microsoft.Xna.Framework.Vector3 Position { get; set; }

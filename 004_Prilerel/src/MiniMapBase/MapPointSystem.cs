@@ -1,7 +1,6 @@
 using System.Linq;
 using Microsoft.Xna.Framework;
 using Prilerel.Maps;
-using Prilerel.Physics;
 using Prilerel.Network.NetworkMessages;
 using Prilerel.GameObjects;
 

@@ -18,6 +18,11 @@ namespace Prilerel.Network
 {
     public class NetworkHandler_XNA : PrilerelNetworkHandler
     {
+        public static class XNANetworkRouter
+        {
+            public enum XNAMessageType { SoundOff = NetCode.XNA_SOUND_OFF }
+        }
+
         private const int MaxLocalGamers = 1;
 
         private const string DisconnectedMessage = "You have been disconnected from the network game : {0}";

@@ -8,6 +8,8 @@ namespace Prilerel.Network
         None,
         Lobby,
         Playing,
-        Ended
+        Ended,
+        Idle = Lobby,
+        NetworkSession = Playing
     }
 }

@@ -3,7 +3,6 @@ using System.Linq;
 using Prilerel.Network;
 using Prilerel.IO;
 using Microsoft.Xna.Framework;
-using Prilerel.Core;
 
 namespace Prilerel.Network
 {

@@ -1,5 +1,4 @@
 #region USING STATEMENTS
-using Prilerel.API;
 #endregion
 
 namespace Prilerel.PC

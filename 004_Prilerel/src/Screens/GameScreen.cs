@@ -225,6 +225,11 @@ namespace Prilerel.Screens
         
         protected virtual void Dispose(bool disposeResources) {}
         
+        public void AddScreen(GameScreen screen)
+        {
+            AddScreen(screen, false);
+        }
+
         public void AddScreen(GameScreen screen, bool removeThis)
         {
             ScreenManager screenManager = ScreenManager;

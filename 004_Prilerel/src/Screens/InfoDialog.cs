@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Graphics;
-using Prilerel.Content;
 using Prilerel.Screens.Menu;
 
 namespace Prilerel.Screens

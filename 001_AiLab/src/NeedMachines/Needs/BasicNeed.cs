@@ -1,5 +1,4 @@
 using AiLab.NeedMachines.Souls;
-using Prilerel.GuiHelpers;
 
 namespace AiLab.NeedMachines.Needs {
     /// <summary>

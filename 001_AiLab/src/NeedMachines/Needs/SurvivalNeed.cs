@@ -1,5 +1,5 @@
 using AiLab.NeedMachines.Souls;
-using Prilerel.GlobalHelpers;
+using static Prilerel.GlobalHelpers;
 
 namespace AiLab.NeedMachines.Needs
 {

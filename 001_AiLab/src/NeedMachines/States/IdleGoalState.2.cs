@@ -9,22 +9,16 @@ namespace AiLab.NeedMachines.States
     /// The idle goal does nothing on enter, update or exit; entities in it just run whatever action
     /// state they already have.
     /// </summary>
-    public class IdleGoalState : State
+    public partial class IdleGoalState : State
     {
         //~ Static Fields -------------------------------------------------
         public static GoalStateType TYPE = GoalStateType.IDLE;
 
         //~ Static Methods -------------------------------------------------
-        public static void Update(EntityBase caller)
-        {
-        }
+        public static partial void Update(EntityBase caller);
 
-        public static void Enter(EntityBase caller)
-        {
-        }
+        public static partial void Enter(EntityBase caller);
 
-        public static void Exit(EntityBase caller)
-        {
-        }
+        public static partial void Exit(EntityBase caller);
     }
 }

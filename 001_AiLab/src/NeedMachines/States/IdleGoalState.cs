@@ -1,14 +1,8 @@
 using AiLab.NeedMachines.States;
-using AiLab.NeedMachines.Memories;
 using AiLab.StateMachines;
-using AiLab.Extensions;
-using AiLab.NeedMachines.Actions;
 
 using AiLab.NeedMachines.Needs;
-using AiLab.NeedMachines.Interactions;
-using AiLab.Noisemaker;
 using AiLab.Pathfinding;
-using AiLab.WorldModel.KnowledgeBase;
 using AiLab.WorldModel;
 
 using Microsoft.Xna.Framework;
@@ -18,29 +12,20 @@ using Prilerel.GameObjects;
 using Prilerel.Primitive;
 using Prilerel.Mobs;
 
-using MachineAIGame.WorldModel.BaseModel;
 using MachineAIGame.WorldModel;
-using MachineAIGame.PolisObjects.BaseObjects;
 
 using AiLab.EntityObjects;
 using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Storage;
 
-using Prilerel.Perlin;
-using Prilerel.Alife;
-using Prilerel.GameObjects.Blocks.BlockTypes;
-using Prilerel.GameObjects.Blocks;
-using Prilerel.Model;
 
 namespace AiLab.NeedMachines.States {
     /// <summary>
     /// Idle goal: watches for a human player to hunt and reacts to being damaged.
     /// </summary>
-    public class IdleGoalState : State
+    public partial class IdleGoalState : State
     {
-        public new static GoalStateType TYPE = GoalStateType.IDLE;
-
-        public static void Update(EntityBase caller){
+        public static partial void Update(EntityBase caller){
             StateMachineBase machine = caller._stateMachine;
             WorldAvatar target = EntityBase.FindKillTarget(caller);
 
@@ -122,7 +107,7 @@ namespace AiLab.NeedMachines.States {
             return;
         }
 
-        public static void Enter(EntityBase caller){
+        public static partial void Enter(EntityBase caller){
             // Mobile creatures wander; fixed ones use the idle action.
             if (caller.isMobile){
                 caller._stateMachine.ChangeActionState(ActionStateType.WANDER);
@@ -131,7 +116,7 @@ namespace AiLab.NeedMachines.States {
                 caller._stateMachine.ChangeActionState(ActionStateType.IDLEACTION);
             }
         }
-        public static void Exit(EntityBase caller){
+        public static partial void Exit(EntityBase caller){
         }
 
         protected static void DetermineNextNeed(){

@@ -2,7 +2,6 @@ using System;
 using Microsoft.Xna.Framework;
 using Prilerel.IO;
 using Prilerel.Network;
-using AiLab.Network;
 using AiLab.EntityObjects;
 
 namespace AiLab.Networking.Mobs {

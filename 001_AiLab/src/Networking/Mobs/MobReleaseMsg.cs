@@ -2,7 +2,6 @@ using System;
 using Prilerel.GameObjects;
 using Prilerel.IO;
 using Prilerel.Network;
-using Prilerel.Network.PrilerelNetworkHandler;
 using Prilerel.Primitive;
 using Prilerel.TerrainSystem;
 using Microsoft.Xna.Framework.Graphics;
@@ -44,7 +43,7 @@ namespace AiLab.Networking.Mobs
             return new NetworkMessage
             {
                 BigEndian = NetworkMessage.EndianNess,
-                Code = (byte)NetworkMessage.NetCodes.MOBRELEASE,
+                Code = MobNetCode.MOBRELEASE,
                 Buffer = buf
             };
         }

@@ -37,7 +37,7 @@ namespace AiLab.Networking.Mobs
             return new NetworkMessage
             {
                 BigEndian = NetworkMessage.EndianNess,
-                Code = (byte)NetCommand.MOB_SPAWN_REQUEST,
+                Code = MobNetCode.MOBSPAWNREQ,
                 Buffer = buffer
             };
         }
@@ -101,7 +101,7 @@ namespace AiLab.Networking.Mobs
             return new NetworkMessage
             {
                 BigEndian = NetworkMessage.EndianNess,
-                Code = (byte)NetCommand.MOB_SPAWN,
+                Code = MobNetCode.MOBSPAWN,
                 Buffer = buffer
             };
         }

@@ -1,21 +1,21 @@
 namespace Prilerel.Network {
     public class MobNetCode {
         /// <summary>
-        /// Mob message codes start at 0x35 and run upward one apiece; a new code must not clash
-        /// with other message code ranges.
+        /// Mob message codes start where SquadNetCode's end (its OVERRIDE) and run upward one
+        /// apiece; a new code must not clash with other message code ranges.
         /// </summary>
-        private const byte START = 0x35;
+        private const byte START = (byte)SquadNetCode.OVERRIDE;
 
-        public const byte MOBSPAWNREQ = 0x35;
-        public const byte MOBSPAWN = 0x36;
-        public const byte MOBRELEASE = 0x37;
-        public const byte MOBASSIGN = 0x38;
-        public const byte MOBUPDATE = 0x39;
-        public const byte MOB_HITPLAYER = 0x3A;
-        public const byte FIRE_HIT_MOB = 0x3B;
-        public const byte UPDATE_LIFE_MODE = 0x3C;
+        public const byte MOBSPAWNREQ = START;
+        public const byte MOBSPAWN = START + 1;
+        public const byte MOBRELEASE = START + 2;
+        public const byte MOBASSIGN = START + 3;
+        public const byte MOBUPDATE = START + 4;
+        public const byte MOB_HITPLAYER = START + 5;
+        public const byte FIRE_HIT_MOB = START + 6;
+        public const byte UPDATE_LIFE_MODE = START + 7;
         
-        public const int OVERRIDE = 61;
+        public const int OVERRIDE = START + 8;
 
     }
 }

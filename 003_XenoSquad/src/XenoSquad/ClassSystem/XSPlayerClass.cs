@@ -1,6 +1,6 @@
 using Prilerel.ClassSystem;
 using Prilerel.ClassSystem.SkillSystem;
-using Prilerel.GameObjects.ItemSetup;
+using static Prilerel.GameObjects.ItemSetup;
 using XenoSquad.ClassSystem.SkillSystem;
 using XenoSquad.GameObjects.Items;
 

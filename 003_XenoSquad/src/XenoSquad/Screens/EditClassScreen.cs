@@ -2,7 +2,6 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
-using Prilerel.GameInput;
 using Prilerel.Screens;
 using Prilerel.Screens.Menu;
 using Prilerel.ClassSystem;

@@ -4,7 +4,7 @@ using System.Linq;
 using Microsoft.Xna.Framework;
 using Prilerel;
 using Prilerel.GameObjects;
-using Prilerel.GameObjects.ItemSetup;
+using static Prilerel.GameObjects.ItemSetup;
 using Prilerel.Helpers;
 using Prilerel.Network;
 using Prilerel.Network.NetMessages;

@@ -5,8 +5,6 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
-using Prilerel.GameInput;
-using Prilerel.Graphics;
 using Prilerel.Screens;
 using Prilerel.Screens.Menu;
 using Prilerel.Primitive;

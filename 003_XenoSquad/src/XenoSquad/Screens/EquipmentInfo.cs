@@ -1,11 +1,8 @@
 using System;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
-using Prilerel.Controls;
 using Prilerel.GameObjects;
-using Prilerel.GameObjects.Items;
-using Prilerel.GameObjects.ItemSetup;
-using Prilerel.Effects;
+using static Prilerel.GameObjects.ItemSetup;
 using Prilerel.Screens;
 using VItemFactory = Prilerel.Items.ItemFactory;
 using XenoSquad.GameObjects.Items;

@@ -7,7 +7,6 @@ using Prilerel.Input;
 using Prilerel.Network;
 using Prilerel.Screens;
 using Prilerel.Screens.Menu;
-using Prilerel.VoxelDispatcher;
 using Prilerel.World;
 using XenoSquad.GameWorld;
 

@@ -9,10 +9,8 @@ using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
-using Prilerel.Modes;
 using Prilerel.GameObjects;
 using Prilerel.TerrainSystem;
-using Prilerel.TerrainSystem.Console;
 
 namespace XenoSquad.Screens
 {

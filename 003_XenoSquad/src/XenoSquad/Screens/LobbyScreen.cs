@@ -6,18 +6,12 @@ using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
 using Prilerel;
-using Prilerel.GraphicsTools.Buffers;
 using Prilerel.Network;
 using Prilerel.Screens;
 using Prilerel.Screens.Menu;
 using Prilerel.World;
 using Color = Microsoft.Xna.Framework.Color;
 using XenoSquad.ClassSystem;
-using Screen = Prilerel.Screens.Screen;
-using Prilerel.Network.Behaviour;
-using Options;
-using Options.Controls;
-using Prilerel.Screens.SpecialScreens;
 using XenoSquad.Network.NetMessages;
 
 

@@ -18,7 +18,7 @@ using XenoSquad.GameWorld;
 using XenoSquad.Screens;
 using XenoSquad.Screens.Backgrounds;
 using XenoSquad.Screens.Profile_LoadOut;
-using XenoSquad.GameSettings;
+using static XenoSquad.GameSettings;
 using XenoSquad.GameObjects;
 using Prilerel.ClassSystem;
 

@@ -6,7 +6,6 @@ using Prilerel.ClassSystem;
 using Prilerel.Primitive.Animated;
 using Prilerel.Screens;
 using Prilerel.Screens.Menu;
-using Prilerel.Screens.Userinput;
 using XenoSquad.ClassSystem;
 using XenoSquad.GameObjects.Models;
 using XenoSquad.Screens.Backgrounds;

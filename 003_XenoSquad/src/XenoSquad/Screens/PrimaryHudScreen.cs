@@ -3,7 +3,6 @@ using Microsoft.Xna.Framework;
 using Prilerel.Screens;
 using Prilerel.Screens.Hud;
 using Prilerel;
-using Prilerel.Controllers;
 using Prilerel.GameObjects;
 using Prilerel.Network;
 using System.Linq;

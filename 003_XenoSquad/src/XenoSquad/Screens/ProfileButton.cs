@@ -1,4 +1,3 @@
-using Prilerel.Network.PrilerelNetworkHandler;
 using Prilerel.Screens.Menu;
 using Prilerel.GameObjects;
 

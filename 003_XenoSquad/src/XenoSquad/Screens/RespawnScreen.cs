@@ -8,7 +8,6 @@ using Prilerel.Screens;
 using Prilerel.Screens.Menu;
 using XenoSquad.ClassSystem;
 using XenoSquad.GameObjects;
-using XenoSquad.GameSettings;
 using XenoSquad.GameWorld;
 
 namespace XenoSquad.Screens

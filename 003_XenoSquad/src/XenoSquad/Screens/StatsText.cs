@@ -7,7 +7,7 @@ using Prilerel.Screens.Menu;
 
 namespace XenoSquad.Screens
 {
-	using ArenaStatEvents;
+	using static XenoSquad.ArenaStatEvents;
 
 	/// <summary>
 	/// One scoreboard row: a player's stats, the column header, or a summary row totalling several

@@ -9,31 +9,20 @@ using Prilerel.Screens;
 using Prilerel.GameObjects;
 using Prilerel.Helpers;
 
-using Prilerel.Core;
-using Prilerel.Map;
 using Prilerel.Bullets;
 using Prilerel.Network;
 using Prilerel.Network.NetMessages;
-using Prilerel.Guns.Weapons;
 using Prilerel.Network.NetworkMessages;
-using Prilerel.Networking.GameJoinAndChat;
 using Prilerel.Networking.NetMessages;
-using Prilerel.GameObjectSystems;
-using Prilerel.GameObjectSystems.Players;
 
 using XenoSquad.GameObjects;
 using XenoSquad.GameWorld;
 using XenoSquad.GameObjects.Player;
 
 using Prilerel.Items;
-using Prilerel.GameObjects.Collectable;
-using Prilerel.MiniMapBase.MapPointSystem;
-using XenoSquad.GameObjects.Guns.PerkStations;
-using Prilerel.GameScripting;
+using static Prilerel.MiniMapBase.MapPointSystem;
 
-using ArenaStatEvents;
 
-using Core.Env;
 
 namespace XenoSquad.Screens
 {

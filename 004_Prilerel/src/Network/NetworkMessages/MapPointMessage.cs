@@ -71,6 +71,14 @@ namespace Prilerel.Network.NetworkMessages
   public class MapPointModifyMessage
   {
     /// <summary>
+    /// What changed, sent as PlaySound: a team change (1) makes the recipient play the sound.
+    /// </summary>
+    public enum ModifyState : byte
+    {
+      TeamID = 1
+    }
+
+    /// <summary>
     /// Sender's MapPoint reference ID
     /// </summary>
     public int UniqueID { get; set; }

@@ -1,7 +1,6 @@
 using System;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
-using Prilerel.Screens.Menu.Interfaces;
 
 namespace Prilerel.Screens.Menu {
     /// <summary>

@@ -4,7 +4,6 @@ using System.Linq;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Prilerel.Audio;
-using Prilerel.Screens.Menu.Interfaces;
 
 namespace Prilerel.Screens.Menu {
     /// <summary>

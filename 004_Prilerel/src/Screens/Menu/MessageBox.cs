@@ -3,8 +3,6 @@ using System.Text;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
-using Resources;
-using Prilerel.Screens.InputTools;
 
 namespace Prilerel.Screens.Menu
 {

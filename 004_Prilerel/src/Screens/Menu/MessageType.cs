@@ -3,6 +3,7 @@ namespace Prilerel.Screens.Menu
     public enum MessageType
     {
         Ok,
-        YesNo
+        YesNo,
+        YesNoMessage = YesNo
     }
 }

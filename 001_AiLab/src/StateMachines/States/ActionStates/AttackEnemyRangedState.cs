@@ -1,10 +1,7 @@
 using AiLab.NeedMachines.States;
-using AiLab.NeedMachines.Memories;
 using AiLab.StateMachines;
-using AiLab.NeedMachines.Actions;
 using AiLab.WorldModel;
 using Prilerel.Primitive;
-using AiLab.WorldModel.KnowledgeBase;
 using AiLab.NeedMachines.Needs;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;

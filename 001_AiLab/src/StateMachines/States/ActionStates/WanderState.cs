@@ -8,7 +8,7 @@ using Microsoft.Xna.Framework;
 using AiLab.Pathfinding;
 using AiLab.StateMachines;
 using AiLab.WorldModel;
-using Prilerel.GlobalHelpers;
+using static Prilerel.GlobalHelpers;
 using VET = PrilerelContentProcesser.VoxelType;
 
 namespace AiLab.StateMachines.States.ActionStates

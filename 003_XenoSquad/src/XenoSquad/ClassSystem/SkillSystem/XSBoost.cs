@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using Prilerel.ClassSystem.SkillSystem;
-using Prilerel.GameObjects.ItemSetup;
+using static Prilerel.GameObjects.ItemSetup;
 using XenoSquad.GameObjects.Items;
 
 namespace XenoSquad.ClassSystem.SkillSystem 

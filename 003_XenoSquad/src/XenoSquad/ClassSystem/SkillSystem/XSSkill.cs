@@ -6,7 +6,6 @@ using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework;
 using XenoSquad.GameObjects.Player;
 using Prilerel.Network;
-using Prilerel.ClassSystem.ExperienceSystem;
 
 namespace XenoSquad.ClassSystem.SkillSystem
 {

@@ -2,20 +2,13 @@ using System.Collections.Generic;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Input;
-using Materials;
-using Materials.Voxels;
-using Meshmerizer;
 using Microsoft.Xna.Framework.Graphics;
-using TGUI;
 using Prilerel;
 using Prilerel.GameObjects;
-using Prilerel.GameObjects.BulletSetup;
-using Prilerel.GameObjects.ItemSetup;
+using static Prilerel.GameObjects.BulletSetup;
+using static Prilerel.GameObjects.ItemSetup;
 using Prilerel.Items;
-using Prilerel.MathLibrary;
 using Prilerel.Network;
-using Prilerel.Serialization;
-using XenoSquad.Serialization;
 
 namespace XenoSquad.GameObjects.Items
 {

@@ -10,7 +10,7 @@ using Prilerel.Screens;
 using Prilerel.World;
 using Prilerel.Items;
 using Prilerel.Items.Tools;
-using GlobalRandom = Prilerel.GlobalHelpers.GlobalRandom;
+using static Prilerel.GlobalHelpers;
 
 namespace XenoSquad.GameObjects.Items
 {

@@ -1,4 +1,4 @@
-using Prilerel.GameObjects.ItemSetup;
+using static Prilerel.GameObjects.ItemSetup;
 
 namespace XenoSquad.GameObjects.Items
 {

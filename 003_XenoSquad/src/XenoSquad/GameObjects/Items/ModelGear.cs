@@ -1,9 +1,8 @@
 using System.Collections.Generic;
-using Materials;
 using Terrain.XM_TerrainSystem;
 using Prilerel;
 using Prilerel.GameObjects;
-using Prilerel.GameObjects.ItemSetup;
+using static Prilerel.GameObjects.ItemSetup;
 using Prilerel.Items;
 
 namespace XenoSquad.GameObjects.Items

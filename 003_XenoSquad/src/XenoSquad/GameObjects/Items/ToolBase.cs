@@ -9,7 +9,6 @@ using Prilerel.GameObjects;
 using Prilerel.Helpers;
 using Prilerel.Items;
 using Prilerel.Items.Tools;
-using Prilerel.Media.Sound;
 using Prilerel.Primitive;
 using Prilerel.World;
 using PrilerelContentProcesser;

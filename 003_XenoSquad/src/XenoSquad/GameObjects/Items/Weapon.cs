@@ -8,7 +8,6 @@ using Prilerel.Helpers;
 using Prilerel.Items;
 using Prilerel.Networking;
 using Prilerel.Primitive;
-using Prilerel.Util;
 using Prilerel.World;
 using PrilerelContentProcesser;
 using XenoSquad.GameObjects.Player;

@@ -8,7 +8,7 @@ using Prilerel.GameObjects;
 using Prilerel.Bullets;
 using Prilerel.GameObjects.ItemTemplates;
 using Prilerel.Items;
-using Prilerel.PrilerelResources;
+using static Prilerel.PrilerelResources;
 
 namespace XenoSquad.GameObjects.Items
 {

@@ -3,7 +3,6 @@ using System.Linq;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework;
-using Prilerel.GameWorld;
 using Prilerel.GameObjects;
 using Prilerel.Primitive.Models;
 using Prilerel;
@@ -13,15 +12,12 @@ using Prilerel.Bullets;
 using Prilerel.Mobs;
 using Prilerel.Items;
 using Prilerel.Primitive.Animated;
-using Prilerel.Primitive.Animated.BoneIntersectSphere;
+using static Prilerel.Primitive.Animated.BoneIntersectSphere;
 using Prilerel.Helpers;
 using Prilerel.Maps;
 using Prilerel.Primitive;
 using XenoSquad.GameObjects.Items;
-using XenoSquad.ClassSystem.Classes;
 using XenoSquad.GameObjects.Models;
-using XenoSquad.AudioManager;
-using XenoSquad.StatisticsLogging;
 using XenoSquad.GameWorld;
 
 

@@ -1,12 +1,9 @@
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using System;
-using Prilerel.GameObjects.Mobs.Behavior;
 using Prilerel.Maps;
 using Prilerel.Primitive.Animated;
-using Prilerel.Sound;
 using Prilerel.World;
-using Prilerel.World.Physics;
 
 namespace XenoSquad.GameObjects.Mobs
 {

@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using Prilerel.GameObjects;
 using Prilerel.Primitive;
-using XenoSquad.GameObjects.Perks;
 
 namespace XenoSquad.GameObjects.Player
 {

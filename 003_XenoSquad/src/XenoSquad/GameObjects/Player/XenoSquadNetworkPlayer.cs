@@ -6,7 +6,6 @@ using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Graphics;
 using Prilerel;
 using Prilerel.GameObjects;
-using Prilerel.Logging;
 using Prilerel.Primitive;
 using Prilerel.Primitive.Animated;
 using Prilerel.World;
@@ -17,10 +16,7 @@ using Prilerel.Network;
 using Prilerel.Network.NetMessages;
 using XenoSquad.GameObjects.Models;
 using Prilerel.Helpers;
-using XenoSquad.GameObjects.Monster;
 using Prilerel.IO;
-using XenoSquad.WallSystem;
-using Prilerel.Resources;
 
 #endregion Using Statements
 

@@ -1,10 +1,7 @@
 using XenoSquad.GameObjects;
 using XenoSquad.GameWorld;
-using Prilerel.GameWorld;
-using Prilerel.Helpers.GameMessage;
 using Prilerel.Network;
 using System;
-using Prilerel.Network.Records;
 using Prilerel.IO;
 
 namespace XenoSquad.Network.NetMessages

@@ -1,6 +1,5 @@
 using System;
 using Prilerel.IO;
-using Prilerel.Logging;
 using Prilerel.Network;
 using Prilerel.Primitive;
 

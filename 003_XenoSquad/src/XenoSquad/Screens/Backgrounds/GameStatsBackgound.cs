@@ -1,7 +1,7 @@
 using Prilerel.Screens.Menu;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
-using Prilerel.Screens.Menu.LookAndFeel;
+using static Prilerel.Screens.Menu.LookAndFeel;
 using Prilerel;
 
 namespace XenoSquad.Screens.Backgrounds

@@ -5,7 +5,7 @@ using Prilerel;
 using Prilerel.Screens.Hud;
 using XenoSquad.GameObjects;
 using XenoSquad.GameWorld;
-using XenoSquad.HudEffects;
+using static XenoSquad.Screens.Hud.HudEffects;
 
 namespace XenoSquad.Screens.Hud
 {

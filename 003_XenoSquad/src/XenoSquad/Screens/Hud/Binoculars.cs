@@ -3,7 +3,7 @@ using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Graphics;
 using Prilerel;
 using Prilerel.Primitive;
-using Prilerel.PrilerelResources;
+using static Prilerel.PrilerelResources;
 using XenoSquad.GameObjects;
 
 namespace XenoSquad.Screens.Hud

@@ -1,7 +1,7 @@
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Graphics;
-using HudEffects;
+using static XenoSquad.Screens.Hud.HudEffects;
 using Prilerel;
 using Prilerel.Screens.Hud;
 using XenoSquad.GameWorld;

@@ -1,4 +1,4 @@
-using HudEffects;
+using static XenoSquad.Screens.Hud.HudEffects;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Graphics;
@@ -6,7 +6,7 @@ using Prilerel.Screens.Hud;
 using XenoSquad.GameObjects;
 using XenoSquad.GameWorld;
 using Prilerel;
-using Prilerel.PrilerelResources;
+using static Prilerel.PrilerelResources;
 
 namespace XenoSquad.Screens.Hud
 {

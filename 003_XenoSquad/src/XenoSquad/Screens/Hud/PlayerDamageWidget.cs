@@ -7,7 +7,6 @@ using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Net;
 using Microsoft.Xna.Framework.Storage;
 using Prilerel;
-using Prilerel.Effects;
 using Prilerel.Screens;
 using Prilerel.Screens.Hud;
 using Prilerel.Primitive;
@@ -16,7 +15,6 @@ using XenoSquad.GameWorld;
 using Prilerel.MiniMapBase;
 using Prilerel.Helpers;
 using XenoSquad.GameObjects;
-using Prilerel.NetworkModels;
 
 namespace XenoSquad.Screens.Hud
 {

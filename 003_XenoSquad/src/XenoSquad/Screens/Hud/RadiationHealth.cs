@@ -1,4 +1,4 @@
-using HudEffects;
+using static XenoSquad.Screens.Hud.HudEffects;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Graphics;
@@ -6,7 +6,6 @@ using System;
 using Prilerel;
 using Prilerel.Screens.Hud;
 using XenoSquad.GameObjects.Items;
-using Prilerel.Network.PrilerelNetworkHandler;
 using XenoSquad.GameObjects;
 using XenoSquad.GameWorld;
 

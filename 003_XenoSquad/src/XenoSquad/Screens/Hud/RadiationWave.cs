@@ -4,7 +4,7 @@ using Microsoft.Xna.Framework.Graphics;
 using Prilerel;
 using XenoSquad.GameObjects;
 using XenoSquad.GameWorld;
-using XenoSquad.HudEffects;
+using static XenoSquad.Screens.Hud.HudEffects;
 using Prilerel.Screens.Hud;
 
 namespace XenoSquad.Screens.Hud

@@ -3,7 +3,6 @@ namespace XenoSquad.Screens.Monitors {
     using System.Threading;
     using Microsoft.Xna.Framework;
     using Prilerel.MiniMapBase;
-    using Prilerel.MiniMapSystems;
     using Prilerel.Network;
     using Prilerel.Primitive;
     using Prilerel.RenderProcessors;

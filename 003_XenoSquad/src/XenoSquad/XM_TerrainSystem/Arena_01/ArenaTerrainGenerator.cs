@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using Terrain.XM_TerrainSystem;
 using Terrain.XM_TerrainSystem.Arena_01;
 using Terrain.XM_TerrainSystem.Biome_01;
-using Prilerel.Content;
 using Prilerel.Primitive;
 using Prilerel.TerrainSystem;
 using XenoSquad;
