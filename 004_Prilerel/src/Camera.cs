@@ -11,7 +11,7 @@ namespace Prilerel
 {
     public class Camera
     {
-        public enum CameraMode { chase, interior, firstPerson };
+        public enum CameraMode { chase, interior, firstPerson, TargetCamera = firstPerson };
         public CameraMode currentCameraMode = CameraMode.firstPerson;
 
         private const float ROT_TIME = 2f;

@@ -1,6 +1,5 @@
 using System;
 using Microsoft.Xna.Framework;
-using Prilerel.Library;
 using Prilerel.Primitive;
 using Prilerel.GameObjects.Organics.Attributes;
 using Microsoft.Xna.Framework.GamerServices;
@@ -46,6 +45,10 @@ namespace Prilerel
         public static PlayerIndex? ControllingPlayer = null;
 
         public static uint WorldSeed = 10000;
+        /// <summary>
+        /// NetworkMessage's byte-order code of a little-endian machine (this PC).
+        /// </summary>
+        public const byte LittleEndian = Prilerel.Network.NetworkMessage.ENDIAN_PC;
 
         public static int SpawnHeight = 0;
         public static int Spawn = 5000;

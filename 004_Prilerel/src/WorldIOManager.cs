@@ -61,8 +61,9 @@ namespace Prilerel
             int affinity = (int)oaffinity;
             int index = affinity - 3;
 
-            // SetProcessorAffinity exists only on the Xbox 360 version of .NET.
-            Thread.CurrentThread.SetProcessorAffinity(affinity);
+            // SetProcessorAffinity exists only on the Xbox 360 version of .NET: it pinned this
+            // thread to hardware thread `affinity`. Desktop .NET has no per-thread pinning, and
+            // the OS places the thread; affinity still picks the generator slot below.
 
 
             while (true)

@@ -1,7 +1,8 @@
 // Stands in for XNA 4.0's Microsoft.Xna.Framework.GamerServices.Guide, NotificationPosition and
 // GamerPrivilegeException (the Xbox guide). IsTrialMode answers true (unpaid); only a test's own
-// call sets it false. The keyboard input collects what is typed into the game window until Enter
-// (Escape gives null). Sign-in, marketplace and invite calls show nothing here.
+// call sets it false. The keyboard input collects what is typed into the game window (starting
+// empty, Backspace deletes) until Enter; Escape gives null. Sign-in, marketplace and invite calls
+// show nothing here.
 using System;
 using System.Collections.Generic;
 using System.Text;

@@ -8,6 +8,7 @@ using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Prilerel;
 using Prilerel.Screens;
+using Prilerel.Screens.Menu;
 using Xunit;
 
 namespace XenoSquad.Tests
@@ -220,6 +221,37 @@ namespace XenoSquad.Tests
             var message = new StringBuilder("Memory unit was disconnected, exiting Game.");
             WordWrapper.WrapText(font, message, 150, 1f);
             Assert.Equal("Memory unit was\ndisconnected,\nexiting Game.", message.ToString());
+        }
+
+        private class FocusEntry : MenuEntry, IInputFocus
+        {
+            public int Handled;
+            public FocusEntry() : base(TenPixelFont(), "entry") { }
+            public bool HasInputFocus { get; private set; }
+            public bool SetFocus(bool focus) { HasInputFocus = focus; return true; }
+            public override bool HandleInput(MenuScreen screen, GameTime gameTime, InputState input) { Handled++; return true; }
+            public override void Draw(MenuScreen screen, GameTime gameTime) { }
+        }
+
+        [Fact]
+        public void Focus_MovesBetweenEntries_AndOnlyTheFocusedEntryTakesTheInput()
+        {
+            var first = new FocusEntry();
+            var second = new FocusEntry();
+            FocusManager.SetFocus(first);
+            Assert.True(first.HasInputFocus);
+            Assert.True(FocusManager.HandleInput(null, new GameTime(), Input));
+            Assert.Equal(1, first.Handled);
+
+            FocusManager.SetFocus(second);
+            Assert.False(first.HasInputFocus);
+            Assert.True(FocusManager.HandleInput(null, new GameTime(), Input));
+            Assert.Equal(1, first.Handled);
+            Assert.Equal(1, second.Handled);
+
+            FocusManager.SetFocus(null);
+            Assert.False(second.HasInputFocus);
+            Assert.False(FocusManager.HandleInput(null, new GameTime(), Input));
         }
 
         [Fact]

@@ -4,7 +4,7 @@ using Prilerel.Maps;
 using Prilerel.Primitive;
 using Prilerel.World;
 using Microsoft.Xna.Framework;
-using Color = Microsoft.Xna.Framework.Graphics.Color;
+using Color = Microsoft.Xna.Framework.Color;
 using PrilerelContentProcesser;
 
 using Terrain.XM_TerrainSystem.Biome_01;

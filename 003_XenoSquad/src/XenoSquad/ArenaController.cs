@@ -572,32 +572,32 @@ namespace XenoSquad
 			bool handled = true;
 			switch(message.Code)
 			{
-				case OpCodes.TEAMSET:
+				case SquadNetCode.SYNCH_TEAM:
 					HandleTeamSynch(message);
 					break;
-				case OpCodes.CLIENTREADY:
+				case SquadNetCode.GAMER_READY:
 					HandleClientReady(message.Gamer_From);
 					break;
-				case OpCodes.BEGINBATTLE:
+				case SquadNetCode.BEGIN_BATTLE:
 					HandleBeginBattle(message);
 					break;
-				case OpCodes.BATTLESTATS:
+				case SquadNetCode.END_BATTLE:
 					HandleStatsDisplay(message);
 					break;
-				case OpCodes.STATARENA:
+				case SquadNetCode.BATTLE_STATS:
 					bool isDifferentEndian = message.BigEndian != NetworkMessage.EndianNess;
 					if(message.Gamer_From.IsHost)
 						ArenaStatEvents.ArenaEvents.Deserialize_FromHost(message.Buffer, isDifferentEndian);
 					else
 						ArenaStatEvents.ArenaEvents.Deserialize_FromClient(message.Buffer, isDifferentEndian);
 					break;
-				case OpCodes.MAPINFO:
+				case SquadNetCode.UPDATE_MAP:
 					HandleMapMessage(message);
 					break;
-				case OpCodes.SYNCHSCORE:
+				case SquadNetCode.SYNCH_SCORES:
 					HandleSynchScores(message);
 					break;
-				case OpCodes.FORCERESPAWN:
+				case SquadNetCode.FORCED_RESPAWN:
 					HandleForcedRespawn(message);
 					break;
 				default:
@@ -792,7 +792,7 @@ namespace XenoSquad
 
 		private NetworkMessage GetBattleStatsMessage(int uniqueId)
 		{
-			List<ArenaStatContainer> statContainers = ArenaStatEvents.ArenaEvents.Serialize(uniqueId);
+			Prilerel.IO.DynamicCustomBinaryBuffer statContainers = ArenaStatEvents.ArenaEvents.Serialize(uniqueId);
 			return BattleStatsMessage.PackMessage(statContainers);
 		}
 

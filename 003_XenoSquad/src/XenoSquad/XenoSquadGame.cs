@@ -49,6 +49,7 @@ namespace XenoSquad
             // are known before any network message arrives.
             NetCodeManager.RegisterNetCodes<NetCode>();  //XMGame code.
             NetCodeManager.RegisterNetCodes<SquadNetCode>();  // Xenosquad custom net codes.
+            NetCodeManager.RegisterNetCodes<MobNetCode>();
 
             ExperienceHelper.Initialize();
         }

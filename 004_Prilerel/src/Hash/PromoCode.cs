@@ -1,4 +1,5 @@
 using System;
+using BigInteger = System.Numerics.BigInteger;
 using System.Text;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;

@@ -1,11 +1,8 @@
 #region Using Statements
 using Microsoft.Xna.Framework;
 using Prilerel.Primitive;
-using Prilerel.TerrainSystem.VET_TerrainSystem;
 using Prilerel.World;
 using System;
-using Prilerel.Zones;
-using Prilerel.GamerServices;
 using PrilerelContentProcesser;
 #endregion
 namespace Prilerel.Helpers

@@ -4,7 +4,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Microsoft.Xna.Framework;
-using Prilerel.Managers;
 using Prilerel.Network;
 
 #endregion

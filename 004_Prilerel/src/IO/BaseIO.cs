@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Xml.Serialization;
 using System.Xml.Linq;
-using Prilerel.Logging;
 
 namespace Prilerel.IO
 {

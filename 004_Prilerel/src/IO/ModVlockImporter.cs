@@ -4,7 +4,6 @@ using Prilerel.Primitive;
 using Prilerel.RenderProcessors;
 using Prilerel.TerrainSystem;
 
-using Prilerel.RenderSystem;
 using Prilerel.MiniMapBase;
 
 

@@ -2,18 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.Xml.Serialization;
 using Microsoft.Xna.Framework;
-using Prilerel.Config;
 using Prilerel.Primitive;
-using Prilerel.TerrainSystem.VET_TerrainSystem;
 using Prilerel.World;
-using Prilerel.GUI.HUDs;
-using Prilerel.SceneManagement;
-using Prilerel.Maps.Generators;
 using Prilerel.Helpers;
-using Prilerel.Introspection;
-using Prilerel.Zones;
-using Prilerel.Atmosphere;
-using Prilerel.Models.VMF;
 using Prilerel.Maps;
 using PrilerelContentProcesser;
 
@@ -85,7 +76,7 @@ namespace Prilerel.Maps
         [XmlIgnore]
         public int ActiveVictoryIndex { get; set; }
 
-        public enum MapSize { SMALL, MEDIUM, LARGE }
+        public enum MapSize { SMALL, MEDIUM, LARGE, Small = SMALL, Medium = MEDIUM, Large = LARGE, M = MEDIUM }
         public List<ParticleEmitter> ParticleEmitters { get; set; }
         public MobMapDefinition MobDefinitions { get; set; }
 

@@ -37,7 +37,8 @@ namespace Prilerel.Mobs {
         /// </summary>
         public enum SpawnType {
             Marine = 0,
-            Venator = 1
+            Venator = 1,
+            NEST_HUNTER = 2
         }
 
         /// <summary>

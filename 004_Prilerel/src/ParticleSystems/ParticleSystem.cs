@@ -97,6 +97,7 @@ namespace Prilerel.ParticleSystems {
         /// <summary>
         /// Writes into the list owned by psHandle. That handle must come from RegisterPSTaskList,
         /// or the index is out of range.
+        /// The Construct_ methods default to handle 0, the list the game registers first (main thread).
         /// </summary>
         public void Insert(int psHandle)
         {
@@ -107,7 +108,7 @@ namespace Prilerel.ParticleSystems {
         {
             Construct_MuzzleFlash(position, flashColor, size, false, psHandle);
         }
-        public static void Construct_MuzzleFlash(Vector3 position, Color flashColor, float size, bool inViewSpace, int psHandle)
+        public static void Construct_MuzzleFlash(Vector3 position, Color flashColor, float size, bool inViewSpace, int psHandle = 0)
         {
             ParticleSystemTask task = new ParticleSystemTask
             {
@@ -123,7 +124,7 @@ namespace Prilerel.ParticleSystems {
         {
             Construct_MuzzlePuff(position, pointing, size, false, psHandle);
         }
-        public static void Construct_MuzzlePuff(Vector3 position, Vector3 pointing, float size, bool inViewSpace, int psHandle)
+        public static void Construct_MuzzlePuff(Vector3 position, Vector3 pointing, float size, bool inViewSpace, int psHandle = 0)
         {
             ParticleSystemTask task = new ParticleSystemTask
             {
@@ -135,7 +136,7 @@ namespace Prilerel.ParticleSystems {
             };
             task.Insert(psHandle);
         }
-        public static void Construct_MuzzleFlashEMP(Vector3 position, Vector3 pointing, Color flashColor, float size, bool inViewSpace, int psHandle)
+        public static void Construct_MuzzleFlashEMP(Vector3 position, Vector3 pointing, Color flashColor, float size, bool inViewSpace, int psHandle = 0)
         {
             ParticleSystemTask task = new ParticleSystemTask
             {
@@ -148,7 +149,7 @@ namespace Prilerel.ParticleSystems {
             };
             task.Insert(psHandle);
         }
-        public static void Construct_HitPuff(Vector3 hit, Vector3 normal, Color color,float size, int count, int psHandle)
+        public static void Construct_HitPuff(Vector3 hit, Vector3 normal, Color color,float size, int count, int psHandle = 0)
         {
             ParticleSystemTask task = new ParticleSystemTask
             {
@@ -161,7 +162,7 @@ namespace Prilerel.ParticleSystems {
             };
             task.Insert(psHandle);
         }
-        public static void Construct_HitFlash(Vector3 hit, Color color, float size,int psHandle)
+        public static void Construct_HitFlash(Vector3 hit, Color color, float size,int psHandle = 0)
         {
             ParticleSystemTask task = new ParticleSystemTask
             {
@@ -176,7 +177,7 @@ namespace Prilerel.ParticleSystems {
         /// Count carries the lifetime in 255ths of a second, and TargetPosition carries
         /// acceleration rather than a position.
         /// </summary>
-        public static void Construct_ConeTale(Vector3 currentPosition, Vector3 velocity, Vector3 acceleration, Color color, float size, int life255ofSec, int psHandle)
+        public static void Construct_ConeTale(Vector3 currentPosition, Vector3 velocity, Vector3 acceleration, Color color, float size, int life255ofSec, int psHandle = 0)
         {
             ParticleSystemTask task = new ParticleSystemTask
             {
@@ -190,7 +191,7 @@ namespace Prilerel.ParticleSystems {
             };
             task.Insert(psHandle);
         }
-        public static void Construct_CoronaTale(Vector3 currentPosition, Vector3 velocity, Vector3 acceleration, Color color, float size, int psHandle)
+        public static void Construct_CoronaTale(Vector3 currentPosition, Vector3 velocity, Vector3 acceleration, Color color, float size, int psHandle = 0)
         {
             ParticleSystemTask task = new ParticleSystemTask
             {
@@ -203,7 +204,7 @@ namespace Prilerel.ParticleSystems {
             };
             task.Insert(psHandle);
         }
-        public static void Construct_SmokeTail(Vector3 currentPosition, Vector3 velocity, Color color, float size, int count, int psHandle)
+        public static void Construct_SmokeTail(Vector3 currentPosition, Vector3 velocity, Color color, float size, int count, int psHandle = 0)
         {
             ParticleSystemTask task = new ParticleSystemTask
             {
@@ -216,7 +217,7 @@ namespace Prilerel.ParticleSystems {
             };
             task.Insert(psHandle);
         }
-        public static void Construct_SparkTail(Vector3 currentPosition, Vector3 velocity, Vector3 acceleration, Color color, float size, int psHandle)
+        public static void Construct_SparkTail(Vector3 currentPosition, Vector3 velocity, Vector3 acceleration, Color color, float size, int psHandle = 0)
         {
             ParticleSystemTask task = new ParticleSystemTask
             {
@@ -229,7 +230,7 @@ namespace Prilerel.ParticleSystems {
             };
             task.Insert(psHandle);
         }
-        public static void Construct_FlameTail(Vector3 currentPosition, Vector3 velocity, Color color, float size, int count, int psHandle)
+        public static void Construct_FlameTail(Vector3 currentPosition, Vector3 velocity, Color color, float size, int count, int psHandle = 0)
         {
             ParticleSystemTask task = new ParticleSystemTask
             {
@@ -242,7 +243,7 @@ namespace Prilerel.ParticleSystems {
             };
             task.Insert(psHandle);
         }
-        public static void Construct_ExplosionCore(Vector3 position, Color startColor, Color endColor, float size, int count, float duration, int psHandle)
+        public static void Construct_ExplosionCore(Vector3 position, Color startColor, Color endColor, float size, int count, float duration, int psHandle = 0)
         {
             ParticleSystemTask task = new ParticleSystemTask
             {
@@ -258,7 +259,7 @@ namespace Prilerel.ParticleSystems {
             task.AuxVector.X = duration;
             task.Insert(psHandle);
         }
-        public static void Construct_ExplosionFlames(Vector3 position, Color startColor, float size, int count, float duration, float spin, int psHandle)
+        public static void Construct_ExplosionFlames(Vector3 position, Color startColor, float size, int count, float duration, float spin, int psHandle = 0)
         {
             ParticleSystemTask task = new ParticleSystemTask
             {
@@ -273,7 +274,7 @@ namespace Prilerel.ParticleSystems {
             task.AuxVector.Y = spin;
             task.Insert(psHandle);
         }
-        public static void Construct_ExplosionSmokeDense(Vector3 position, Color startColor, float size, int count, int psHandle)
+        public static void Construct_ExplosionSmokeDense(Vector3 position, Color startColor, float size, int count, int psHandle = 0)
         {
             ParticleSystemTask task = new ParticleSystemTask
             {
@@ -285,7 +286,7 @@ namespace Prilerel.ParticleSystems {
             };
             task.Insert(psHandle);
         }
-        public static void Construct_ExplosionSmokeMedium(Vector3 position, Color startColor, float size, int count, int psHandle)
+        public static void Construct_ExplosionSmokeMedium(Vector3 position, Color startColor, float size, int count, int psHandle = 0)
         {
             ParticleSystemTask task = new ParticleSystemTask
             {
@@ -297,7 +298,7 @@ namespace Prilerel.ParticleSystems {
             };
             task.Insert(psHandle);
         }
-        public static void Construct_ExplosionSmokeAccent(Vector3 position, Color startColor, float size, int count, int psHandle)
+        public static void Construct_ExplosionSmokeAccent(Vector3 position, Color startColor, float size, int count, int psHandle = 0)
         {
             ParticleSystemTask task = new ParticleSystemTask
             {
@@ -309,7 +310,7 @@ namespace Prilerel.ParticleSystems {
             };
             task.Insert(psHandle);
         }
-        public static void Construct_ExplosionSmokeIncendiary(Vector3 position, Color startColor, float size, int count, int psHandle)
+        public static void Construct_ExplosionSmokeIncendiary(Vector3 position, Color startColor, float size, int count, int psHandle = 0)
         {
             ParticleSystemTask task = new ParticleSystemTask
             {
@@ -321,7 +322,7 @@ namespace Prilerel.ParticleSystems {
             };
             task.Insert(psHandle);
         }
-        public static void Construct_EmitMine_Tip(Vector3 tipPosition, Color plasmaColor, Color coreColor, float size, int psHandle)
+        public static void Construct_EmitMine_Tip(Vector3 tipPosition, Color plasmaColor, Color coreColor, float size, int psHandle = 0)
         {
             ParticleSystemTask task = new ParticleSystemTask
             {
@@ -333,7 +334,7 @@ namespace Prilerel.ParticleSystems {
             };
             task.Insert(psHandle);
         }
-        public static void Construct_EmitBeamContactPoint(int count, Vector3 emitPoint, Vector3 emitNormal, Color startColor, Color endColor, int psHandle)
+        public static void Construct_EmitBeamContactPoint(int count, Vector3 emitPoint, Vector3 emitNormal, Color startColor, Color endColor, int psHandle = 0)
         {
             ParticleSystemTask task = new ParticleSystemTask
             {
@@ -346,7 +347,7 @@ namespace Prilerel.ParticleSystems {
             };
             task.Insert(psHandle);
         }
-        public static void Construct_ArcingBolt(Vector3 origin, Vector3 target, Vector3 midPoint, float size, int count, Color startColor, Color endColor, int psHandle)
+        public static void Construct_ArcingBolt(Vector3 origin, Vector3 target, Vector3 midPoint, float size, int count, Color startColor, Color endColor, int psHandle = 0)
         {
             ParticleSystemTask task = new ParticleSystemTask
             {
@@ -361,7 +362,7 @@ namespace Prilerel.ParticleSystems {
             };
             task.Insert(psHandle);
         }
-        public static void Construct_SmokeGrenade(Vector3 position, Color startColor, float size, int count, int psHandle)
+        public static void Construct_SmokeGrenade(Vector3 position, Color startColor, float size, int count, int psHandle = 0)
         {
             ParticleSystemTask task = new ParticleSystemTask
             {
@@ -377,7 +378,7 @@ namespace Prilerel.ParticleSystems {
         /// This produces the same BoltHit type as Construct_BoltHit, but with a caller-chosen size
         /// instead of a fixed 1.5.
         /// </summary>
-        public static void Construct_PlasmaBoltHit(Vector3 hit, Color color, float size, int psHandle)
+        public static void Construct_PlasmaBoltHit(Vector3 hit, Color color, float size, int psHandle = 0)
         {
             ParticleSystemTask task = new ParticleSystemTask
             {
@@ -388,7 +389,7 @@ namespace Prilerel.ParticleSystems {
             };
             task.Insert(psHandle);
         }
-        public static void Construct_EMPHit(Vector3 hit, Color color, float size, int rings, int psHandle)
+        public static void Construct_EMPHit(Vector3 hit, Color color, float size, int rings, int psHandle = 0)
         {
             ParticleSystemTask task = new ParticleSystemTask
             {
@@ -400,7 +401,7 @@ namespace Prilerel.ParticleSystems {
             };
             task.Insert(psHandle);
         }
-        public static void Construct_ShootingStar(Vector3 origin, Vector3 target, int psHandle)
+        public static void Construct_ShootingStar(Vector3 origin, Vector3 target, int psHandle = 0)
         {
             ParticleSystemTask task = new ParticleSystemTask
             {
@@ -410,7 +411,7 @@ namespace Prilerel.ParticleSystems {
             };
             task.Insert(psHandle);
         }
-        public static void Construct_EmitMineBurst(Vector3 burstPosition, Color startColor, int psHandle)
+        public static void Construct_EmitMineBurst(Vector3 burstPosition, Color startColor, int psHandle = 0)
         {
             ParticleSystemTask task = new ParticleSystemTask
             {
@@ -423,7 +424,7 @@ namespace Prilerel.ParticleSystems {
         /// <summary>
         /// For the bolt types, TargetPosition holds the velocity and DT holds the lifetime.
         /// </summary>
-        public static void Construct_PistolBolt(Vector3 start, Vector3 vel, Color color, float life,  int psHandle)
+        public static void Construct_PistolBolt(Vector3 start, Vector3 vel, Color color, float life,  int psHandle = 0)
         {
             ParticleSystemTask task = new ParticleSystemTask
             {
@@ -435,7 +436,7 @@ namespace Prilerel.ParticleSystems {
             };
             task.Insert(psHandle);
         }
-        public static void Construct_BoltHit(Vector3 start,  Color color, int psHandle)
+        public static void Construct_BoltHit(Vector3 start,  Color color, int psHandle = 0)
         {
             ParticleSystemTask task = new ParticleSystemTask
             {
@@ -447,7 +448,7 @@ namespace Prilerel.ParticleSystems {
             };
             task.Insert(psHandle);
         }
-        public static void Construct_RifleBolt(Vector3 start, Vector3 vel, Color color, float life, int psHandle)
+        public static void Construct_RifleBolt(Vector3 start, Vector3 vel, Color color, float life, int psHandle = 0)
         {
             ParticleSystemTask task = new ParticleSystemTask
             {
@@ -459,7 +460,7 @@ namespace Prilerel.ParticleSystems {
             };
             task.Insert(psHandle);
         }
-        public static void Construct_MachineGunBolt(Vector3 start, Vector3 vel, Color color, float life, int psHandle)
+        public static void Construct_MachineGunBolt(Vector3 start, Vector3 vel, Color color, float life, int psHandle = 0)
         {
             ParticleSystemTask task = new ParticleSystemTask
             {
@@ -471,7 +472,7 @@ namespace Prilerel.ParticleSystems {
             };
             task.Insert(psHandle);
         }
-        public static void Construct_RocketBolt(Vector3 start, Vector3 vel, Color color, float life, int psHandle)
+        public static void Construct_RocketBolt(Vector3 start, Vector3 vel, Color color, float life, int psHandle = 0)
         {
             ParticleSystemTask task = new ParticleSystemTask
             {
@@ -484,7 +485,7 @@ namespace Prilerel.ParticleSystems {
             task.Insert(psHandle);
         }
 
-        public static void Construct_RocketTale(Vector3 currentPosition, Vector3 lastPosition, float dt, int psHandle)
+        public static void Construct_RocketTale(Vector3 currentPosition, Vector3 lastPosition, float dt, int psHandle = 0)
         {
             ParticleSystemTask task = new ParticleSystemTask
             {
@@ -495,7 +496,7 @@ namespace Prilerel.ParticleSystems {
             };
             task.Insert(psHandle);
         }
-        public static void Construct_EmitBulletHit(Vector3 position, Vector3 normal, Color flashColor, float size, int psHandle)
+        public static void Construct_EmitBulletHit(Vector3 position, Vector3 normal, Color flashColor, float size, int psHandle = 0)
         {
             ParticleSystemTask task = new ParticleSystemTask()
             {

@@ -2,10 +2,8 @@ using System;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Content;
-using Prilerel.Managers;
 using Prilerel.Helpers;
 using Prilerel.Messaging;
-using Prilerel.GameWorldItems;
 
 namespace Prilerel.ParticleSystems
 {

@@ -64,6 +64,16 @@ namespace Prilerel.Primitive
             return new Vector3d(a.X * b.X, a.Y * b.Y, a.Z * b.Z);
         }
 
+        public static Vector3d operator *(Vector3d a, double s)
+        {
+            return new Vector3d(a.X * s, a.Y * s, a.Z * s);
+        }
+
+        public double LengthSquared()
+        {
+            return X * X + Y * Y + Z * Z;
+        }
+
         public override string ToString()
         {
             return "vector3d (" + X + "," + Y + "," + Z + ")";

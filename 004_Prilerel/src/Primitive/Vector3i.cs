@@ -29,6 +29,13 @@ namespace Prilerel.Primitive
             Z = (int)v.Z;
         }
 
+        public Vector3i(Vector3d v)
+        {
+            X = (int)v.X;
+            Y = (int)v.Y;
+            Z = (int)v.Z;
+        }
+
         public void Set(Vector3d v)
         {
             X = (int)v.X;
@@ -41,6 +48,24 @@ namespace Prilerel.Primitive
             return new Vector3(X, Y, Z);
         }
 
+        /// <summary>
+        /// The middle of the voxel.
+        /// </summary>
+        public Vector3 Center()
+        {
+            return new Vector3(X + 0.5f, Y + 0.5f, Z + 0.5f);
+        }
+
+        public float Distance(Vector3i other)
+        {
+            return (float)Math.Sqrt(DistanceSquared(this, other));
+        }
+
+        public static float DistanceSquared(Vector3i a, Vector3 b)
+        {
+            return Vector3.DistanceSquared(a.asVector3(), b);
+        }
+
         public static int DistanceSquared(Vector3i a, Vector3i b)
         {
             int dx = a.X - b.X;
@@ -50,6 +75,11 @@ namespace Prilerel.Primitive
         }
 
         public static Vector3i operator +(Vector3i a, Vector3i b)
+        {
+            return new Vector3i(a.X + b.X, a.Y + b.Y, a.Z + b.Z);
+        }
+
+        public static Vector3i operator +(Vector3i a, Vector3sb b)
         {
             return new Vector3i(a.X + b.X, a.Y + b.Y, a.Z + b.Z);
         }

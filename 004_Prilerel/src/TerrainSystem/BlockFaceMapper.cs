@@ -4,7 +4,6 @@
 **/
 
 using System;
-using Prilerel.Logging;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Graphics.PackedVector;

@@ -5,10 +5,7 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Prilerel.GameObjects;
 using Prilerel.Primitive;
-using Prilerel.RenderProcessors.RenderJobs;
-using Prilerel.GameObjects.Items;
 using System.Xml.Serialization;
-using Prilerel.GameObjects.VoxelTypes.FrequencyModules;
 
 namespace Prilerel.TerrainSystem
 {

@@ -259,7 +259,7 @@ namespace Prilerel.World
                     else
                     {
                         thisVlock = _emptyVLockQueue.DeQueueOrAllocate();
-                        thisVlock.Init(thisVlockX, thisVlockZ);
+                        thisVlock.Init(thisVlockX, thisVlockZ, false);
 
                         _VlockBuffer[ax + az * _XZSize] = thisVlock;
                         thisVlock.Action = VLockData.VLOCK_ACTION.GENERATING;
@@ -354,7 +354,7 @@ namespace Prilerel.World
                         if (genCap > 0)
                         {
                             thisVlock = _emptyVLockQueue.DeQueueOrAllocate();
-                            thisVlock.Init(thisVlockX, thisVlockZ);
+                            thisVlock.Init(thisVlockX, thisVlockZ, false);
                             _VlockBuffer[ax + az * _XZSize] = thisVlock;                        
                             thisVlock.Action = VLockData.VLOCK_ACTION.GENERATING;
                             GenQueue.QueueTask(thisVlock);

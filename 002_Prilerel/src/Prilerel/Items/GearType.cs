@@ -17,5 +17,8 @@ namespace Prilerel.Items
         Tool,
         Item,
         Battery,
+        // Names the XenoSquad items use: armour is worn on the body, a weapon is the held tool.
+        ARMOR = Body,
+        Weapon = Tool,
     }
 }

@@ -18,5 +18,8 @@ namespace SpaceMiner.GameObjects
         Tool,
         Item,
         Battery,
+        // Names the XenoSquad items use: armour is worn on the body, a weapon is the held tool.
+        ARMOR = Body,
+        Weapon = Tool,
     }
 }

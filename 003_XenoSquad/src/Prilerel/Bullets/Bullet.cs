@@ -8,10 +8,10 @@ using XenoSquad.GameObjects.Items;
 using Prilerel.Audio;
 using Prilerel.GameObjects;
 using Prilerel.Helpers;
-using Prilerel.Network.PrilerelNetworkHandler;
+using static Prilerel.Network.PrilerelNetworkHandler;
 using Prilerel.ParticleSystems;
 using Prilerel.Primitive;
-using Prilerel.World.EffectVoxMap;
+using static Prilerel.World.EffectVoxMap;
 
 namespace Prilerel.Bullets
 {
@@ -244,7 +244,7 @@ namespace Prilerel.Bullets
             }
 
             if (this.FireConeSize != 0f)
-                ParticleSystemTask.Construct_ConeTale(this.CurrentPosition, this.Velocity, gravity, this.FireConeColor, this.FireConeSize);
+                ParticleSystemTask.Construct_ConeTale(this.CurrentPosition, this.Velocity, gravity, this.FireConeColor, this.FireConeSize, 64); // a quarter second, as the jetpack's cone
 
             if (this.FireCoronaSize != 0f)
             {

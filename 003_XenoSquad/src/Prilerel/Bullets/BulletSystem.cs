@@ -8,15 +8,13 @@ using Prilerel.Items;
 using Prilerel.Primitive;
 using XenoSquad.GameObjects.Player;
 using XenoSquad.GameObjects.Items;
-using XenoSquad.GameObjects.Items.Missiles;
 using Prilerel.Helpers;
 using Prilerel.Network;
 using Prilerel.Network.NetworkMessages;
 using Prilerel.Primitive.Animated;
 using Prilerel.World;
-using Prilerel.GameObjects.BulletSetup;
 using Prilerel.ParticleSystems;
-using Prilerel.TerrainSystem.VET_TerrainSystem;
+using static Prilerel.TerrainSystem.VET_TerrainSystem;
 
 namespace Prilerel.Bullets
 {

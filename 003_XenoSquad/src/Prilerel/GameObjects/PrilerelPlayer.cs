@@ -7,8 +7,6 @@ using Microsoft.Xna.Framework.Input;
 using Prilerel;
 using Prilerel.Audio;
 using Prilerel.Bullets;
-using Prilerel.Components;
-using Prilerel.GameDataObjects;
 using Prilerel.Helpers;
 using Prilerel.IO;
 using Prilerel.Items;
@@ -18,7 +16,7 @@ using Prilerel.World;
 using PrilerelContentProcesser;
 using XenoSquad.GameObjects.Items;
 using XenoSquad.GameObjects.Player;
-using Prilerel.GlobalHelpers;
+using static Prilerel.GlobalHelpers;
 using Math = System.Math;
 
 namespace Prilerel.GameObjects

@@ -1,7 +1,6 @@
 using Prilerel.GameObjects;
 using XenoSquad.GameObjects.Player;
 using Prilerel.Helpers;
-using XenoSquad.TeamBattle;
 
 namespace Prilerel.GameObjects
 {

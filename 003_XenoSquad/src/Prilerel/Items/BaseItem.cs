@@ -8,7 +8,6 @@ using Prilerel.GameObjects;
 using Prilerel.IO;
 using Prilerel.Primitive;
 using Prilerel.World;
-using Extensions = Prilerel.Primitive.Extensions;
 
 namespace Prilerel.Items
 {

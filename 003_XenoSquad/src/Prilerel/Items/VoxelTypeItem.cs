@@ -3,9 +3,7 @@ using Microsoft.Xna.Framework;
 using System.Xml.Linq;
 using Microsoft.Xna.Framework.Graphics;
 using Prilerel.Primitive;
-using Prilerel.Primitive.Components;
 using Prilerel.IO;
-using Prilerel.GameDataObjects;
 using Prilerel.GameObjects;
 using PrilerelContentProcesser;
 

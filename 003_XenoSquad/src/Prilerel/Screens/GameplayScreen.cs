@@ -5,11 +5,9 @@ using Microsoft.Xna.Framework.Input;
 using Prilerel.Audio;
 using Prilerel.GameObjects;
 using Prilerel.IO;
-using Prilerel.Logs;
 using Prilerel.Network;
 using Prilerel.Networking.NetMessages;
 using Prilerel.World;
-using XenoSquad.GameObjects.Mobile;
 using XenoSquad.Screens;
 
 namespace Prilerel.Screens

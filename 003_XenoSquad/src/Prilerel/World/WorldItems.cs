@@ -15,7 +15,7 @@ using PrilerelContentProcesser;
 using XenoSquad.GameObjects.Items;
 using Prilerel.RenderProcessors;
 using Prilerel.Audio;
-using Prilerel.GlobalHelpers;
+using static Prilerel.GlobalHelpers;
 
 namespace Prilerel.World
 {

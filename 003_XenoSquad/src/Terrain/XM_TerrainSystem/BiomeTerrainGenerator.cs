@@ -4,7 +4,6 @@ using Prilerel.Primitive;
 using Prilerel.TerrainSystem;
 using Prilerel.World;
 using System;
-using Prilerel.Terrain.VET_TerrainSystem;
 using System.Collections.Generic;
 using PrilerelContentProcesser;
 

@@ -4,12 +4,10 @@ using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Graphics;
 using Terrain.XM_TerrainSystem;
 using Terrain.XM_TerrainSystem.Biome_01;
-using Prilerel.Cache;
 using Prilerel.Maps;
 using Prilerel.Primitive;
 using Prilerel.TerrainSystem;
 using Prilerel.World;
-using Prilerel.GraphicsTools.Buffers;
 using XenoSquad.XM_TerrainSystem.Arena_01;
 
 namespace Terrain.XM_TerrainSystem

@@ -6,12 +6,10 @@ using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Graphics;
 using Terrain.XM_TerrainSystem.Biome_01;
 using Prilerel;
-using Prilerel.Cache;
 using Prilerel.Maps;
 using Prilerel.Primitive;
 using Prilerel.TerrainSystem;
 using Prilerel.World;
-using Prilerel.GraphicsTools.Buffers;
 
 namespace Terrain.XM_TerrainSystem
 {

@@ -7,6 +7,7 @@ using Prilerel.Input;
 using Prilerel.Network;
 using Prilerel.Screens;
 using Prilerel.Screens.Menu;
+using MessageBox = Prilerel.Screens.Menu.MessageBox;
 using Prilerel.World;
 using XenoSquad.GameWorld;
 

@@ -191,7 +191,7 @@ namespace XenoSquad.Screens
 
         protected override void OnCancel(PlayerIndex playerIndex)
         {
-            MessageBox box = MessageBox.CreateConfirm("Are you sure you want to quit?");
+            MessageBox box = MessageBox.CreateConfirm("Are you sure you want to quit?", -1);
 
             box.XPosition = 670;
             box.DefaultSelection = "No";

@@ -12,6 +12,7 @@ using Prilerel.IO;
 using Prilerel.Network;
 using Prilerel.Screens;
 using Prilerel.Screens.Menu;
+using MessageBox = Prilerel.Screens.Menu.MessageBox;
 using XenoSquad.ClassSystem;
 using XenoSquad.GameObjects.Player;
 using XenoSquad.GameWorld;
@@ -149,7 +150,7 @@ namespace XenoSquad.Screens
                         var profileSelection = new ProfileSelectionScreen(playerProfile);
                         profileSelection.OnProfileSelect += ShowGameSelection;
                         // Game selection opens only after the picker raises OnProfileSelect.
-                        base.AddDialog(profileSelection, -16);
+                        base.AddDialog(profileSelection, -16, 0);
                     }
                     else
                         base.AddDialog(new GameSelectionScreen());

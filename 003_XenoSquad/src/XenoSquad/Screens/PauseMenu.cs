@@ -10,6 +10,7 @@ using Prilerel.Network;
 using Prilerel.Screens;
 using Prilerel.Screens.Hud;
 using Prilerel.Screens.Menu;
+using MessageBox = Prilerel.Screens.Menu.MessageBox;
 using Prilerel.World;
 
 namespace XenoSquad.Screens
@@ -196,6 +197,24 @@ namespace XenoSquad.Screens
 			}
 
 			// The box is closed on both answers; on Yes the game is reset first.
+			ms.Close();
+		}
+		/// <summary>
+		/// On Yes the player takes the fatal fall (as below the map floor): it dies where it stands, the
+		/// death is counted and sent as a forced respawn, and the respawn screen follows. The menu and
+		/// the box close on Yes; on No only the box closes.
+		/// </summary>
+		private void ConfirmRespawn(object sender, PlayerIndexEventArgs e)
+		{
+			var ms = sender as MbMessage;
+			if (ms == null) { return; }
+
+			if (ms.IsYes && !_gameScreen.Player.Dead)
+			{
+				_gameScreen.Player.TakeFallDamage(100f);
+				ExitScreen();
+			}
+
 			ms.Close();
 		}
 		#endregion Calback methods

@@ -69,7 +69,7 @@ namespace XenoSquad.Screens
                 VictoryConditionsIndex = victoryConditionIndex
             };
             
-            _arenaController.SetMap(mapInfo, isMultiplayer: false, testing: true);
+            _arenaController.SetMap(mapInfo, isJoining: false, singlePlayer: true);
 
             var player = XenoSquadPlayerSystem.AddOrGetPlayer();
             // Spawns at the first point of the first spawn group, so the map needs at least one.

@@ -21,6 +21,7 @@ using XenoSquad.GameObjects.Player;
 
 using Prilerel.Items;
 using static Prilerel.MiniMapBase.MapPointSystem;
+using static XenoSquad.ArenaStatEvents;
 
 
 

@@ -37,18 +37,20 @@ namespace Prilerel.Network.XNA
         }
 
         /// <summary>
-        /// A local signed-in gamer is always marked host, and NetworkID is left unset.
+        /// A local signed-in gamer is always marked host, and NetworkID is left unset. Without a
+        /// uniqueID the gamer is a host, whose id is always 0 (HostIO.GetUniqueId).
         /// </summary>
-        public NetworkGamer_XNA( SignedInGamer gamer, int uniqueID )
+        public NetworkGamer_XNA( SignedInGamer gamer, int uniqueID = 0 )
             : this( (Gamer)gamer, uniqueID )
         {
             IsHost = true;
         }
 
         /// <summary>
-        /// Host flag and NetworkID are taken from the session gamer.
+        /// Host flag and NetworkID are taken from the session gamer. Without a uniqueId the gamer
+        /// is the session's host, whose id is always 0.
         /// </summary>
-        public NetworkGamer_XNA( NetworkGamer gamer, int uniqueId )
+        public NetworkGamer_XNA( NetworkGamer gamer, int uniqueId = 0 )
             : this( (Gamer)gamer, uniqueId )
         {
             IsHost = gamer.IsHost;

@@ -3,10 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
-using Prilerel.Physics;
-using Prilerel.Physics.Collision.Shapes;
 using System.Linq.Expressions;
-using AnimationAux;
 
 namespace Prilerel.Primitive.Animated
 {

@@ -12,7 +12,8 @@ namespace Prilerel.Primitive.Animated
     {
         public enum BISType
         {
-            POINT, LERPED, CUSTOM
+            POINT, LERPED, CUSTOM,
+            Bone = POINT
         }
 
         /// <summary>
@@ -42,7 +43,42 @@ namespace Prilerel.Primitive.Animated
             Other,
             BOUNDS,
             LERP,
-            MAX
+            MAX,
+
+            // Names the game reads for the same places: a sphere on the forearm is the elbow's,
+            // the calf the knee's; whole-body damage (an explosion) is All, damage from no hit
+            // box (a fall) is Other, and both come after the 17 body parts.
+            Torso = Chest,
+            UpperTorso = Chest,
+            LowerTorso = Pelvis,
+            LeftArm = LeftElbow,
+            RightArm = RightElbow,
+            L_Arm = LeftShoulder,
+            R_Arm = RightShoulder,
+            L_Forearm = LeftElbow,
+            R_Forearm = RightElbow,
+            LeftLegUpper = LeftThigh,
+            RightLegUpper = RightThigh,
+            L_Thigh = LeftThigh,
+            R_Thigh = RightThigh,
+            LeftLegLower = LeftKnee,
+            RightLegLower = RightKnee,
+            L_Shin = LeftKnee,
+            R_Shin = RightKnee,
+            FootL = LeftFoot,
+            FootR = RightFoot,
+            L_Foot = LeftFoot,
+            R_Foot = RightFoot,
+            LeftToes = LeftToe,
+            RightToes = RightToe,
+            L_Toe = LeftToe,
+            R_Toe = RightToe,
+            DamageColdZone1 = All,
+            Explosion = All,
+            DamageColdZone2 = Other,
+            Feet = Other,
+            Miss = MAX + 1,
+            None = Miss
         }
 
         public BISType type;

@@ -48,7 +48,12 @@ namespace Prilerel.Primitive.Models
             Fall,
             Die1 = 8,
             Die2,
-            Die3
+            Die3,
+            DeathHeadShot = Die1,
+            DeathBackShot = Die2,
+            DeathFrontShot = Die3,
+            Death_Dth1a_Dual = Die1,
+            FallDeath
         };
 
         public AnimationStateInterpreter()

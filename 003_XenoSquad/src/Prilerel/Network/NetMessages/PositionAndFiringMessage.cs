@@ -88,7 +88,7 @@ namespace Prilerel.Network.NetMessages
 
             return new NetworkMessage
             {
-                Code = (byte)NetworkMessageCode.PositionAndFiring,
+                Code = SquadNetCode.UPDATE_POSITON_AND_FIRING,
                 BigEndian = NetworkMessage.EndianNess,
                 Buffer = buffer,
                 Broadcast = true, //Always Broadcast to ALL

@@ -27,7 +27,7 @@ namespace Prilerel.Network.NetworkMessages
             buffer.Write(bulletNetworkId);
             buffer.Write(weaponId);
             buffer.Write_HalfSingleVector3(explodePosition);
-            return new NetworkMessage() { Buffer = buffer, Code = (byte)IDs.Explode, BigEndian = NetworkMessage.EndianNess, Gamer_To = null };
+            return new NetworkMessage() { Buffer = buffer, Code = NetCode.FIRE_EXPLODE, BigEndian = NetworkMessage.EndianNess, Gamer_To = null };
         }
 
         /// <summary>

@@ -28,7 +28,7 @@ namespace Prilerel.Network.NetworkMessages
             buffer.Write_HalfSingleVector3(eyePosition); // 3 * 2
             buffer.Write_HalfSingleVector3(direction); // 3 * 2
             buffer.Write(bulletNetworkID);            
-            return new NetworkMessage() { Buffer = buffer, Code = (byte)IDs.FireBullet, BigEndian = NetworkMessage.EndianNess, Gamer_To = null };
+            return new NetworkMessage() { Buffer = buffer, Code = NetCode.FIRE_ONCE, BigEndian = NetworkMessage.EndianNess, Gamer_To = null };
         }
 
         /// <summary>

@@ -25,7 +25,7 @@ namespace Prilerel.Network.NetworkMessages
             buffer.Write((ushort)weaponID);
             // The hit location is narrowed to one byte; enum values above 255 would not survive.
             buffer.Write((byte)hitLocation);
-            return new NetworkMessage() { Buffer = buffer, BigEndian = NetworkMessage.EndianNess, Code = (byte)IDs.FireHit_Player , Gamer_To = null}; 
+            return new NetworkMessage() { Buffer = buffer, BigEndian = NetworkMessage.EndianNess, Code = NetCode.FIRE_HIT_PLAYER , Gamer_To = null}; 
         }
         /// <summary>
         /// Format: PlayerID(ushort), Damage(Half Float), BulletID(ushort), WeaponID(ushort), HitLocation(byte)

@@ -34,7 +34,7 @@ namespace Prilerel.Networking.NetMessages
 			{
 				Buffer = buffer,
 				BigEndian = NetworkMessage.EndianNess,
-                Code = (byte)MessageType.DROP_ITEM_2,
+                Code = NetCode.DROPITEM_DROP,
                 Gamer_To = PrilerelNetworkHandler.NetworkHandler.Host
 			};
 		}
@@ -76,7 +76,7 @@ namespace Prilerel.Networking.NetMessages
 			{
 				Buffer = buffer,
 				BigEndian = NetworkMessage.EndianNess,
-                Code = (byte)MessageType.PICK_UP_ITEM
+                Code = NetCode.DROPITEM_PICKUP
 			};
 		}
 
@@ -111,7 +111,7 @@ namespace Prilerel.Networking.NetMessages
 			{
 				Buffer = buffer,
 				BigEndian = NetworkMessage.EndianNess,
-                Code = (byte)MessageType.DROP_ITEM_ACK
+                Code = NetCode.DROPITEM_ACK
 			};
 		}
 
@@ -144,7 +144,7 @@ namespace Prilerel.Networking.NetMessages
 			{
 				Buffer = buffer,
 				BigEndian = NetworkMessage.EndianNess,
-                Code = (byte)MessageType.DROP_ITEM_REWIND
+                Code = NetCode.DROPITEM_REWIND
 			};
 		}
 
@@ -183,7 +183,7 @@ namespace Prilerel.Networking.NetMessages
 			{
 				Buffer = buffer,
 				BigEndian = NetworkMessage.EndianNess,
-                Code = (byte)MessageType.DROP_ITEM_DELETE
+                Code = NetCode.DROPITEM_DELETE
 			};
 		}
 
@@ -215,7 +215,7 @@ namespace Prilerel.Networking.NetMessages
 			{
 				Buffer = buffer,
 				BigEndian = NetworkMessage.EndianNess,
-                Code = (byte)MessageType.DROP_ITEM_STRIP
+                Code = NetCode.DROPITEM_STRIP_AMMO
 			};
 		}
 

@@ -53,7 +53,7 @@ namespace Prilerel.Networking.NetMessages
 			{
 				Buffer = buffer,
 				BigEndian = NetworkMessage.EndianNess,
-				Code = (byte)MessageType.SET_VOXEL_BATCH_REMOVE,
+				Code = NetCode.REMOVE_VOXEL_BATCH,
                 Gamer_To = PrilerelNetworkHandler.NetworkHandler.Host
 			};
 		}
@@ -137,7 +137,7 @@ namespace Prilerel.Networking.NetMessages
 			{
 				Buffer = buffer,
 				BigEndian = NetworkMessage.EndianNess,
-				Code = (byte)MessageType.SET_VOXEL_BATCH_REMOVE_ACK,
+				Code = NetCode.REMOVE_VOXEL_BATCH_ACK,
                 Gamer_To = PrilerelNetworkHandler.NetworkHandler.Host
 			};
 		}

@@ -70,7 +70,7 @@ namespace Prilerel.Networking.NetMessages
 			{
 				Buffer = buffer,
 				BigEndian = NetworkMessage.EndianNess,
-				Code = (byte)MessageType.SET_VOXEL_ACK,
+				Code = NetCode.SETVOXEL_ACK,
 				Gamer_To = PrilerelNetworkHandler.NetworkHandler.Host
 			};
 		}
@@ -151,7 +151,7 @@ namespace Prilerel.Networking.NetMessages
 			{
 				Buffer = buffer,
 				BigEndian = NetworkMessage.EndianNess,
-				Code = (byte)MessageType.SET_VOXEL_REWIND,
+				Code = NetCode.SETVOXEL_REWIND,
 				Gamer_To = PrilerelNetworkHandler.NetworkHandler.Host
 			};
 		}

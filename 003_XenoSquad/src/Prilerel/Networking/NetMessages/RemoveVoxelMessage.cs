@@ -30,7 +30,7 @@ namespace Prilerel.Networking.NetMessages
             buffer.Write(removeVoxType);
             
             // Sent only to the host.
-            return new NetworkMessage() { Buffer = buffer, BigEndian = NetworkMessage.EndianNess, Code = (byte)NetworkCode.REMOVE_VOX,
+            return new NetworkMessage() { Buffer = buffer, BigEndian = NetworkMessage.EndianNess, Code = NetCode.REMOVE_VOXEL,
                 Gamer_To = PrilerelNetworkHandler.NetworkHandler.Host};
         }
 

@@ -53,7 +53,7 @@ namespace Prilerel.Networking.NetMessages
             {
                 Buffer = buffer,
                 BigEndian = NetworkMessage.EndianNess,
-                Code = (byte)NetworkCode.REMOVE_VOX_ACK
+                Code = NetCode.REMOVE_VOXEL_ACK
             };
         }
 

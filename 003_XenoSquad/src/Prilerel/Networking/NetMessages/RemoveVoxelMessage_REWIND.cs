@@ -30,7 +30,7 @@ namespace Prilerel.Networking.NetMessages
             {
                 Buffer = buffer,
                 BigEndian = NetworkMessage.EndianNess,
-                Code = (byte)NetworkCode.REMOVE_VOX_REVERT
+                Code = NetCode.REMOVE_VOXEL_REWIND
             };
         }
 

@@ -29,7 +29,7 @@ namespace Prilerel.Networking.NetMessages
 
             return new NetworkMessage
                    {
-                       Code = (byte) OutboundENetEvents.SetTimeOfDay,
+                       Code = NetCode.TIMEOFDAY,
                        BigEndian = NetworkMessage.EndianNess,
                        Buffer = buffer,
                        Gamer_To = null

@@ -7,7 +7,6 @@ using Prilerel.Primitive;
 using Prilerel.IO;
 
 using Microsoft.Xna.Framework;
-using Prilerel.GameObjects.Items;
 
 namespace Prilerel.Networking.NetMessages
 {
@@ -67,7 +66,7 @@ namespace Prilerel.Networking.NetMessages
             {
                 Buffer = buffer,
                 BigEndian = NetworkMessage.EndianNess,
-                Code = (byte)NetworkCode.SET_VOX,
+                Code = NetCode.SETVOXEL,
                 Gamer_To = PrilerelNetworkHandler.NetworkHandler.Host
             };
         }

@@ -1,7 +1,7 @@
 using Prilerel.IO;
 using Prilerel.Items;
 using Prilerel.Network;
-using Prilerel.Network.PrilerelNetworkHandler;
+using static Prilerel.Network.PrilerelNetworkHandler;
 using System.Collections.Generic;
 
 
@@ -40,7 +40,7 @@ namespace Prilerel.Networking.NetMessages
             {
                     Buffer = buffer,
                     BigEndian = NetworkMessage.EndianNess,
-                    Code = (byte)NetworkMessageCode.SYNC_WORLD_ITEMS,
+                    Code = NetCode.SYNCWORLDITEMS,
                     Gamer_To=NetworkHandler.Host
                 };
         }

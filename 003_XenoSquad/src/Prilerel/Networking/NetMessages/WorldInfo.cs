@@ -47,7 +47,7 @@ namespace Prilerel.Networking.NetMessages
             buffer.Write(height);                                              // 11
             buffer.Write(spawn);                                               // 13 - Index of spawn in Shared.WorldSpawnList
             buffer.Write(terrainSystemType);                                   // 14 - Index of TerrainSystemType in XM_TerrainSystem
-            return new NetworkMessage() { Code = (byte)NetworkCode.WorldData, BigEndian = Network.NetworkMessage.EndianNess, Buffer = buffer };
+            return new NetworkMessage() { Code = NetCode.SYNCWORLDINFO, BigEndian = Network.NetworkMessage.EndianNess, Buffer = buffer };
         }
 
         public static WorldInfo UnPack(NetworkMessage msg)

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Microsoft.Xna.Framework;
 
-using Prilerel.TerrainSystem.Ore;
 using Prilerel.Maps;
 using Prilerel.Primitive;
 using PrilerelContentProcesser;

@@ -2,7 +2,6 @@ using Microsoft.Xna.Framework;
 using System;
 using System.Linq;
 using Prilerel.Maps;
-using Prilerel.Mods.Terrain;
 using Prilerel.Primitive;
 using Prilerel.World;
 using Terrain.XM_TerrainSystem.Biome_01;
@@ -150,7 +149,7 @@ namespace Terrain.XM_TerrainSystem.Arena_01
         {
             int stride = z * 16 + x;
 
-            ushort[] localHeightMap = vlock.HeightMap;
+            byte[] localHeightMap = vlock.HeightMap;
             byte[] voxelData = vlock.VoxelData;
 
             // The heightmap entry is narrowed to a byte, so heights above 255 wrap.

@@ -1,12 +1,9 @@
 using Microsoft.Xna.Framework;
 using Prilerel;
 using Prilerel.Maps;
-using Prilerel.Network.Records;
 using Prilerel.Primitive;
 using Prilerel.RenderProcessors;
 using Prilerel.World;
-using Prilerel.World.EffectVoxMap;
-using Prilerel.World.Terrain;
 using Terrain.XM_TerrainSystem.Biome_01;
 
 

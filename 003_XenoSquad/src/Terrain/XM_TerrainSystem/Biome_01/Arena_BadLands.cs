@@ -3,7 +3,6 @@ using PrilerelContentProcesser;
 using Prilerel.Primitive;
 using Prilerel.World;
 using Prilerel.Maps;
-using Prilerel.World.Biomes;
 
 #pragma warning disable CS0169
 

@@ -26,7 +26,7 @@ namespace Terrain.XM_TerrainSystem.Biome_01
 
         public override void GenerateBiomeTerrain(VLockData vlock, float offsetX, float offsetZ, float dc0, float dc1, byte ignore_blendSurfaceType)
         {
-            VoxelData voxelData = vlock.VoxelData;
+            byte[] voxelData = vlock.VoxelData;
 
             // Each vlock is 16 columns wide. Coordinates wrap every 16000 vlocks before the map
             // offset is added.

@@ -11,7 +11,7 @@ namespace Terrain.XM_TerrainSystem.Biome_01
     /// Badlands biome: terraced mesas striped by colour strata, eroded ravines at the surface, ore
     /// and three cave passes.
     /// </summary>
-    class Biome_BadLands : Prilerel.World.Biome
+    class Biome_BadLands : Biome
     {
         public override VoxelType SurfaceType { get { return VoxelType.Sand;} }
 
@@ -25,7 +25,7 @@ namespace Terrain.XM_TerrainSystem.Biome_01
 
         #endregion
 
-        public Biome_BadLands(Prilerel.World.OreMap oreMap, Prilerel.World.RockMap rockMap) :
+        public Biome_BadLands(OreMap oreMap, RockMap rockMap) :
             base("BadLands", "1.0", oreMap, rockMap, 48, 116)
         {
             Cave_light1 = VoxelType.Ore1Sparse;

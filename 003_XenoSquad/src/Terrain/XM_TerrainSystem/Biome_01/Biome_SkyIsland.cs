@@ -3,7 +3,6 @@ using Microsoft.Xna.Framework;
 using Prilerel.Primitive;
 using Prilerel.TerrainSystem;
 using Prilerel.World;
-using Prilerel.DesignPatterns.InheretenceReusage;
 using PrilerelContentProcesser;
 
 namespace Terrain.XM_TerrainSystem.Biome_01

@@ -61,6 +61,55 @@ namespace XenoSquad.ClassSystem.SkillSystem
         Sharpshooter, // Weapon is much more accurate, recoil is reduced
         BonusDamage, // Weapon does more damage
         ExoticExpert, // Exotics do more damage and have a chance to do more damage
-        SpawnImmunity // Immune to damage for a duration
+        SpawnImmunity, // Immune to damage for a duration
+
+        /// <summary>
+        /// The names XSStaticBoostTable and the players give a boost's kind: each is the boost above
+        /// that has it.
+        /// </summary>
+        Stackable = DieHard,
+        Regen = NanogenGlands,
+        NoShock = Unfazed,
+        KillBonus = Berserker,
+        Berserk = Berserker,
+        WoundBonus = Bloodrage,
+        Wild = Bloodrage,
+        FallDamage = SkeletalMonoWeave,
+        Health = NanoLayer,
+        WeaponSkill = WeaponsExpert,
+        ExtraSlot = Architect,
+        BatteryDamage = KineticCrosswire,
+        ExplosionResist = HeavyStabilizers,
+        Battery = AmbientArray,
+        Steady = PrecisionDampeners,
+        Thrust = HeavyThrusters,
+        Crit = MindNoMind,
+        Stealth = Shadow,
+        Radar = TacticalIntel,
+        AttackSpeed = TwitchAugments,
+        Zoom = Deepsight,
+        ExoticWeapons = ExoticExpert,
+        ExtraAmmo = ExtraClips,
+        Immunity = SpawnImmunity,
+
+        /// <summary>
+        /// The names the players read a skill rank by (GetSkillRank((int)BoostType.X)): each is the
+        /// XSStaticSkillTable code of the skill the boosts raise.
+        /// </summary>
+        Busted = XSStaticSkillTable.DamageResist,
+        Soldier = XSStaticSkillTable.FastRegen,
+        ParkInside = XSStaticSkillTable.NoShock,
+        DeepWound = XSStaticSkillTable.DeepWoundBonus,
+        Parachute = XSStaticSkillTable.LessFallDamage,
+        Integrity = XSStaticSkillTable.HealthBonus,
+        BoltDrain = XSStaticSkillTable.DamageToBattery,
+        HeatWarp = XSStaticSkillTable.LessExplosionDamage,
+        LectroShield = XSStaticSkillTable.BatteryChargeIncrease,
+        BatteringRam = XSStaticSkillTable.DamageBonus,
+        Scavenger = XSStaticSkillTable.ExtraStartingAmmo,
+        PowerPacks = XSStaticSkillTable.ExtraBattery,
+        MarksMan = XSStaticSkillTable.CritChanceBonus,
+        Dampers = XSStaticSkillTable.ReduceWeaponSway,
+        BoltonPack = XSStaticSkillTable.Jetpack
     }
 }

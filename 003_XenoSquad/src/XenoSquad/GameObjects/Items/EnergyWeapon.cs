@@ -721,8 +721,8 @@ namespace XenoSquad.GameObjects.Items
                 var weaponTail = _gunTargetPoint - (velocity * .25f);
                 float currentDistance = Vector3.Distance(weaponTail, ToolTip) * .25f;
 
-                Matrix world = Cylinder.PointCylinder(weaponTail, ToolTip, 0.1f);
-                EffectsHelper.RenderWeaponCylinder(renderCamera, velocity, world,
+                Matrix cylinderWorld = Cylinder.PointCylinder(weaponTail, ToolTip, 0.1f);
+                EffectsHelper.RenderWeaponCylinder(renderCamera, velocity, cylinderWorld,
                     weaponPoint, this.BeamCore, BeamPulse, BeamInnerPulse,
                     -_pulseOffset, currentDistance);
             }
@@ -830,8 +830,8 @@ namespace XenoSquad.GameObjects.Items
                 var weaponTail = ToolTip;
                 float currentDistance = Vector3.Distance(weaponPoint, weaponTail) * .25f;
 
-                Matrix world = Cylinder.PointCylinder(weaponPoint, weaponTail, 0.1f);
-                EffectsHelper.RenderWeaponCylinder(renderCamera, velocity, world,
+                Matrix cylinderWorld = Cylinder.PointCylinder(weaponPoint, weaponTail, 0.1f);
+                EffectsHelper.RenderWeaponCylinder(renderCamera, velocity, cylinderWorld,
                     weaponTail, this.BeamCore, BeamPulse, BeamInnerPulse,
                     -_pulseOffset, currentDistance);
             }

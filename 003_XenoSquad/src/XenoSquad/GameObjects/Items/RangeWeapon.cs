@@ -12,6 +12,7 @@ using Prilerel.Network;
 using Prilerel.ParticleSystems;
 using Prilerel.World;
 using XenoSquad.GameObjects.Player;
+using XenoSquad.ClassSystem.SkillSystem;
 
 namespace XenoSquad.GameObjects.Items
 {
@@ -167,7 +168,7 @@ namespace XenoSquad.GameObjects.Items
             Zoom += 1;
             // Zoom wraps back to 1 only once it passes both MaxZoom and the Marksman rank, so the
             // higher of the two is the real limit.
-            if (Zoom > MaxZoom && Zoom > (Owner as PrilerelPlayer).GetSkillRank((int)SkillType.Marksman))
+            if (Zoom > MaxZoom && Zoom > (Owner as PrilerelPlayer).GetSkillRank((int)XSStaticSkillTable.ZoomVision))
             {
                 Zoom = 1;
             }
@@ -183,7 +184,7 @@ namespace XenoSquad.GameObjects.Items
         {
             // The Marksman skill rank can raise the zoom limit above the weapon's own MaxZoom. The
             // result is clamped to at least 1.
-            int maxZoom = Math.Max(MaxZoom, (Owner as PrilerelPlayer).GetSkillRank((int)SkillType.Marksman));
+            int maxZoom = Math.Max(MaxZoom, (Owner as PrilerelPlayer).GetSkillRank((int)XSStaticSkillTable.ZoomVision));
             Zoom = Math.Max(1, Math.Min(zoom, maxZoom));
 
             Owner.Camera.Zoom(Zoom);
@@ -268,7 +269,7 @@ namespace XenoSquad.GameObjects.Items
             // rank 10 turns 0.5 s into 0.45 s; the clamp keeps it from going below zero.
             float rof = (Owner == null || Owner is XenoSquadNetworkPlayer)
                 ? ActivationResetTimeS
-                : ActivationResetTimeS - ((ActivationResetTimeS) * ((Owner as PrilerelPlayer).GetSkillRank((int)SkillType.RapidFire) * (0.01f)));
+                : ActivationResetTimeS - ((ActivationResetTimeS) * ((Owner as PrilerelPlayer).GetSkillRank((int)XSStaticSkillTable.FireRateIncrease) * (0.01f)));
 
             rof = Math.Max(0, rof);
 

@@ -19,6 +19,7 @@ using Prilerel.Primitive;
 using XenoSquad.GameObjects.Items;
 using XenoSquad.GameObjects.Models;
 using XenoSquad.GameWorld;
+using XenoSquad.ClassSystem;
 
 
 namespace XenoSquad.GameObjects.Mobs

@@ -565,6 +565,13 @@ namespace XenoSquad.GameObjects.Models {
         }
 
         /// <summary>
+        /// Starts the animation player on the model's clip of that index.
+        /// </summary>
+        public void SetAnimationModel(int clipIndex) {
+            setAnimationModel(this, Clips[clipIndex]);
+        }
+
+        /// <summary>
         /// The player advances only while it is playing, by elapsed seconds.
         /// </summary>
         public void UpdateDisplay(GameTime gameTime) {

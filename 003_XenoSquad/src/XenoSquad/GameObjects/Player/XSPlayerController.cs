@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using Prilerel.GameObjects;
 using Prilerel.Primitive;
+using XenoSquad.ClassSystem.SkillSystem;
 
 namespace XenoSquad.GameObjects.Player
 {
@@ -21,7 +22,7 @@ namespace XenoSquad.GameObjects.Player
                 // Zoom lowers sensitivity by a quarter of ZoomedAspectPS, scaled by 0.5 plus 1%
                 // per WeaponSense rank. For example, zoom 1 at rank 0 gives 87.5% of base. The
                 // result never drops below 0.1.
-                return Math.Max(0.1f, _sensitivity * (1.0f - Camera.ZoomedAspectPS * 0.25f * (0.5f + _owner.GetSkillRank((int)XSSkillType.WeaponSense) * 0.01f)));
+                return Math.Max(0.1f, _sensitivity * (1.0f - Camera.ZoomedAspectPS * 0.25f * (0.5f + _owner.GetSkillRank((int)XSStaticSkillTable.ReduceWeaponSway) * 0.01f)));
             }
         }
     }

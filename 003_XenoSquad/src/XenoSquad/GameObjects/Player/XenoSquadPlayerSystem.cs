@@ -17,6 +17,7 @@ using Prilerel.Helpers;
 using Prilerel.Primitive.Animated;
 using static Prilerel.GlobalHelpers;
 using XenoSquad.GameWorld;
+using static XenoSquad.ArenaStatEvents;
 using Prilerel.Networking.NetMessages;
 using Prilerel.Primitive.Models;
 using Prilerel.TerrainSystem;
@@ -316,12 +317,12 @@ namespace XenoSquad.GameObjects.Player
             if (shooter.IsMob)
             {
                 MarineMob mob = shooter as MarineMob;
-                float dmg = mob.CalculateDamage(bullet, weapon, BoneIntersectSphere.HitLocation.Explosion, (int)damageAtPosition);
+                float dmg = mob.CalculateDamage(bullet, weapon, BoneIntersectSphere.HitLocation.Explosion, (short)damageAtPosition);
             }
             else
             {
                 xsp = shooter as XenoSquadPlayer;
-                damage = xsp.CalculateDamage(shooter, bullet, weapon, BoneIntersectSphere.HitLocation.Explosion, (int)damageAtPosition, ref maimed);
+                damage = xsp.CalculateDamage(shooter, bullet, weapon, BoneIntersectSphere.HitLocation.Explosion, (short)damageAtPosition, ref maimed);
                 DoHitAnotherPlayerFeedback(xsp, hitPlayer);
             }
 
@@ -529,7 +530,7 @@ namespace XenoSquad.GameObjects.Player
             {
                 foreach (VoxelPoints vp in XenoSquadWorld.XenoSquadGameWorld.Setup.VictoryConditions[XenoSquadWorld.XenoSquadGameWorld.Setup.ActiveVictoryIndex].VoxelVictoryPoints)
                 {
-                    if (vp.voxelType == vType)
+                    if ((int)vp.voxelType == vType)
                     {
                         bonus = vp.PointValue;
                         break;

@@ -30,7 +30,7 @@ namespace XenoSquad.Network.NetMessages
             {
                 Buffer = buffer,
                 BigEndian = NetworkMessage.EndianNess,
-                Code = (byte) NetworkMessageCode.END_BATTLE,
+                Code = SquadNetCode.END_BATTLE,
             };
         }
 

@@ -22,7 +22,7 @@ namespace XenoSquad.Network.NetMessages
 			{
 				Buffer = buffer,
 				BigEndian = NetworkMessage.EndianNess,
-				Code = (byte)MessageTypes.ClientForcedRespawn
+				Code = SquadNetCode.FORCED_RESPAWN
 			};
 		}
 

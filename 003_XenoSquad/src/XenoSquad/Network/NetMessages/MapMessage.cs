@@ -59,7 +59,7 @@ namespace XenoSquad.Network.NetMessages
                 {
                     Buffer = buffer,
                     BigEndian = NetworkMessage.EndianNess,
-                    Code = (byte) NetworkMessageCode.DEFINE_BATTLE_MAP,
+                    Code = SquadNetCode.UPDATE_MAP,
                 };
         }
 

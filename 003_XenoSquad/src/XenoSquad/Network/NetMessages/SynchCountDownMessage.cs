@@ -20,7 +20,7 @@ namespace XenoSquad.Network.NetMessages
             {
                 Buffer = buffer,
                 BigEndian = NetworkMessage.EndianNess,
-                Code = (byte) NetMessageCode.CountDownMessage
+                Code = SquadNetCode.SYNCH_COUNTDOWN
             };
         }
 

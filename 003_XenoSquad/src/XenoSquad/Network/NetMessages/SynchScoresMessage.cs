@@ -28,7 +28,7 @@ namespace XenoSquad.Network.NetMessages
             {
                 Buffer = buffer,
                 BigEndian = NetworkMessage.EndianNess,
-                Code = (byte)GameEventType.SynchScores
+                Code = SquadNetCode.SYNCH_SCORES
             };
         }
 

@@ -42,7 +42,7 @@ namespace XenoSquad.Network.NetMessages
             {
                 Buffer = buffer,
                 BigEndian = NetworkMessage.EndianNess,
-                Code = (byte)NetMessageCode.TeamCoding
+                Code = SquadNetCode.SYNCH_TEAM
             };
 
             return message;

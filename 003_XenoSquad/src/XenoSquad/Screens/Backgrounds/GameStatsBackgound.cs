@@ -1,7 +1,6 @@
 using Prilerel.Screens.Menu;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
-using static Prilerel.Screens.Menu.LookAndFeel;
 using Prilerel;
 
 namespace XenoSquad.Screens.Backgrounds
@@ -19,7 +18,7 @@ namespace XenoSquad.Screens.Backgrounds
         {
             // The close button sits 88 units in from the right edge and 74 down, scaled along with
             // the background.
-            CloseOffset = new Vector2(-88 - CloseButton.Width, 74) * Scale;
+            CloseOffset = new Vector2(-88 - LookAndFeel.CloseButton.Width, 74) * Scale;
 
             TitlePosition = new Vector2(20, 10) * Scale;
         }

@@ -14,7 +14,7 @@ namespace XenoSquad.Screens.Hud
         CameraOrthoGraphic orthoCamera = new CameraOrthoGraphic();
         public Binoculars()
         {
-            DisplayFlag = (int)DisplayFlags.Binoculars;
+            DisplayFlag = HudDisplayFlag.SPECIAL;
             // Sets up a 1280 by 720 orthographic view over the whole screen.
             orthoCamera.InitializeOrthographic( Vector3.Zero, Vector3.Up, Vector3.Forward, Vector3.Right, 1280, 720 );
             // The unit quad is scaled by half the screen size so it covers the full view, and

@@ -30,7 +30,7 @@ namespace XenoSquad.Screens.Hud
         public CrosshairDisplay()
         {
             // Shown in both game and test HUD states.
-            DisplayFlag = HudDisplayState.Game | HudDisplayState.Test;
+            DisplayFlag = HudDisplayFlag.NORMAL | HudDisplayFlag.SPECIAL;
         }
 
         public override void LoadContent(ContentManager contentManager, SpriteFont font)

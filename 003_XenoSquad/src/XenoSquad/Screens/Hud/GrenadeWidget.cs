@@ -288,7 +288,7 @@ namespace XenoSquad.Screens.Hud
 			foreach (EffectPass pass in PrilerelResources.ClipResource.Clip_Effect.CurrentTechnique.Passes)
 			{
 				pass.Apply();
-				Primitive.RenderRect.Draw(GameManager.Game.GraphicsDevice);
+				Prilerel.Primitive.RenderRect.Draw(GameManager.Game.GraphicsDevice);
 			}
 		}
 		#endregion Public Methods

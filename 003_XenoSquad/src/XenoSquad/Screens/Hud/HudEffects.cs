@@ -343,7 +343,7 @@ namespace XenoSquad.Screens.Hud
             _effect.CurrentTechnique.Passes[0].Apply();
 
             // draw quad
-            Primitive.RenderRect.Draw(GameManager.Game.GraphicsDevice);
+            Prilerel.Primitive.RenderRect.Draw(GameManager.Game.GraphicsDevice);
 
             if (_currentBlendState != BlendState.NonPremultiplied)
             {

@@ -24,7 +24,7 @@ namespace XenoSquad.Screens.Hud
 
         public PlayerDamageWidget()
         {
-            DisplayFlag = (HudItemDisplayFlags.Respawn | HudItemDisplayFlags.World);
+            DisplayFlag = (HudDisplayFlag.NORMAL | HudDisplayFlag.SPECIAL);
         }
 
         public override void LoadContent(ContentManager contentManager, SpriteFont font)

@@ -242,7 +242,7 @@ namespace XenoSquad.Screens.Hud
             {
                 pass.Apply();
                 // draw quad
-                Primitive.RenderRect.Draw(GameManager.Game.GraphicsDevice);
+                Prilerel.Primitive.RenderRect.Draw(GameManager.Game.GraphicsDevice);
             }
         }
     }
