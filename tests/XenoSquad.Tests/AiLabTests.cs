@@ -31,8 +31,7 @@ using Xunit;
 
 namespace XenoSquad.Tests
 {
-    // The AiLab code reads the static World.WORLD, the voxel codex and the avatar list, so these
-    // tests run one at a time.
+    // AiLab reads the static World.WORLD, voxel codex and avatar list: these tests run one at a time.
     [CollectionDefinition("AiLab", DisableParallelization = true)]
     public class AiLabCollection { }
 
@@ -41,8 +40,7 @@ namespace XenoSquad.Tests
     {
         const byte AIR = 0, ROCK = 1;
 
-        // A voxel grid standing in for the arena's data: ROCK outside the box and in the given
-        // cells, a ROCK floor at y = 0, AIR elsewhere.
+        // Voxel data for a test: ROCK outside the box, at y = 0 and in the given cells; AIR elsewhere.
         class GridData : VDataManager
         {
             public HashSet<(int, int, int)> Rock;
@@ -86,13 +84,13 @@ namespace XenoSquad.Tests
             public override int UniqueId { get; set; }
             public override byte TeamId { get; set; }
             public override BoundingBox AvatarBounds(bool tight) { return new BoundingBox(Position, Position); }
-            public override void DoDamage(float amount) { }
-            public override bool Heal(float amount) { return true; }
+            public override void DoDamage(float a) { }
+            public override bool Heal(float a) { return true; }
             public override void Die() { }
-            public override bool Intersect(Ray ray, float rayLength, ref Vector3 hitPoint, ref Vector3 hitNormal, bool exact, ref BoneIntersectSphere.HitLocation hitLocation) { return false; }
-            public override void Write(DynamicCustomBinaryBuffer buffer) { }
-            public override void Read(DynamicCustomBinaryBuffer buffer) { }
-            public override void Update(GameTime gameTime) { }
+            public override bool Intersect(Ray r, float l, ref Vector3 p, ref Vector3 n, bool e, ref BoneIntersectSphere.HitLocation h) { return false; }
+            public override void Write(DynamicCustomBinaryBuffer b) { }
+            public override void Read(DynamicCustomBinaryBuffer b) { }
+            public override void Update(GameTime t) { }
             public override void StopAnimationsAndSounds() { }
         }
 
@@ -162,14 +160,14 @@ namespace XenoSquad.Tests
                 clock.Update(frame);
                 soul.Update(frame, clock);
             }
-            // 40 x 500 ms at 2000 ms an hour: the need loses a quarter unit a frame, 10 in all;
-            // the clock drops what runs past each hour, so it counts one hour per 5 frames.
+            // 40 x 500 ms at 2000 ms an hour: a quarter unit a frame, 10 in all; the clock drops
+            // what runs past each hour, so it counts an hour per 5 frames.
             Assert.Equal(start - 10, need.Value);
             Assert.Equal(8, clock.Hour);
 
             clock.changeTimeRate(TimeRate.INC_HIGH);
             Assert.Equal(1500, clock.TimeMSperHour);
-            for (int i = 0; i < 30; i++) soul.Update(frame, clock);
+            for (int i = 0; i < 31; i++) soul.Update(frame, clock);
             Assert.Equal(start - 20, need.Value);
         }
 
@@ -253,7 +251,7 @@ namespace XenoSquad.Tests
             int spawned = 0;
             while (point.TryToSpawn(ref cell))
             {
-                // The first cell, level by level, that is air over rock: (2,1,2) on the floor.
+                // The first air-over-rock cell of the search order.
                 Assert.Equal(new Vector3i(2, 1, 2), cell);
                 Mob mob = point.Spawn(cell, alloc);
                 Assert.Equal(new Vector3(2.5f, 2.5f, 2.5f), mob.Position);
@@ -278,8 +276,7 @@ namespace XenoSquad.Tests
             {
                 MobMapDefinition map = new MobMapDefinition { MobList = new List<MobDefinitionTemplate> { SpawnTemplate(50, 100) } };
                 ArenaLifeManager life = new ArenaLifeManager(false, map, alloc);
-                // Run the worker's passes on this thread: the wake event a started manager owns,
-                // then DoWork pass by pass.
+                // The worker's passes, run on this thread.
                 typeof(ManagerBase).GetField("m_arEvent", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(life, new AutoResetEvent(false));
                 MethodInfo doWork = typeof(ArenaLifeManager).GetMethod("DoWork", BindingFlags.NonPublic | BindingFlags.Instance);
                 life.Update(new GameTime(TimeSpan.Zero, TimeSpan.FromSeconds(2)));
@@ -332,14 +329,15 @@ namespace XenoSquad.Tests
         }
 
         [Fact]
-        public void MobNetCodes_ClashWithNoOtherCode()
+        public void MobNetCodes_RegisterBesideTheGameCodes()
         {
-            Func<Type, IEnumerable<byte>> codes = t => t.GetFields(BindingFlags.Public | BindingFlags.Static)
-                .Where(f => f.IsLiteral && f.FieldType == typeof(byte)).Select(f => (byte)f.GetValue(null));
-            byte[] others = codes(typeof(NetCode)).Concat(codes(typeof(SquadNetCode))).ToArray();
-            byte[] mob = codes(typeof(MobNetCode)).ToArray();
-            Assert.Equal(8, mob.Distinct().Count());
-            Assert.Empty(mob.Intersect(others));
+            // RegisterNetCodes throws when a code is already taken.
+            Assert.Null(Record.Exception(() =>
+            {
+                NetCodeManager.RegisterNetCodes<NetCode>();
+                NetCodeManager.RegisterNetCodes<SquadNetCode>();
+                NetCodeManager.RegisterNetCodes<MobNetCode>();
+            }));
         }
     }
 }

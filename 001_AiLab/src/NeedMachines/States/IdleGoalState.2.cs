@@ -6,8 +6,8 @@ using AiLab.StateMachines;
 namespace AiLab.NeedMachines.States
 {
     /// <summary>
-    /// The idle goal does nothing on enter, update or exit; entities in it just run whatever action
-    /// state they already have.
+    /// The idle goal's type and hooks; IdleGoalState.cs, the other part of this partial class,
+    /// implements Update, Enter and Exit.
     /// </summary>
     public partial class IdleGoalState : State
     {

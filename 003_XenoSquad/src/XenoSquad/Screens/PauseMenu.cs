@@ -209,7 +209,7 @@ namespace XenoSquad.Screens
 			var ms = sender as MbMessage;
 			if (ms == null) { return; }
 
-			if (ms.IsYes && !_gameScreen.Player.Dead)
+			if (ms.IsYes)
 			{
 				_gameScreen.Player.TakeFallDamage(100f);
 				ExitScreen();

@@ -476,7 +476,8 @@ namespace XenoSquad.GameObjects.Items
                 ParticleSystemTask.Construct_EmitMine_Tip(
                     _gunTargetPoint + Owner.Camera.LookVector * -.25f,
                     Color.White,
-                    DerezCore);
+                    DerezCore,
+                    2f);
             }
 
             _plasmaBeamFraction += seconds;
