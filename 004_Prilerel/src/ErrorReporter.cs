@@ -74,6 +74,14 @@ namespace Prilerel
     }
 
     /// <summary>
+    /// Left empty so no title screen, particle manager or controller starts for the error screen;
+    /// Draw shows the error itself.
+    /// </summary>
+    public override void Start()
+    {
+    }
+
+    /// <summary>
     /// Replaces the base LoadContent entirely, so engine resources, audio and particles are not
     /// loaded; only three fonts are.
     /// </summary>
@@ -121,7 +129,8 @@ namespace Prilerel
         Exit();
       }
 
-      base.Update( gameTime );
+      // PrilerelGame.Update is not run: it drives the audio engine, the controller and the screens,
+      // which the reporter never loads, and would fail on them before the error is shown.
     }
 
     protected override void Draw(GameTime gameTime)

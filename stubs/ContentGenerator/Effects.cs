@@ -152,9 +152,10 @@ namespace ContentGenerator
                     .Tech("TechniqueDamageWidget", wvp, Hud),
 
                 new EffectSpec("ParticleSystem/ParticleEffect")
-                    .Add(P.Matrix, "xWorld", "xView", "xProjection")
+                    .Add(P.Matrix, "xView", "xProjection")
+                    .Add(P.Vector, "xAspect", "xCurrentTime", "xDuration", "xSpritesWide")
                     .Add(P.Texture, "xTexture")
-                    .Tech("Particles", wvp3, Glow),
+                    .Tech("Particles", new[] { "xView", "xProjection" }, Glow),
             };
             return list;
         }

@@ -34,7 +34,7 @@ namespace ContentGenerator
             Add(256, 64, Panel, "MenuTextures/Standard", "MenuTextures/Selected", "MenuTextures/Pressed", "MenuTextures/Inactive");
             Add(256, 64, Clear, "MenuTextures/TextShadow");
             Add(32, 32, White, "MenuTextures/Dialog/arrow-up-red", "MenuTextures/Dialog/arrow-down-red");
-            Add(64, 32, White, "MenuTextures/Dialog/Checkbox");
+            Add(64, 32, White, "MenuTextures/Dialog/Checkbox", "MenuTextures/Dialog/radiobutton");
             Add(64, 64, White, "MenuTextures/Dialog/Slider");      // cells up to (38,33,2,6), (0,36,36,4), (20,0,20,34)
             Add(128, 64, Panel, "MenuTextures/Done_button_inactive", "MenuTextures/Done_button_hover");
             Add(512, 512, Clear, "MenuTextures/XboxController");

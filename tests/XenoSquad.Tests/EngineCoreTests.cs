@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using Microsoft.Xna.Framework;
 using Prilerel.Hash;
+using Prilerel.IO;
 using Prilerel.Primitive;
 using Prilerel.Primitive.Animated;
 using Prilerel.RenderProcessors;

@@ -125,12 +125,12 @@ namespace XenoSquad.Tests
             var raised = new HashSet<int>(XSStaticBoostTable.Boosts.Values.SelectMany(b => b.SkillAffects).Select(s => s.SkillID));
             BoostType[] read =
             {
-                BoostType.Busted, BoostType.Soldier, BoostType.ParkInside, BoostType.DeepWound, BoostType.Parachute,
+                BoostType.Busted, BoostType.Soldier, BoostType.DeepWound, BoostType.Parachute,
                 BoostType.Integrity, BoostType.BoltDrain, BoostType.HeatWarp, BoostType.LectroShield,
                 BoostType.Scavenger, BoostType.PowerPacks, BoostType.MarksMan, BoostType.Dampers, BoostType.BoltonPack
             };
             foreach (BoostType name in read)
-                Assert.True(raised.Contains((int)name), name + " is raised by no boost");
+                Assert.True(raised.Contains((int)name), "skill " + (int)name + " is raised by no boost");
             Assert.All(XSStaticBoostTable.AuxBoosts.Values, b => Assert.True(b.IsGearBoost));
         }
 

@@ -29,19 +29,20 @@ namespace XenoSquad.Tests
             Assert.Equal(a, PerlinSimplexNoise.noise(12.3f, 45.6f));
             Assert.Equal(PerlinSimplexNoise.noise(1.5f, -2.5f, 3.25f), PerlinSimplexNoise.noise(1.5f, -2.5f, 3.25f));
 
-            var seen = new HashSet<float>();
+            var seen = new[] { new HashSet<float>(), new HashSet<float>(), new HashSet<float>() };
             for (int i = 0; i < 400; i++)
             {
                 float x = i * 0.37f - 70f, y = i * 0.23f + 5f;
-                foreach (float n in new[] { PerlinSimplexNoise.noise(x, y), PerlinSimplexNoise.noise(x, y, i * 0.11f),
-                                            PerlinSimplexNoise.noise(x, y, i * 0.11f, -x) })
+                float[] n = { PerlinSimplexNoise.noise(x, y), PerlinSimplexNoise.noise(x, y, i * 0.11f),
+                              PerlinSimplexNoise.noise(x, y, i * 0.11f, -x) };
+                for (int d = 0; d < 3; d++)
                 {
-                    Assert.InRange(n, 0f, 1f);
-                    seen.Add((float)Math.Round(n, 2));
+                    Assert.InRange(n[d], 0f, 1f);
+                    seen[d].Add((float)Math.Round(n[d], 2));
                 }
             }
-            // real noise spreads over the range, not a few fixed values
-            Assert.True(seen.Count > 40, "noise took only " + seen.Count + " values");
+            // real noise spreads over the range in every dimension, not a few fixed values
+            Assert.All(seen, s => Assert.True(s.Count > 30, "noise took only " + s.Count + " values"));
         }
 
         static byte[] GeneratePillars(int seed, int vlockX, int vlockZ, out byte[] heights)
