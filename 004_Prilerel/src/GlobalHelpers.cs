@@ -46,9 +46,9 @@ namespace Prilerel
 
         public static uint WorldSeed = 10000;
         /// <summary>
-        /// NetworkMessage's byte-order code of a little-endian machine (this PC).
+        /// This machine's byte order in NetworkMessage's coding (ENDIAN_PC is little-endian).
         /// </summary>
-        public const byte LittleEndian = Prilerel.Network.NetworkMessage.ENDIAN_PC;
+        public static readonly byte LittleEndian = BitConverter.IsLittleEndian ? Prilerel.Network.NetworkMessage.ENDIAN_PC : Prilerel.Network.NetworkMessage.ENDIAN_XBOX;
 
         public static int SpawnHeight = 0;
         public static int Spawn = 5000;

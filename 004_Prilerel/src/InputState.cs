@@ -1022,7 +1022,8 @@ namespace Prilerel
 
         public bool IsDeleteMenu(PlayerIndex controllingPlayer)
         {
-            return IsNewButtonPress(Buttons.X, controllingPlayer);
+            return IsNewKeyPress(Keys.X, controllingPlayer) ||
+                IsNewButtonPress(Buttons.X, controllingPlayer);
         }
 
         public bool IsMoveForward(PlayerIndex controllingPlayer)

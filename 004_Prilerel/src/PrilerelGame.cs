@@ -74,6 +74,24 @@ namespace Prilerel
     private bool _ioFailure = false;
 
     /// <summary>
+    /// MonoGame quits SDL when a game is disposed; on Linux the next game in the process (the
+    /// ErrorReporter after a crash) then crashes inside GLX. SDL's EGL path starts again cleanly,
+    /// once the GL libraries SDL unloads at its quit are kept loaded: MonoGame keeps their entry points.
+    /// </summary>
+    static PrilerelGame()
+    {
+      if (OperatingSystem.IsLinux())
+      {
+        setenv("SDL_VIDEO_X11_FORCE_EGL", "1", 0);
+        foreach (var lib in new[] { "libGL.so.1", "libEGL.so.1" })
+          System.Runtime.InteropServices.NativeLibrary.TryLoad(lib, out _);
+      }
+    }
+
+    [System.Runtime.InteropServices.DllImport("libc")]
+    private static extern int setenv(string name, string value, int overwrite);
+
+    /// <summary>
     /// Creates a new PrilerelGame with a title and network support.
     /// </summary>
     /// <param name="title">The title of this game.</param>

@@ -40,9 +40,12 @@ namespace ContentGenerator
             Add(512, 512, Clear, "MenuTextures/XboxController");
             Add(256, 512, Panel, "MenuTextures/Default");           // nine-slice inner bounds (40,45,175,385)
             Add(1280, 720, Panel, "MenuTextures/Backgrounds/ProfileBackground", "MenuTextures/Backgrounds/TeamBackground");
-            Add(128, 128, Panel, "MenuTextures/EditProfile/ButtonUp", "MenuTextures/EditProfile/ProfileUp",
+            // sized so the 520-high profile lists show every entry (StandardLayout hides what crosses the bottom)
+            Add(320, 36, Panel, "MenuTextures/EditProfile/ButtonUp");
+            Add(320, 90, Panel, "MenuTextures/EditProfile/ProfileUp",
                 "MenuTextures/EditProfile/ProfileDown", "MenuTextures/EditProfile/ProfileSelected",
-                "MenuTextures/EditProfile/ProfileLocked", "MenuTextures/EditProfile/WeaponUp",
+                "MenuTextures/EditProfile/ProfileLocked");
+            Add(320, 60, Panel, "MenuTextures/EditProfile/WeaponUp",
                 "MenuTextures/EditProfile/WeaponDown", "MenuTextures/EditProfile/WeaponSelected",
                 "MenuTextures/EditProfile/WeaponDisabled");
             Add(128, 128, Clear, "MenuTextures/EditProfile/Marine", "MenuTextures/EditProfile/Engineer",

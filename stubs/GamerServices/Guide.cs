@@ -43,11 +43,14 @@ namespace Microsoft.Xna.Framework.GamerServices
         static void OnTextInput(object sender, TextInputEventArgs e)
         {
             KeyboardInputResult input = _keyboardInput;
+            if (input.EndKey.HasValue)
+                return;
             if (e.Key == Keys.Enter || e.Key == Keys.Escape)
             {
-                GamerServicesComponent.Game.Window.TextInput -= OnTextInput;
-                _keyboardInput = null;
-                input.Complete(e.Key == Keys.Enter);
+                // The key that ends the input is the guide's: the input ends when it is released,
+                // so the game never reads it as a key press of its own.
+                input.EndKey = e.Key;
+                GamerServicesComponent.Game.Window.KeyUp += OnKeyUp;
             }
             else if (e.Key == Keys.Back)
             {
@@ -57,6 +60,17 @@ namespace Microsoft.Xna.Framework.GamerServices
             {
                 input.Typed.Append(e.Character);
             }
+        }
+
+        static void OnKeyUp(object sender, InputKeyEventArgs e)
+        {
+            KeyboardInputResult input = _keyboardInput;
+            if (input == null || e.Key != input.EndKey)
+                return;
+            GamerServicesComponent.Game.Window.TextInput -= OnTextInput;
+            GamerServicesComponent.Game.Window.KeyUp -= OnKeyUp;
+            _keyboardInput = null;
+            input.Complete(e.Key == Keys.Enter);
         }
 
         // The gamer is always signed in: there is no sign-in pane to show.
@@ -80,6 +94,7 @@ namespace Microsoft.Xna.Framework.GamerServices
             }
 
             public StringBuilder Typed = new StringBuilder();
+            public Keys? EndKey;
             public string Text { get; private set; }
             public object AsyncState { get; private set; }
             public WaitHandle AsyncWaitHandle { get { return _done; } }

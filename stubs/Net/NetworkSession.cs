@@ -1,7 +1,7 @@
 // Stands in for XNA 4.0's Microsoft.Xna.Framework.Net.NetworkSession, AvailableNetworkSession and
 // AvailableNetworkSessionCollection. A session lives in this process: Create makes one with the
 // local signed-in gamer as host, Find lists the open sessions of this process, Join adds the local
-// signed-in gamer to one. StartGame/EndGame change SessionState; the session events are raised
+// signed-in gamer to one, AddLocalGamer another signed-in gamer. StartGame/EndGame change SessionState; the session events are raised
 // from Update. No invite ever arrives.
 using System;
 using System.Collections.Generic;
@@ -49,7 +49,7 @@ namespace Microsoft.Xna.Framework.Net
             int privateGamerSlots, NetworkSessionProperties sessionProperties)
         {
             NetworkSession session = new NetworkSession(sessionType, maxGamers, sessionProperties);
-            session.Host = session.AddLocalGamer(true);
+            session.Host = session.AddLocalGamer(Gamer.SignedInGamers[PlayerIndex.One], true);
             lock (_openSessions) _openSessions.Add(session);
             return session;
         }
@@ -72,7 +72,7 @@ namespace Microsoft.Xna.Framework.Net
             NetworkSession session = availableSession.Session;
             if (!session.CanJoin)
                 throw new InvalidOperationException("The session no longer takes new gamers.");
-            session.AddLocalGamer(false);
+            session.AddLocalGamer(Gamer.SignedInGamers[PlayerIndex.One], false);
             return session;
         }
 
@@ -161,12 +161,18 @@ namespace Microsoft.Xna.Framework.Net
             get { lock (_gamers) return _gamers.Count; }
         }
 
-        LocalNetworkGamer AddLocalGamer(bool isHost)
+        /// <summary>Another signed-in gamer of this machine joins the session.</summary>
+        public void AddLocalGamer(SignedInGamer gamer)
+        {
+            AddLocalGamer(gamer, false);
+        }
+
+        LocalNetworkGamer AddLocalGamer(SignedInGamer signedInGamer, bool isHost)
         {
             LocalNetworkGamer gamer;
             lock (_gamers)
             {
-                gamer = new LocalNetworkGamer(this, Gamer.SignedInGamers[PlayerIndex.One], (byte)_nextId++, isHost);
+                gamer = new LocalNetworkGamer(this, signedInGamer, (byte)_nextId++, isHost);
                 _gamers.Add(gamer);
             }
             Raise(() => GamerJoined?.Invoke(this, new GamerJoinedEventArgs(gamer)));

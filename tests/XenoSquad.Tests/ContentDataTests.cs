@@ -17,3 +17,45 @@ namespace XenoSquad.Tests
         }
     }
 }
+
+namespace XenoSquad.Tests
+{
+    using Microsoft.Xna.Framework;
+    using Prilerel.Items;
+    using Prilerel.Screens;
+    using Prilerel.TerrainSystem;
+
+    /// <summary>What the game's own loaders read from Content/ when XenoSquadGame loads.</summary>
+    [Collection("Game")]
+    public class ContentLoadTests
+    {
+        [Fact]
+        public void LoadContent_ReadsFontsVoxelTypesItemsAndEveryActiveMap()
+        {
+            TestGame.OnGame(() =>
+            {
+                Assert.NotNull(GameFonts.TinyFont);
+                Assert.NotNull(GameFonts.LargeFont);
+
+                VoxelTypeCodex codex = VET_TerrainSystem._voxelCodex;
+                Assert.True(codex.IsLight[(int)VoxelType.LIGHT]);
+                Assert.False(codex.IsLight[(int)VoxelType.LIGHT_BASALT]);
+                Assert.True(codex.Walkable[(int)VoxelType.NONE]);
+                Assert.False(codex.Walkable[(int)VoxelType.LIGHT_BASALT]);
+                Assert.Equal("Light", codex.DisplayName[(int)VoxelType.LIGHT]);
+
+                Assert.NotNull(ItemFactory.GetItem("Rifle"));
+                Assert.NotEqual(Rectangle.Empty, ItemFactory.GetBounds("Rifle"));
+
+                Assert.NotEmpty(XenoSquadMaps.GetSinglePlayerMaps());
+                Assert.NotEmpty(XenoSquadMaps.ActiveMapSettings);
+                foreach (XenoSquadMaps.ActiveMap active in XenoSquadMaps.ActiveMapSettings)
+                {
+                    Prilerel.Maps.MapSetup map = XenoSquadMaps.GetMap(active.ID, 0);
+                    Assert.NotNull(map);
+                    Assert.True(XenoSquadMaps.LoadMap(map), active.Name);
+                }
+            });
+        }
+    }
+}

@@ -122,8 +122,10 @@ namespace XenoSquad.Tests
             Assert.Same(a, queue.DeQueueTask());
             Assert.Same(b, queue.DeQueueTask());
             Assert.Equal(1, queue.Length);
+            c.HasData = true;
             queue.Flush();
             Assert.Null(queue.DeQueueTask());
+            Assert.False(c.HasData);
             Assert.NotNull(queue.DeQueueOrAllocate());
 
             // flushed columns are cleared and come back through the empty pool
@@ -236,13 +238,39 @@ namespace XenoSquad.Tests
         }
 
         [Fact]
+        public void Bones_ComposeKeyframePosesDownTheHierarchy()
+        {
+            var root = new Bone("root", 0, Matrix.CreateTranslation(0, 2, 0), null);
+            var arm = new Bone("arm", 1, Matrix.CreateTranslation(1, 0, 0), root);
+            AssertNear(new Vector3(1, 2, 0), arm.AbsoluteTransform.Translation);
+
+            // a keyframe turns the root a quarter about Y at its bind place; the arm follows
+            root.SetCompleteTransform(Matrix.CreateRotationY(MathHelper.PiOver2) * Matrix.CreateTranslation(0, 2, 0));
+            root.ComputeAbsoluteTransform();
+            arm.ComputeAbsoluteTransform();
+            AssertNear(new Vector3(0, 2, -1), arm.AbsoluteTransform.Translation);
+            // skinning moves a vertex bound at the arm's bind place with the arm
+            AssertNear(new Vector3(0, 2, -1), Vector3.Transform(new Vector3(1, 2, 0), arm.SkinTransform * arm.AbsoluteTransform));
+
+            root.ResetPose();
+            root.ComputeAbsoluteTransform();
+            arm.ComputeAbsoluteTransform();
+            AssertNear(new Vector3(1, 2, 0), arm.AbsoluteTransform.Translation);
+        }
+
+        static void AssertNear(Vector3 expected, Vector3 actual)
+        {
+            Assert.True(Vector3.Distance(expected, actual) < 1e-4f, expected + " != " + actual);
+        }
+
+        [Fact]
         public void Codex_NamesTypesTheContentLeftUnnamed()
         {
             VoxelTypeCodex codex = Codex();
             codex.DisplayName[58] = "Xeno light";
             codex.Initialize();
             Assert.Equal("Xeno light", codex.DisplayName[58]);
-            Assert.Equal("GRANITE", codex.DisplayName[2]);
+            Assert.Equal(((PrilerelContentProcesser.VoxelType)2).ToString(), codex.DisplayName[2]); // GRANITE
             Assert.Null(codex.DisplayName[130]); // no VoxelType member has 130
         }
     }

@@ -19,8 +19,8 @@ namespace XenoSquad.Tests
     {
         static GameRulesTests()
         {
-            // The XP tables are built once per process; a second Initialize throws.
-            try { ExperienceHelper.Initialize(); } catch (ArgumentException) { }
+            // The XP tables are built once per process, by the game's Initialize (a second call throws).
+            TestGame.OnGame(() => { });
         }
 
         static BoostManager NewBoostManager()

@@ -88,7 +88,7 @@ namespace XenoSquad.Tests
             public void Add(int id, BaseItem item) { AddItem(id, item); }
         }
 
-        static void UseFactory(TestFactory factory)
+        static void UseFactory(ItemFactoryImpl factory)
         {
             typeof(ItemFactory).GetProperty("Factory").SetValue(null, factory);
         }
@@ -99,6 +99,8 @@ namespace XenoSquad.Tests
             var factory = new TestFactory();
             factory.Add(9001, new Bullet(new BulletSetup { ID = 9001, Name = "Slug", UsageDivisor = 1 }));
             factory.Add(9002, new Bullet(new BulletSetup { ID = 9002, Name = "Cell", UsageDivisor = 2 }));
+            ItemFactoryImpl gameFactory = ItemFactory.Factory;
+            try
             {
                 UseFactory(factory);
 
@@ -135,6 +137,7 @@ namespace XenoSquad.Tests
                 Assert.Equal(4, clip.ClipAmmo);
                 Assert.False(clip.SetBullet(1234));
             }
+            finally { UseFactory(gameFactory); }
         }
 
         // --- items -----------------------------------------------------------------------------

@@ -98,8 +98,9 @@ namespace Prilerel.Messaging
                 // lets it finish. If it does not, it is aborted.
                 m_thread.Join(1000);
 
+                // .NET has no Thread.Abort: the worker ends itself at its next m_terminate check.
                 if (!m_terminated)
-                    m_thread.Abort();
+                    m_thread.IsBackground = true;
             }
             else
                 m_running = false;

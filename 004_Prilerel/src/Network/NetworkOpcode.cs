@@ -15,7 +15,7 @@ namespace Prilerel.Network
         public const byte MapPullAndClose = NetCode.START_GAME;
         public const byte GamerConnected = NetCode.PLAYER_JOINED;
         public const byte GamerDisconnect = NetCode.PLAYER_DISCONNECT;
-        /// <summary>Object holds the text to show.</summary>
-        public const byte NotificationWindow = NetCode.DISPLAY_NETWORK_MESSAGE;
+        /// <summary>The session ended (Object holds the reason); GameController takes it as Host_Disconnected.</summary>
+        public const byte NotificationWindow = NetCode.HOST_DISCONNECT;
     }
 }

@@ -24,8 +24,8 @@ namespace Prilerel.ParticleSystems
         public float Time;
 
         public static readonly VertexDeclaration VertexDeclaration = new VertexDeclaration(
-            new VertexElement(0, VertexElementFormat.Byte4, VertexElementUsage.Position, 0),
-            new VertexElement(4, VertexElementFormat.Vector3, VertexElementUsage.Position, 1),
+            new VertexElement(0, VertexElementFormat.Byte4, VertexElementUsage.TextureCoordinate, 1),
+            new VertexElement(4, VertexElementFormat.Vector3, VertexElementUsage.Position, 0),
             new VertexElement(16, VertexElementFormat.Vector3, VertexElementUsage.Normal, 0),
             new VertexElement(28, VertexElementFormat.Vector3, VertexElementUsage.Normal, 1),
             new VertexElement(40, VertexElementFormat.Color, VertexElementUsage.Color, 0),

@@ -53,7 +53,7 @@ namespace Prilerel.Primitive
             VertexFaceBuffer = new VertexBuffer(graphics, VertexPositionNormalTexture.VertexDeclaration, currVertex, BufferUsage.WriteOnly);
             VertexFaceBuffer.SetData(m_vertices, 0, currVertex);
 
-            IndexFaceBuffer = new IndexBuffer(graphics, typeof(ushort), (currIndex), BufferUsage.WriteOnly);
+            IndexFaceBuffer = new IndexBuffer(graphics, IndexElementSize.SixteenBits, (currIndex), BufferUsage.WriteOnly);
             IndexFaceBuffer.SetData(m_indices, 0, currIndex);
 
         }

@@ -129,7 +129,7 @@ namespace Prilerel.Primitive
             VertexFaceBuffer = new VertexBuffer(graphics, VertexPositionNormalTexture.VertexDeclaration, vertIndex, BufferUsage.WriteOnly);
             VertexFaceBuffer.SetData<VertexPositionNormalTexture>(m_vertices, 0, vertIndex);
             // Indices are 16-bit, which limits a buffer to 65536 vertices; 24 is well inside that.
-            IndexFaceBuffer = new IndexBuffer(graphics, typeof(ushort), indIndex, BufferUsage.WriteOnly);
+            IndexFaceBuffer = new IndexBuffer(graphics, IndexElementSize.SixteenBits, indIndex, BufferUsage.WriteOnly);
             IndexFaceBuffer.SetData<ushort>(m_indices, 0, indIndex);
 
         }

@@ -48,7 +48,7 @@ namespace Prilerel.Primitive
             VertexFaceBuffer.SetData(m_vertices, 0, 4);
 
             //Setup IB
-            IndexFaceBuffer = new IndexBuffer(graphics, typeof(ushort), 6, BufferUsage.WriteOnly);
+            IndexFaceBuffer = new IndexBuffer(graphics, IndexElementSize.SixteenBits, 6, BufferUsage.WriteOnly);
             IndexFaceBuffer.SetData(m_indices, 0, 6);
         }
 

@@ -51,13 +51,14 @@ namespace Prilerel.Primitive
         }
 
         /// <summary>
-        /// Drops every queued column.
+        /// Empties the queue, clearing each column it held (its data and chunk buffers).
         /// </summary>
         public void Flush()
         {
-            lock (_tasks)
+            VLockData vlock;
+            while ((vlock = DeQueueTask()) != null)
             {
-                _tasks.Clear();
+                vlock.Clear();
             }
         }
 

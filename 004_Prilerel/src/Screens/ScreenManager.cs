@@ -1,5 +1,6 @@
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Content;
+using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input.Touch;
 using System;
@@ -130,8 +131,9 @@ namespace Prilerel.Screens
             foreach(GameScreen screen in _screens)
                 _screensToUpdate.Add(screen);
 
-            // When the window is inactive, no screen gets input at all.
-            bool otherScreenHasFocus = !Game.IsActive;
+            // When the window is inactive, or the guide shows (XNA makes the game inactive then), no
+            // screen gets input at all.
+            bool otherScreenHasFocus = !Game.IsActive || Guide.IsVisible;
             var coveredByOtherScreen = false;
             // Pops from the end, so the topmost screen is handled first. Only the first active
             // screen that is not a HUD receives input.

@@ -138,7 +138,7 @@ namespace Prilerel.TerrainSystem
                                 VertexVOXPositionLightTexture.VertexDeclaration, actV, BufferUsage.WriteOnly);
             VertexFaceBuffer.SetData<VertexVOXPositionLightTexture>(m_verts, 0, actV);
 
-            IndexFaceBuffer = new IndexBuffer(graphics, typeof(UInt16), actI, BufferUsage.WriteOnly);
+            IndexFaceBuffer = new IndexBuffer(graphics, IndexElementSize.SixteenBits, actI, BufferUsage.WriteOnly);
             IndexFaceBuffer.SetData<UInt16>(m_indices, 0, actI);
 
 

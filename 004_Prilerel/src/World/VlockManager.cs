@@ -65,12 +65,14 @@ namespace Prilerel.World
                 {
                     // Only dirty chunks are rebuilt; a failed fill marks the chunk for a later
                     // swap instead of setting its buffers.
-                    if (chunk.Dirty)
+                    if (chunk.Dirty && !m_terminate)
                     {
                         bool fail = vbufferProcessor.FillChunk(m_graphicsDevice, m_dataManager, chunk);
                         // Both fills always run, because the non-short-circuit |= does not skip
                         // the glass pass after an earlier failure.
-                        fail |= vbufferProcessor.FillChunkGlass(m_graphicsDevice, m_dataManager, chunk);
+                        // A worker stopped while it waited for the game thread (World.Stop has then
+                        // flushed the data; .NET cannot abort it) reads no more data.
+                        fail |= m_terminate || vbufferProcessor.FillChunkGlass(m_graphicsDevice, m_dataManager, chunk);
                         if (fail) chunk.VNeedSwap = true;
                         else chunk.VBuffersSet = true;
 

@@ -42,7 +42,7 @@ namespace Terrain.XM_TerrainSystem
             codex.Initialize(content);
 
             // Load TextureSheet
-            string textureSheetDefPath = content.RootDirectory + @"\WorldTextures\TS_ColNormSpec_Un_62.xml";
+            string textureSheetDefPath = System.IO.Path.Combine(System.AppContext.BaseDirectory, content.RootDirectory, "WorldTextures", "TS_ColNormSpec_Un_62.xml");
             VETTextureSheetDef textureDef = (VETTextureSheetDef)Serialize.DeserializeXMLFile(textureSheetDefPath, typeof(VETTextureSheetDef));
             BlockFaceMapper bfm = BlockFaceMapper.AllocateBlockFaceMapper(textureDef);
 

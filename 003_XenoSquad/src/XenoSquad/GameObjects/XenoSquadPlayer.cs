@@ -998,7 +998,7 @@ namespace XenoSquad.GameObjects
         /// <returns>True if some healing occurred, otherwise false.</returns>
         public override bool Heal(float amount)
         {
-            HitPoints += amount;
+            HitPoints = Math.Min(MaxHitPoints, HitPoints + amount);
             return true;
         }
 

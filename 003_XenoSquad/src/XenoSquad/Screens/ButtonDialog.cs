@@ -62,8 +62,7 @@ namespace XenoSquad.Screens {
         }
 
         protected override void LoadContent(ContentManager content) { 
-            // Invalid profiles get no button, yet DefaultIndex takes the profile index. After a
-            // skipped profile, the index no longer matches the button position.
+            // Invalid profiles get no button, so DefaultIndex takes the button's position.
             for(var i = 0; i < _profile.Profiles.Count; i++) {
                 var pro = _profile.Profiles[i];
                 if(!pro.IsValid) {
@@ -71,7 +70,7 @@ namespace XenoSquad.Screens {
                 }
                 this.AddButton(new PlayerProfileButton(pro));
                 if(i == _profile.SelectedProfile) {
-                    this.DefaultIndex = i;
+                    this.DefaultIndex = MenuEntries.Count - 1;
                 }
             }
             // Buttons are added before the base load runs, so the message layout and button layout

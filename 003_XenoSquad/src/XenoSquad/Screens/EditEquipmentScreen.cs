@@ -42,7 +42,7 @@ namespace XenoSquad.Screens
 		ScrollEntryList _itemList;
 		int _equipmentIndex;
 
-		readonly XenoSquadItemFactory _factory;
+		readonly XenoSquadItemFactory _factory = Prilerel.Items.ItemFactory.Factory as XenoSquadItemFactory;
 		readonly GearStatsDisplay _statsDisplay;
 
 		AmmoSelector _ammoDisplay;

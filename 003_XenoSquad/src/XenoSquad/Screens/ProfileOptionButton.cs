@@ -58,7 +58,7 @@ namespace XenoSquad.Screens
         }
 
         /// <summary>
-        /// A ModelGear update is stored as a Boost and anything else as an Item, the same two types
+        /// A ModelGear update is stored as an Item and anything else as a Boost, the same two types
         /// SetItem reads back.
         /// </summary>
         protected override void HandleUpdate(IClassItem update)
@@ -67,7 +67,7 @@ namespace XenoSquad.Screens
             _options[OptionIndex] = new Option()
                 {
                     ItemId = update.ItemId,
-                    Type = update is ModelGear ? OptionType.Boost : OptionType.Item
+                    Type = update is ModelGear ? OptionType.Item : OptionType.Boost
                 };
         }
 

@@ -53,7 +53,7 @@ namespace Prilerel.Primitive.Models
             DeathBackShot = Die2,
             DeathFrontShot = Die3,
             Death_Dth1a_Dual = Die1,
-            FallDeath
+            FallDeath = Die1
         };
 
         public AnimationStateInterpreter()
