@@ -23,7 +23,6 @@ namespace XenoSquad.Tests
     using Microsoft.Xna.Framework;
     using Prilerel.Items;
     using Prilerel.Screens;
-    using Prilerel.TerrainSystem;
 
     /// <summary>What the game's own loaders read from Content/ when XenoSquadGame loads.</summary>
     [Collection("Game")]
@@ -37,7 +36,9 @@ namespace XenoSquad.Tests
                 Assert.NotNull(GameFonts.TinyFont);
                 Assert.NotNull(GameFonts.LargeFont);
 
-                VoxelTypeCodex codex = VET_TerrainSystem._voxelCodex;
+                // The loader the game ran (other tests swap the game's static codex for their own).
+                var codex = new Terrain.XM_TerrainSystem.Xenominer_VoxelTypeCodex();
+                codex.Initialize(TestGame.Game.Content);
                 Assert.True(codex.IsLight[(int)VoxelType.LIGHT]);
                 Assert.False(codex.IsLight[(int)VoxelType.LIGHT_BASALT]);
                 Assert.True(codex.Walkable[(int)VoxelType.NONE]);

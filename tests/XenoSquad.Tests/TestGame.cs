@@ -32,6 +32,7 @@ namespace XenoSquad.Tests
         }
 
         public static XenoSquadGame Game { get; private set; }
+        static Prilerel.TerrainSystem.VoxelTypeCodex GameCodex;
 
         // MonoGame's queue of GL work that other threads (the map loading) hand to the game's thread;
         // its own loop runs it after every Tick.
@@ -54,7 +55,9 @@ namespace XenoSquad.Tests
                 {
                     try
                     {
-                        if (Game == null) Start();
+                        if (Game == null) { Start(); GameCodex = Prilerel.TerrainSystem.VET_TerrainSystem._voxelCodex; }
+                        // Tests of the AI and the engine core put a codex of their own in the static.
+                        Prilerel.TerrainSystem.VET_TerrainSystem._voxelCodex = GameCodex;
                         action();
                     }
                     catch (Exception e) { error = e; }
