@@ -146,6 +146,8 @@ namespace Prilerel
       // 1280 = 1.5, and 1280 gives 1.0.
       GlobalHelpers.screenHeight = GraphicsDevice.PresentationParameters.BackBufferHeight;
       GlobalHelpers.GameScale = GraphicsDevice.PresentationParameters.BackBufferWidth / TargetWidth;
+      // The mouse is re-centred here after each gameplay frame (InputState.ResetMouse).
+      InputState.ScreenBounds = GraphicsDevice.Viewport.Bounds;
 
       // init our resources
       PrilerelResources.Initialize(GraphicsDevice);

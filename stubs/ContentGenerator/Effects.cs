@@ -22,6 +22,7 @@ namespace ContentGenerator
         public string[] Chain;     // matrices applied in order (row vector * M1 * M2 ...); null: no shaders
         public float[] Color;      // flat colour, rgba
         public bool Shade;         // shade by face direction (3D geometry)
+        public bool Voxel;         // chunk vertices: POSITION0 is a Byte4 (x, y, z, face id), drawn with w = 1
     }
 
     class EffectSpec
@@ -38,9 +39,9 @@ namespace ContentGenerator
             return this;
         }
 
-        public EffectSpec Tech(string name, string[] chain, float[] color, bool shade = false)
+        public EffectSpec Tech(string name, string[] chain, float[] color, bool shade = false, bool voxel = false)
         {
-            Techs.Add(new Tech { Name = name, Chain = chain, Color = color, Shade = shade });
+            Techs.Add(new Tech { Name = name, Chain = chain, Color = color, Shade = shade, Voxel = voxel });
             return this;
         }
     }
@@ -67,13 +68,13 @@ namespace ContentGenerator
                      "xBrightness", "xGlowRetical", "xGlowFace", "xCornerInColor", "xCenterOutColor", "xCrackColor",
                      "xBeamColor", "xBeamPulseColor", "xBeamPulseInnerColor", "xBeamPointing", "xBeamPulsePosition",
                      "xBeamPulseLength", "xPlayerY")
-                .Tech("Textured", c, Grey, true)
-                .Tech("TexturedTransparent", c, Glass, true)
-                .Tech("TexturedNormal", c, Grey, true)
+                .Tech("Textured", c, Grey, true, true)
+                .Tech("TexturedTransparent", c, Glass, true, true)
+                .Tech("TexturedNormal", c, Grey, true, true)
                 .Tech("GlowTextured", c, Glow)
                 .Tech("GlowTexturedAllFaces", c, Glow)
                 .Tech("Cylinder", c, Beam)
-                .Tech("TexturedMiniMap", c, Grey, true);
+                .Tech("TexturedMiniMap", c, Grey, true, true);
         }
 
         /// <summary>Every effect the code loads, by content name.</summary>
@@ -184,7 +185,7 @@ namespace ContentGenerator
 
             // One vertex shader and one constant buffer per distinct matrix chain, one pixel
             // shader per distinct colour.
-            var chains = spec.Techs.Where(t => t.Chain != null).Select(t => string.Join(",", t.Chain) + (t.Shade ? "|s" : "")).Distinct().ToList();
+            var chains = spec.Techs.Where(t => t.Chain != null).Select(ChainKey).Distinct().ToList();
             var colors = spec.Techs.Where(t => t.Chain != null).Select(t => ColorKey(t)).Distinct().ToList();
 
             var ms = new MemoryStream();
@@ -214,7 +215,7 @@ namespace ContentGenerator
             for (int i = 0; i < chains.Count; i++)
             {
                 var parts = chains[i].Split('|');
-                WriteShader(w, true, VertexGlsl(parts[0].Split(',').Length, parts.Length > 1), new[] { (byte)i });
+                WriteShader(w, true, VertexGlsl(parts[0].Split(',').Length, parts.Contains("s"), parts.Contains("v")), new[] { (byte)i });
             }
             foreach (var c in colors)
                 WriteShader(w, false, PixelGlsl(c), new byte[0]);
@@ -240,7 +241,7 @@ namespace ContentGenerator
                 }
                 else
                 {
-                    w.Write(chains.IndexOf(string.Join(",", t.Chain) + (t.Shade ? "|s" : "")));
+                    w.Write(chains.IndexOf(ChainKey(t)));
                     w.Write(chains.Count + colors.IndexOf(ColorKey(t)));
                 }
                 w.Write(false);      // no blend state
@@ -251,6 +252,8 @@ namespace ContentGenerator
             w.Flush();
             return ms.ToArray();
         }
+
+        static string ChainKey(Tech t) => string.Join(",", t.Chain) + (t.Shade ? "|s" : "") + (t.Voxel ? "|v" : "");
 
         static string ColorKey(Tech t) =>
             string.Join(",", t.Color.Select(f => f.ToString("0.###", System.Globalization.CultureInfo.InvariantCulture))) + (t.Shade ? "|s" : "");
@@ -324,13 +327,13 @@ namespace ContentGenerator
 
         const string Precision = "#ifdef GL_ES\nprecision highp float;\nprecision mediump int;\n#endif\n";
 
-        static string VertexGlsl(int matrices, bool shade)
+        static string VertexGlsl(int matrices, bool shade, bool voxel)
         {
             var sb = new StringBuilder(Precision);
             sb.Append("uniform vec4 vs_uniforms_vec4[" + (4 * matrices) + "];\n");
             sb.Append("uniform vec4 posFixup;\nattribute vec4 vs_v0;\n");
             if (shade) sb.Append("varying vec4 vFacePos;\n");
-            sb.Append("void main()\n{\n\tvec4 p = vs_v0;\n");
+            sb.Append(voxel ? "void main()\n{\n\tvec4 p = vec4(vs_v0.xyz, 1.0);\n" : "void main()\n{\n\tvec4 p = vs_v0;\n");
             for (int m = 0; m < matrices; m++)
             {
                 int b = 4 * m;
@@ -340,7 +343,7 @@ namespace ContentGenerator
                     sb.Append("\tvFacePos = p;\n");
             }
             if (shade && matrices == 1)
-                sb.Append("\tvFacePos = vs_v0;\n");
+                sb.Append(voxel ? "\tvFacePos = vec4(vs_v0.xyz, 1.0);\n" : "\tvFacePos = vs_v0;\n");
             sb.Append("\tgl_Position = p;\n");
             sb.Append("\tgl_Position.y = gl_Position.y * posFixup.y;\n");
             sb.Append("\tgl_Position.xy += posFixup.zw * gl_Position.ww;\n");
