@@ -99,6 +99,14 @@ namespace XenoSquad.Tests
                 .GetMethod("FireHitPlayer").Invoke(null, new object[] { hit, shooter, weapon.Clip.Bullet, weapon, where });
         }
 
+        // BulletSystem.Fire: a round's ray from the shooter straight at the target's position.
+        static WorldAvatar Shot(WorldAvatar shooter, RangeWeapon weapon, WorldAvatar target)
+        {
+            object[] args = { weapon.Clip.Bullet, weapon, shooter, shooter.Position, shooter.Position,
+                Vector3.Normalize(target.Position - shooter.Position), 80f, BoneIntersectSphere.HitLocation.Miss, 0, World };
+            return (WorldAvatar)typeof(XenoSquadPlayer).Assembly.GetType("Prilerel.Bullets.BulletSystem").GetMethod("Fire").Invoke(null, args);
+        }
+
         // ---- J2, J19, J18: map selection -> loading -> briefing -> battle ----
 
         [Fact]
@@ -145,6 +153,18 @@ namespace XenoSquad.Tests
                 Assert.True(FramesUntil(() => Mobs().Count == 3, 20));
                 var marine = (MarineMob)Mobs()[0];
                 var gun = (RangeWeapon)Player.CurrentTool;
+
+                // Rounds aimed at eye level, as TryToShoot aims, meet the body's hit spheres both ways (high in open air).
+                Vector3 post = marine.Position, top = Player.Position + new Vector3(0, 20, 0);
+                marine.Position = top + new Vector3(0, 0, 6);
+                Player.Position = top;
+                Assert.True(FramesUntil(() => marine.IsActive, 5), "the marine did not wake");
+                marine.Position = top + new Vector3(0, 0, 6);
+                Player.Position = top;
+                Assert.Same(Player, Shot(marine, marine.Weapon, Player));
+                Assert.Same(marine, Shot(Player, gun, marine));
+                marine.Position = post;
+                Battle();
 
                 // A marine's round hurts the player; enough of them kill it, counted as Killed.
                 int killed = Stat(ExoDroneEventType.Killed);
@@ -194,6 +214,24 @@ namespace XenoSquad.Tests
             });
         }
 
+        // ---- Mouse look: the cursor's move turns the drone, and gameplay puts it back at the window's centre ----
+
+        [Fact]
+        public void TheMouseTurnsTheDroneAndReturnsToTheWindowCentre()
+        {
+            TestGame.OnGame(() =>
+            {
+                Battle();
+                Point centre = Game.GraphicsDevice.Viewport.Bounds.Center;
+                float yaw = Player.Camera.RightLeftRotation;
+                Microsoft.Xna.Framework.Input.Mouse.SetPosition(centre.X + 100, centre.Y);
+                Frames(2);
+                Assert.NotEqual(yaw, Player.Camera.RightLeftRotation);
+                var mouse = Microsoft.Xna.Framework.Input.Mouse.GetState();
+                Assert.Equal(centre, new Point(mouse.X, mouse.Y));
+            });
+        }
+
         // ---- Clip and reload ----
 
         [Fact]
@@ -228,8 +266,9 @@ namespace XenoSquad.Tests
                 while ((int)World.VoxelAt(ground) == 0) ground = new Vector3i(ground.X, ground.Y - 1, ground.Z);
                 VoxelType was = World.VoxelAt(ground);
 
-                // Edits wait for the world's whole initial load (the arena itself is ready before).
-                Assert.True(FramesUntil(() => Prilerel.World.World.WORLD.InitalLoadFinished, 180), "the initial load never finished");
+                // Edits wait for the world's whole initial load (the arena itself is ready before). The frames skip
+                // their draw meanwhile: the workers' buffer uploads run on the game thread once a frame.
+                Assert.True(FramesUntil(() => { Game.SuppressDraw(); return Prilerel.World.World.WORLD.InitalLoadFinished; }, 180), "the initial load never finished");
                 Assert.True(World.RemoveVoxel(ground, Player.Gamer, Player));
                 Assert.True(FramesUntil(() => (int)World.VoxelAt(ground) == 0, 5), "the voxel was not dug");
                 Assert.Equal(0, VLockChangeLog.GatherTypeAt(ground.X, ground.Y, ground.Z));
