@@ -280,6 +280,11 @@ namespace XenoSquad.Tests
                 Assert.True(World.SetVoxel(item, Player.Gamer, Player));
                 Assert.True(FramesUntil(() => World.VoxelAt(above) == item.VoxType, 5), "the voxel was not built");
                 Assert.Equal((byte)item.VoxType, VLockChangeLog.GatherTypeAt(above.X, above.Y, above.Z));
+
+                // The energy weapon's build beam (a shooterless PICK round) lives out its time without colliding.
+                var energy = (EnergyWeapon)ItemFactory.GetItem(2025);
+                energy.Place_IMP(energy.Clip.Bullet, Player.Position, above.asVector3(), above.asVector3());
+                Frames(20);
             });
         }
 
