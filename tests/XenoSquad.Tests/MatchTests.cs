@@ -82,6 +82,8 @@ namespace XenoSquad.Tests
                 Seconds(10);
                 Frames(2);
             }
+            foreach (RespawnScreen screen in Screens<RespawnScreen>())
+                Game.ScreenManager.RemoveScreen(screen);
             Player.Dead = false;
             Player.Reset();
             World.ResetSpawn(Player);
@@ -186,6 +188,19 @@ namespace XenoSquad.Tests
                 Assert.Equal(kills + 1, Stat(ExoDroneEventType.Kills));
                 Assert.Equal(xp + ExperienceHelper.KillXP(), Player.Profile.CurrentProfile().Experience);
                 Assert.True(FramesUntil(() => marine.Dead && World.DroppedItems.Count > dropped, 10), "the dead marine dropped no weapon");
+
+                // Standing by the dropped rifle, the drone's own kind, takes its rounds into the drone's reserve.
+                BaseItem rifle = World.DroppedItems[World.DroppedItems.Count - 1];
+                Frames(60);
+                Battle();
+                Player.Position = rifle.fPosition + Vector3.Up;
+                Player.BoostManager.AddTempBoost(XSStaticBoostTable.SpawnImmunity);   // the other marines wake here
+                Player.BoostManager.RecalcStats();
+                AmmoClip held = ((RangeWeapon)Player.CurrentTool).Clip;
+                held.ExpendRound();
+                held.Reload(false);
+                int reserve = held.RoundsInReserve;
+                Assert.True(FramesUntil(() => held.RoundsInReserve > reserve, 5), "the dropped rifle's rounds were not taken");
                 FireHit(marine, Player, gun, BoneIntersectSphere.HitLocation.Head);
                 Assert.Equal(kills + 1, Stat(ExoDroneEventType.Kills));
             });
@@ -211,6 +226,30 @@ namespace XenoSquad.Tests
                 Assert.True(FramesUntil(() => Player.BoostManager.Rank((int)BoostType.Busted) == 100, 5), "no spawn immunity");
                 Player.DoDamage(50f);
                 Assert.Equal(Player.MaxHitPoints, Player.HitPoints);
+            });
+        }
+
+        // ---- Grenades: a thrown one flies (not a hitscan round), bursts on the ground and hurts a marine beside the thrower ----
+
+        [Fact]
+        public void AThrownGrenadeFliesAndItsBlastHurtsTheMarineBeside()
+        {
+            TestGame.OnGame(() =>
+            {
+                Battle();
+                Assert.True(FramesUntil(() => Mobs().Count > 0, 20));
+                var marine = (MarineMob)Mobs().First(m => !m.Dead);
+                marine.Position = Player.Position + new Vector3(2, 0, 0);
+                Assert.True(FramesUntil(() => marine.IsActive, 5), "the marine did not wake");
+                float hp = marine.HitPoints;
+                var grenade = (RangeWeapon)ItemFactory.GetItem(30001);
+                Vector3 hand = Player.Position + Vector3.Up;
+                Type bullets = typeof(XenoSquadPlayer).Assembly.GetType("Prilerel.Bullets.BulletSystem");
+                var flying = (IList)bullets.GetField("_just_fired_bullets", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+                bullets.GetMethod("ImpFire").Invoke(null, new object[] { grenade.Clip.Bullet, grenade, Player, hand, hand,
+                    Vector3.Normalize(new Vector3(1, -1, 0)), 0, World });
+                Assert.True(flying.Count > 0, "the grenade was not launched as a flying round");
+                Assert.True(FramesUntil(() => marine.HitPoints < hp, 10), "no blast reached the marine");
             });
         }
 
