@@ -320,6 +320,18 @@ namespace XenoSquad.Tests
                 Assert.True(FramesUntil(() => World.VoxelAt(above) == item.VoxType, 5), "the voxel was not built");
                 Assert.Equal((byte)item.VoxType, VLockChangeLog.GatherTypeAt(above.X, above.Y, above.Z));
 
+                // A gravity shift beside the built block turns the drone's down sideways, toward a block in reach.
+                Player.Position = new Vector3(above.X - 0.5f, above.Y + 0.5f, above.Z + 0.5f);
+                foreach (GravityShift shift in new[] { GravityShift.RotateLeft, GravityShift.RotateRight, GravityShift.RotateUp, GravityShift.RotateDown })
+                {
+                    Player.ApplyGravity(shift);
+                    Frames(3);
+                    if (Player.Down.Y == 0) break;
+                }
+                Assert.Equal(0, Player.Down.Y);
+                Player.ApplyGravity(GravityShift.ResetGravity);
+                Frames(3);
+
                 // The energy weapon's build beam (a shooterless PICK round) lives out its time without colliding.
                 var energy = (EnergyWeapon)ItemFactory.GetItem(2025);
                 energy.Place_IMP(energy.Clip.Bullet, Player.Position, above.asVector3(), above.asVector3());
