@@ -32,10 +32,10 @@ namespace Prilerel.GameObjects
             Submachine = 8192,
             Miscellaneous = 16384,
 
-            // Names the game code reads: the helmet, hand-thrown gear (grenades) and every weapon
-            // type at once (the same set as ItemSetup.Weapon).
+            // Names the game code reads: the helmet, hand-thrown gear (grenades, chosen among the
+            // miscellaneous auxiliaries) and every weapon type at once (the same set as ItemSetup.Weapon).
             HELMET = Helmet,
-            HAND = Grenade,
+            HAND = Grenade | Miscellaneous,
             Weapon = Pistol | Rifle | MachineGun | Shotgun | Sniper | GrenadeLauncher | RocketLauncher
                 | FlameThrower | Energy | Melee | Submachine
         }
