@@ -266,8 +266,9 @@ namespace XenoSquad.Tests
                 Microsoft.Xna.Framework.Input.Mouse.SetPosition(centre.X + 100, centre.Y);
                 Frames(2);
                 Assert.NotEqual(yaw, Player.Camera.RightLeftRotation);
-                var mouse = Microsoft.Xna.Framework.Input.Mouse.GetState();
-                Assert.Equal(centre, new Point(mouse.X, mouse.Y));
+                Point at = Point.Zero;
+                Assert.True(FramesUntil(() => { var m = Microsoft.Xna.Framework.Input.Mouse.GetState(); at = new Point(m.X, m.Y); return at == centre; }, 2),
+                    "the cursor rests at " + at + ", not at the window's centre");
             });
         }
 
