@@ -333,7 +333,8 @@ namespace ContentGenerator
             sb.Append("uniform vec4 vs_uniforms_vec4[" + (4 * matrices) + "];\n");
             sb.Append("uniform vec4 posFixup;\nattribute vec4 vs_v0;\n");
             if (shade) sb.Append("varying vec4 vFacePos;\n");
-            sb.Append(voxel ? "void main()\n{\n\tvec4 p = vec4(vs_v0.xyz, 1.0);\n" : "void main()\n{\n\tvec4 p = vs_v0;\n");
+            string position = voxel ? "vec4(vs_v0.xyz, 1.0)" : "vs_v0";
+            sb.Append("void main()\n{\n\tvec4 p = " + position + ";\n");
             for (int m = 0; m < matrices; m++)
             {
                 int b = 4 * m;
@@ -343,7 +344,7 @@ namespace ContentGenerator
                     sb.Append("\tvFacePos = p;\n");
             }
             if (shade && matrices == 1)
-                sb.Append(voxel ? "\tvFacePos = vec4(vs_v0.xyz, 1.0);\n" : "\tvFacePos = vs_v0;\n");
+                sb.Append("\tvFacePos = " + position + ";\n");
             sb.Append("\tgl_Position = p;\n");
             sb.Append("\tgl_Position.y = gl_Position.y * posFixup.y;\n");
             sb.Append("\tgl_Position.xy += posFixup.zw * gl_Position.ww;\n");

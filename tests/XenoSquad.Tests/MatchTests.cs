@@ -35,6 +35,7 @@ namespace XenoSquad.Tests
     {
         const string MapName = "CraterOutpost";
         const BindingFlags Private = BindingFlags.NonPublic | BindingFlags.Instance;
+        static readonly Type BulletSystem = typeof(XenoSquadPlayer).Assembly.GetType("Prilerel.Bullets.BulletSystem");
 
         static PrilerelGame Game { get { return TestGame.Game; } }
         static ArenaController Controller { get { return (ArenaController)Game.GameController; } }
@@ -106,7 +107,7 @@ namespace XenoSquad.Tests
         {
             object[] args = { weapon.Clip.Bullet, weapon, shooter, shooter.Position, shooter.Position,
                 Vector3.Normalize(target.Position - shooter.Position), 80f, BoneIntersectSphere.HitLocation.Miss, 0, World };
-            return (WorldAvatar)typeof(XenoSquadPlayer).Assembly.GetType("Prilerel.Bullets.BulletSystem").GetMethod("Fire").Invoke(null, args);
+            return (WorldAvatar)BulletSystem.GetMethod("Fire").Invoke(null, args);
         }
 
         // ---- J2, J19, J18: map selection -> loading -> briefing -> battle ----
@@ -244,9 +245,8 @@ namespace XenoSquad.Tests
                 float hp = marine.HitPoints;
                 var grenade = (RangeWeapon)ItemFactory.GetItem(30001);
                 Vector3 hand = Player.Position + Vector3.Up;
-                Type bullets = typeof(XenoSquadPlayer).Assembly.GetType("Prilerel.Bullets.BulletSystem");
-                var flying = (IList)bullets.GetField("_just_fired_bullets", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
-                bullets.GetMethod("ImpFire").Invoke(null, new object[] { grenade.Clip.Bullet, grenade, Player, hand, hand,
+                var flying = (IList)BulletSystem.GetField("_just_fired_bullets", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+                BulletSystem.GetMethod("ImpFire").Invoke(null, new object[] { grenade.Clip.Bullet, grenade, Player, hand, hand,
                     Vector3.Normalize(new Vector3(1, -1, 0)), 0, World });
                 Assert.True(flying.Count > 0, "the grenade was not launched as a flying round");
                 Assert.True(FramesUntil(() => marine.HitPoints < hp, 10), "no blast reached the marine");
