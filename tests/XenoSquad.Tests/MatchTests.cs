@@ -240,6 +240,7 @@ namespace XenoSquad.Tests
                 Battle();
                 Assert.True(FramesUntil(() => Mobs().Count > 0, 20));
                 var marine = (MarineMob)Mobs().First(m => !m.Dead);
+                Vector3 post = marine.Position;
                 marine.Position = Player.Position + new Vector3(2, 0, 0);
                 Assert.True(FramesUntil(() => marine.IsActive, 5), "the marine did not wake");
                 float hp = marine.HitPoints;
@@ -250,6 +251,7 @@ namespace XenoSquad.Tests
                     Vector3.Normalize(new Vector3(1, -1, 0)), 0, World });
                 Assert.True(flying.Count > 0, "the grenade was not launched as a flying round");
                 Assert.True(FramesUntil(() => marine.HitPoints < hp, 10), "no blast reached the marine");
+                marine.Position = post;     // back to its post, away from the spawn the later tests use
             });
         }
 
@@ -321,10 +323,15 @@ namespace XenoSquad.Tests
                 Assert.True(FramesUntil(() => World.VoxelAt(above) == item.VoxType, 5), "the voxel was not built");
                 Assert.Equal((byte)item.VoxType, VLockChangeLog.GatherTypeAt(above.X, above.Y, above.Z));
 
-                // A gravity shift beside the built block turns the drone's down sideways, toward a block in reach.
-                Player.Position = new Vector3(above.X - 0.5f, above.Y + 0.5f, above.Z + 0.5f);
+                // A gravity shift turns the drone's down sideways, toward a block in reach: one built in open air,
+                // three cells along +X, so the turned body (its feet 1.5 cells toward the block) still fits.
+                var wall = (VoxelTypeItem)ItemFactory.GetItem(item.VoxType);
+                Vector3i high = wall.Position = new Vector3i(ground.X + 3, ground.Y + 8, ground.Z);
+                Assert.True(World.SetVoxel(wall, Player.Gamer, Player));
+                Assert.True(FramesUntil(() => World.VoxelAt(high) == wall.VoxType, 5), "the wall block was not built");
                 foreach (GravityShift shift in new[] { GravityShift.RotateLeft, GravityShift.RotateRight, GravityShift.RotateUp, GravityShift.RotateDown })
                 {
+                    Player.Position = new Vector3(high.X - 2.5f, high.Y + 0.5f, high.Z + 0.5f);
                     Player.ApplyGravity(shift);
                     Frames(3);
                     if (Player.Down.Y == 0) break;
