@@ -83,8 +83,11 @@ namespace XenoSquad.Tests
                 Seconds(10);
                 Frames(2);
             }
+            // A respawn screen left by an earlier death is closed as the player would close it, so the
+            // controller stops waiting for the respawn (it takes no input meant for the battle then).
             foreach (RespawnScreen screen in Screens<RespawnScreen>())
-                Game.ScreenManager.RemoveScreen(screen);
+                screen.ExitScreen();
+            Assert.True(FramesUntil(() => Screens<RespawnScreen>().Length == 0, 5), "the respawn screen did not close");
             Player.Dead = false;
             Player.Reset();
             World.ResetSpawn(Player);
