@@ -2,7 +2,8 @@
 // AvailableNetworkSessionCollection. A session lives in this process: Create makes one with the
 // local signed-in gamer as host, Find lists the open sessions of this process, Join adds the local
 // signed-in gamer to one, AddLocalGamer another signed-in gamer. StartGame/EndGame change SessionState; the session events are raised
-// from Update. No invite ever arrives.
+// from Update. No invite arrives by itself: only a test's own AcceptInvite call accepts one, for the
+// inviter's session, which JoinInvited then joins as Join does.
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -21,7 +22,9 @@ namespace Microsoft.Xna.Framework.Net
         readonly Queue<Action> _events = new Queue<Action>();
         int _nextId = 1;
 
-        // Raised by nothing: no invite arrives here.
+        static NetworkSession _invitedTo;
+
+        // Raised only by AcceptInvite.
         public static event EventHandler<InviteAcceptedEventArgs> InviteAccepted;
 
         public event EventHandler<GamerJoinedEventArgs> GamerJoined;
@@ -76,9 +79,24 @@ namespace Microsoft.Xna.Framework.Net
             return session;
         }
 
+        /// <summary>
+        /// The local signed-in gamer accepts the inviter's invite to its session; raises InviteAccepted
+        /// on the caller's thread. The invite is for the current session when the local gamer is in it
+        /// besides the inviter (every gamer here is local; the inviter stands for the other machine).
+        /// </summary>
+        public static void AcceptInvite(NetworkGamer inviter)
+        {
+            _invitedTo = inviter.Session;
+            bool current = _invitedTo.GamersNow().Exists(g => g != inviter && g.SignedInGamer == Gamer.SignedInGamers[PlayerIndex.One]);
+            InviteAccepted?.Invoke(null, new InviteAcceptedEventArgs(current));
+        }
+
+        /// <summary>Adds the local signed-in gamer to the session of the accepted invite, as Join does.</summary>
         public static NetworkSession JoinInvited(int maxLocalGamers)
         {
-            throw new InvalidOperationException("No invite has been accepted.");
+            if (_invitedTo == null)
+                throw new InvalidOperationException("No invite has been accepted.");
+            return Join(new AvailableNetworkSession(_invitedTo));
         }
 
         public NetworkSessionState SessionState { get; private set; }

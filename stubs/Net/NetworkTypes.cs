@@ -73,6 +73,7 @@ namespace Microsoft.Xna.Framework.Net
 
     public class InviteAcceptedEventArgs : EventArgs
     {
+        public InviteAcceptedEventArgs(bool isCurrentSession) { IsCurrentSession = isCurrentSession; }
         public bool IsCurrentSession { get; private set; }
     }
 

@@ -19,7 +19,7 @@ using MessageBox = Prilerel.Screens.Menu.MessageBox;
 namespace XenoSquad.Tests
 {
     /// <summary>
-    /// J3, J11, J17, J24: multiplayer, invites and the session list, from the main menu of the
+    /// J3, J4, J11, J17, J24: multiplayer, invites and the session list, from the main menu of the
     /// process's one game (TestGame: its thread, its data folder under XENOSQUAD_DATA).
     /// Trial stays on unless a test sets it off, always back on in a finally.
     /// </summary>
@@ -150,7 +150,8 @@ namespace XenoSquad.Tests
                 NetworkGamer leaver = Handler.Session.LocalGamers.Single(g => g.Gamertag == "Tester Two");
                 leaver.Machine.RemoveFromSession();
                 Assert.True(FramesUntil(() => Handler.GetAllGamers().Count == 1), "the leaver stayed");
-                // Let the world's mesh workers finish before the reset stops them (see fixing.txt, World.Stop).
+                // Let the world's mesh workers finish before the reset stops them: World.Stop waits a second
+                // for each worker, then flushes the chunk data that a worker still meshing would read.
                 FramesUntil(() => false, 10);
             });
         }
@@ -182,6 +183,44 @@ namespace XenoSquad.Tests
                 });
             }
             finally { other.Dispose(); }
+        }
+
+        [Fact]
+        public void J4_AcceptingAnInviteResetsAndJoinsTheInvitingSession_ACurrentOneChangesNothing_AClosedOneFails()
+        {
+            NetworkSession other = NetworkSession.Create(NetworkSessionType.PlayerMatch, 1, 16);
+            NetworkSession closed = NetworkSession.Create(NetworkSessionType.PlayerMatch, 1, 16);
+            try
+            {
+                Trial(false, () =>
+                {
+                    MainMenu menu = AtMainMenu();
+                    NetworkSession.AcceptInvite(other.Host);
+                    Assert.DoesNotContain(menu, Screens);
+                    Assert.True(FramesUntil(() => Screen<LobbyScreen>() != null), "no lobby");
+                    Assert.False(Handler.IsHost);
+                    Assert.Same(other, Handler.Session);
+                    Assert.Equal(2, other.LocalGamers.Count);
+
+                    LobbyScreen lobby = Screen<LobbyScreen>();
+                    NetworkSession.AcceptInvite(other.Host);
+                    TestGame.Frame();
+                    Assert.Contains(lobby, Screens);
+                    Assert.Same(other, Handler.Session);
+                    Assert.Equal(2, other.LocalGamers.Count);
+
+                    AtMainMenu();
+                    NetworkGamer inviter = closed.Host;
+                    closed.Dispose();
+                    object worker = Get(Handler, "m_thread");
+                    NetworkSession.AcceptInvite(inviter);
+                    // The join starts a new network worker; the Error state closes the session, which ends it.
+                    Assert.True(FramesUntil(() => Get(Handler, "m_thread") != worker && ((System.Threading.Thread)Get(Handler, "m_thread")).ThreadState == System.Threading.ThreadState.Stopped), "no failed join");
+                    Assert.Null(Handler.Session);
+                    Assert.Null(Screen<LobbyScreen>());
+                });
+            }
+            finally { other.Dispose(); closed.Dispose(); }
         }
 
         [Fact]
