@@ -46,13 +46,7 @@ namespace XenoSquad.Tests
 
         static void Frames(int count) { for (int i = 0; i < count; i++) TestGame.Frame(); }
 
-        static bool FramesUntil(Func<bool> done, int seconds)
-        {
-            DateTime end = DateTime.UtcNow.AddSeconds(seconds);
-            while (!done() && DateTime.UtcNow < end)
-                TestGame.Frame();
-            return done();
-        }
+        static bool FramesUntil(Func<bool> done, int seconds) { return TestGame.FramesUntil(done, seconds); }
 
         /// <summary>The controller's clock, as the game's update advances it.</summary>
         static void Seconds(double s) { Controller.Update(new GameTime(TimeSpan.Zero, TimeSpan.FromSeconds(s))); }

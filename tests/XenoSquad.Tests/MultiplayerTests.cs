@@ -14,7 +14,6 @@ using XenoSquad.ClassSystem;
 using XenoSquad.Network.NetMessages;
 using XenoSquad.Screens;
 using Xunit;
-using MessageBox = Prilerel.Screens.Menu.MessageBox;
 
 namespace XenoSquad.Tests
 {
@@ -40,28 +39,13 @@ namespace XenoSquad.Tests
         static GameScreen[] Screens { get { return GameManager.Game.ScreenManager.GetScreens(); } }
         static XSProfileData Profile { get { return GameSettings.GameSettingsSingleton.GetGamerProfile(); } }
 
-        static object Get(object o, string name)
-        {
-            for (Type t = o.GetType(); t != null; t = t.BaseType)
-            {
-                FieldInfo f = t.GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.DeclaredOnly);
-                if (f != null) return f.GetValue(o);
-            }
-            throw new MissingFieldException(o.GetType().Name, name);
-        }
+        static object Get(object o, string name) { return TestGame.Get(o, name); }
 
-        static bool FramesUntil(Func<bool> done, int seconds = 20)
-        {
-            DateTime end = DateTime.UtcNow.AddSeconds(seconds);
-            while (!done() && DateTime.UtcNow < end)
-                TestGame.Frame();
-            return done();
-        }
+        static bool FramesUntil(Func<bool> done, int seconds = 20) { return TestGame.FramesUntil(done, seconds); }
 
         static T Screen<T>() where T : GameScreen { return Screens.OfType<T>().LastOrDefault(); }
 
-        // The notices shown, word-wrapped text back on one line.
-        static string[] Notices() { return Screens.OfType<MessageBox>().Select(m => string.Join(" ", Get(m, "_message").ToString().Split((char[])null, StringSplitOptions.RemoveEmptyEntries))).ToArray(); }
+        static string[] Notices() { return TestGame.Notices(); }
 
         static void Click(BaseDialog screen, string text) { screen.HandleClick(new Button(GameFonts.MediumFont, text)); }
 

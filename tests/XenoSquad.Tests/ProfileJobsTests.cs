@@ -14,7 +14,6 @@ using Prilerel.Screens.Menu;
 using XenoSquad.ClassSystem;
 using XenoSquad.Screens;
 using Xunit;
-using MessageBox = Prilerel.Screens.Menu.MessageBox;
 
 namespace XenoSquad.Tests
 {
@@ -46,17 +45,7 @@ namespace XenoSquad.Tests
             });
         }
 
-        static object Get(object o, string name)
-        {
-            for (Type t = o.GetType(); t != null; t = t.BaseType)
-            {
-                FieldInfo f = t.GetField(name, Any | BindingFlags.DeclaredOnly);
-                if (f != null) return f.GetValue(o);
-                PropertyInfo p = t.GetProperty(name, Any | BindingFlags.DeclaredOnly);
-                if (p != null) return p.GetValue(o);
-            }
-            throw new MissingMemberException(o.GetType().Name, name);
-        }
+        static object Get(object o, string name) { return TestGame.Get(o, name); }
 
         static List<MenuEntry> Entries(object screenOrList)
         {
@@ -66,13 +55,7 @@ namespace XenoSquad.Tests
 
         static T Entry<T>(object screenOrList, string text) where T : MenuEntry { return Entries(screenOrList).OfType<T>().First(e => e.Text == text); }
 
-        static bool FramesUntil(Func<bool> done)
-        {
-            DateTime end = DateTime.UtcNow.AddSeconds(20);
-            while (!done() && DateTime.UtcNow < end)
-                TestGame.Frame();
-            return done();
-        }
+        static bool FramesUntil(Func<bool> done) { return TestGame.FramesUntil(done); }
 
         static T Shown<T>() where T : GameScreen
         {
@@ -83,8 +66,7 @@ namespace XenoSquad.Tests
 
         static bool Notice(string text)
         {
-            return FramesUntil(() => GameManager.Game.ScreenManager.GetScreens().OfType<MessageBox>()
-                .Any(m => string.Join(" ", Get(m, "_message").ToString().Split((char[])null, StringSplitOptions.RemoveEmptyEntries)) == text));
+            return FramesUntil(() => TestGame.Notices().Contains(text));
         }
 
         static MainMenu ShowMainMenu()

@@ -1,12 +1,14 @@
 using System;
 using System.Collections.Concurrent;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Threading;
 using Microsoft.Xna.Framework;
 using Prilerel;
 using Prilerel.IO;
 using Prilerel.Network;
+using Prilerel.Screens.Menu;
 using XenoSquad.ClassSystem;
 using Xunit;
 
@@ -44,6 +46,36 @@ namespace XenoSquad.Tests
         {
             Game.Tick();
             RunQueued.Invoke(null, null);
+        }
+
+        /// <summary>Frames until done, for at most that many seconds; whether it is done.</summary>
+        public static bool FramesUntil(Func<bool> done, int seconds = 20)
+        {
+            DateTime end = DateTime.UtcNow.AddSeconds(seconds);
+            while (!done() && DateTime.UtcNow < end)
+                Frame();
+            return done();
+        }
+
+        /// <summary>The named field or property of o, hidden ones and those of its base types included.</summary>
+        public static object Get(object o, string name)
+        {
+            const BindingFlags Any = BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.DeclaredOnly;
+            for (Type t = o.GetType(); t != null; t = t.BaseType)
+            {
+                FieldInfo f = t.GetField(name, Any);
+                if (f != null) return f.GetValue(o);
+                PropertyInfo p = t.GetProperty(name, Any);
+                if (p != null) return p.GetValue(o);
+            }
+            throw new MissingMemberException(o.GetType().Name, name);
+        }
+
+        /// <summary>The notices shown, word-wrapped text back on one line.</summary>
+        public static string[] Notices()
+        {
+            return Game.ScreenManager.GetScreens().OfType<MessageBox>()
+                .Select(m => string.Join(" ", Get(m, "_message").ToString().Split((char[])null, StringSplitOptions.RemoveEmptyEntries))).ToArray();
         }
 
         public static void OnGame(Action action)
