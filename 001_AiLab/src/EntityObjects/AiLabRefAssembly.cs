@@ -508,8 +508,9 @@ namespace AiLab.EntityObjects
         {
             // The previous target becomes the start of the next interpolation, so motion continues
             // from where the last message pointed.
-            Net_LastPositon = Net_TargetPosition;
-            Net_LastTargetRotation = Net_TargetRotation;
+            bool firstUpdate = Net_TargetPosition == default(Microsoft.Xna.Framework.Vector3);
+            Net_LastPositon = firstUpdate ? msg.Position : Net_TargetPosition;
+            Net_LastTargetRotation = firstUpdate ? msg.LeftRightRotation : Net_TargetRotation;
             Net_TargetPosition = msg.Position;
             Net_TargetRotation = msg.LeftRightRotation;
             Net_LastUpdateTime = Net_ThisUpdateTime;
@@ -733,10 +734,9 @@ namespace AiLab.NeedMachines.Souls
 
         public void AddActions(System.Collections.Generic.List<AiLab.EntityObjects.EntityModel.Actions.NeedActions.NeedActionBase> actions)
         {
-            // When the queue is empty it becomes the passed list itself, so later additions also
-            // appear in that list.
+            // When the queue is empty it becomes a copy of the passed list.
             if (ActionQueue.Count == 0)
-                ActionQueue = actions;
+                ActionQueue = new System.Collections.Generic.List<AiLab.EntityObjects.EntityModel.Actions.NeedActions.NeedActionBase>(actions);
             else
                 foreach (AiLab.EntityObjects.EntityModel.Actions.NeedActions.NeedActionBase n in actions)
                     ActionQueue.Add(n);
@@ -785,7 +785,7 @@ namespace AiLab.EntityObjects.EntityModel.Actions.NeedActions
                 if ((int)n.NeedType < NeedMachines.Needs.Need.BASIC_OFFSET)
                     caller.SurvivalNeeds[(int)n.NeedType].Value += n.Amount;
                 else
-                    caller.BasicNeeds[(int)n.NeedType].Value += n.Amount;
+                    caller.BasicNeeds[(int)n.NeedType - NeedMachines.Needs.Need.BASIC_OFFSET].Value += n.Amount;
         }
         protected void GenerateOutput()
         {
@@ -1021,8 +1021,8 @@ namespace AiLab.Pathfinding
                     _neighbors[j].pos = pos;
                     _neighbors[j].length = 1.0f;
                     _neighbors[j].weight = (solid_n ? WALLWEIGHT : 1.0f) + (sink_n ? FALLWEIGHT : 0.0f) + (below_walkable ? FALLWEIGHT : 0.0f);
+                    j++;
                 }
-                j++;
             }
 
             return j;
