@@ -86,6 +86,7 @@ namespace AiLab.StateMachines.States.ActionStates
                     {
                         caller.thePath.ReleasePath();
                         caller.thePath = null;
+                        return;
                     }
 
                     // The delay is based on WalkSpeed, even though fleeing moves at RunSpeed. For
