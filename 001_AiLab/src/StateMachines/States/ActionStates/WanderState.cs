@@ -87,6 +87,7 @@ namespace AiLab.StateMachines.States.ActionStates
                     {
                         caller.thePath.ReleasePath();
                         caller.thePath = null;
+                        return;
                     }
 
                     // Holds off the next search for roughly 2 over WalkSpeed seconds per remaining
