@@ -154,11 +154,17 @@ namespace AiLab.WorldModel
                 }
                 // An action that enqueues more work lands in _taskQueue and runs next tick, not in
                 // this loop.
-                for (int i = 0; i < _activeQueue.Count; i++)
+                try
                 {
-                    _activeQueue[i]();
+                    for (int i = 0; i < _activeQueue.Count; i++)
+                    {
+                        _activeQueue[i]();
+                    }
                 }
-                _activeQueue.Clear();
+                finally
+                {
+                    _activeQueue.Clear();
+                }
             }
             catch (Exception exc)
             {
@@ -190,8 +196,8 @@ namespace AiLab.WorldModel
                     MOB_EntitiesSize = 0;
                     lock (_renderEntitiesLock)
                     {
-                        this.RenderEntities.Clear();
-                        this.RenderEntitiesWild.Clear();
+                        this.RenderEntities = new List<EntityBase>();
+                        this.RenderEntitiesWild = new List<EntityBase>();
                     }
                     this.EntityOwnerDirectory = new Dictionary<int, int>();
                 }
