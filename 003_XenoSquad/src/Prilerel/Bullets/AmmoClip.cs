@@ -87,6 +87,7 @@ namespace Prilerel.Bullets
                 MaxReserve = MaxReserve,
                 TotalReserve = TotalReserve,
                 _clipAmmo = _clipAmmo,
+                _ammoDivisor = Bullets != null ? Bullets[0].UsageDivisor : _ammoDivisor,
                 ReloadSound = ReloadSound
             };
 
@@ -135,11 +136,11 @@ namespace Prilerel.Bullets
             else
             {
                 TotalReserve = MaxReserve;
-                // Example: room 10, other reserve 4 and clip 8 leaves -6, so 6 stays in its clip.
+                // Example: room 10, other reserve 4 and clip 8 leaves -6, so 6 is taken from its clip.
                 clip.TotalReserve -= room;
                 if (clip.TotalReserve < 0)
                 {
-                    clip._clipAmmo = -clip.TotalReserve;
+                    clip._clipAmmo += clip.TotalReserve;
                     clip.TotalReserve = 0;
                 }
             }           
