@@ -215,7 +215,7 @@ namespace Prilerel.Bullets
             }
 
             // GRAVITY
-            var gravity = this.AccelerationDir * this.InitialAcceleration;
+            var gravity = this.AccelerationDir * this.Acceleration;
             if (this.IsAffectedByGravity)
             {
                 // Gravity is a fixed 10 units per second squared downward, added on top of any
@@ -232,9 +232,9 @@ namespace Prilerel.Bullets
             // tail direction follows it.
             var movementNormal = Vector3.Normalize(Velocity);
 
-            // This value is recomputed from InitialAcceleration every frame rather than decaying
-            // from the previous value, so it depends only on the last frame length.
-            this.Acceleration = Math.Max(0f, this.InitialAcceleration - this.AccelerationDegrade * dtS);
+            // This value decays from the previous value every frame by AccelerationDegrade per
+            // second, and never drops below zero.
+            this.Acceleration = Math.Max(0f, this.Acceleration - this.AccelerationDegrade * dtS);
 
             if (this.IsAffectedByGravity)
             {
