@@ -691,7 +691,7 @@ namespace Prilerel.Bullets
         {
           // bltTestLen is both the input length and an out value, so afterwards it holds what
           // FindTarget writes back, and the avatar test below uses that value as its range.
-          hit = RayTarget.FindTarget(bltTestLen, out impactLocation_Voxel, out lastVoxelInEmptySpace, out bltTestLen, direction / bltTestLen, blt.LastPosition);
+          hit = RayTarget.FindTarget(bltTestLen, out impactLocation_Voxel, out lastVoxelInEmptySpace, out bltTestLen, direction, blt.LastPosition);
         }
 
         if (!hit)
