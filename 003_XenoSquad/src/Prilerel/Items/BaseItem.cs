@@ -307,7 +307,7 @@ namespace Prilerel.Items
 			buffer.Write(fPosition);
 			// Amount is sent as one byte. MaxStackSize 100 fits.
 			buffer.Write((byte) Amount);
-			buffer.Write((byte)( Damage*255 ));
+			buffer.Write((byte)( Damage/100f*255 ));
 			buffer.Write(Rotation);
 		}
 
@@ -318,7 +318,7 @@ namespace Prilerel.Items
 			fPosition = buffer.ReadVector3(swapBytes);
 			Position = new Vector3i(fPosition);
 			Amount = buffer.ReadByte();
-			Damage = buffer.ReadByte() / 255f;
+			Damage = buffer.ReadByte() / 255f * 100f;
 			Rotation = buffer.ReadFloat(swapBytes);
 		}
 
