@@ -80,9 +80,9 @@ namespace Prilerel.Items {
             for(var i = startIndex; i < items.Length; i++) {
                 var item = items[i];
                 if(item == null) {
-                    // An empty slot is written as a 16-bit zero. Unpack always reads a 32-bit id,
-                    // so the two layouts differ for null slots.
-                    buffer.Write((Int16) 0);
+                    // An empty slot is written as a 32-bit zero, matching the 32-bit id that
+                    // Unpack reads.
+                    buffer.Write((Int32) 0);
                     continue;
                 }
                 item.Pack(buffer);
