@@ -41,12 +41,17 @@ namespace Prilerel.Networking.NetMessages
             buffer.Write(ackTargetPlayerUniqueId);
             buffer.Write(vType);
 
-            // Item data is written only for non-stack items, and the item's position is set to the
-            // voxel first.
-            if (item != null && !(item is VoxelStackItem))
+            // Item data is written exactly when the type is an item type, and the item's position is set to the
+            // voxel first; with no item an id of 0 is written, which the reader takes as no item.
+            if (SetVoxelMessage.IsItem(vType))
             {
-                item.Position = position;
-                item.Pack(buffer);
+                if (item != null)
+                {
+                    item.Position = position;
+                    item.Pack(buffer);
+                }
+                else
+                    buffer.Write((Int32)0);
             }
 
             return new NetworkMessage()
