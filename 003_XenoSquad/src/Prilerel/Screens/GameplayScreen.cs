@@ -173,6 +173,11 @@ namespace Prilerel.Screens
         {
             AudioManager.SetOwner(null);
             World.Quit();
+            if (_screenTarget != null)
+            {
+                _screenTarget.Dispose();
+                _screenTarget = null;
+            }
         }
 
         protected abstract void UpdateMusic(DateTime gameplayTime);
