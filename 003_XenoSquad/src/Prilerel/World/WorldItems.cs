@@ -236,12 +236,15 @@ namespace Prilerel.World
                         
                     }
 
-                    msg = DropItemMessage_Delete.PackMessage(item);
-                    msg.Broadcast = true;
-                    msg.Gamer_From = PrilerelNetworkHandler.NetworkHandler.Host;
-                    PrilerelNetworkHandler.NetworkHandler.SendMessageR(msg);
+                    if (pickedUp)
+                    {
+                        msg = DropItemMessage_Delete.PackMessage(item);
+                        msg.Broadcast = true;
+                        msg.Gamer_From = PrilerelNetworkHandler.NetworkHandler.Host;
+                        PrilerelNetworkHandler.NetworkHandler.SendMessageR(msg);
 
-                    item.NetworkId = 0;
+                        item.NetworkId = 0;
+                    }
                 }
                 else
                 {
