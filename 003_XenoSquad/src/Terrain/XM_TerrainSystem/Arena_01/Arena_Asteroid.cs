@@ -21,6 +21,7 @@ namespace Terrain.XM_TerrainSystem.Arena_01
         private static int _smallCount = -1;
         private static int _medCount = -1;
         private static int _largeCount = -1;
+        private static MapSetup.MapSize? _mapSize = null;
 
         public Arena_Asteroid(RockMap rockMap, MapSetup mapSetup) : 
             base("ArenaAsteroid", "1.0", mapSetup, null, rockMap ,AsteroidBottom,AsteroidTop){}
@@ -37,18 +38,19 @@ namespace Terrain.XM_TerrainSystem.Arena_01
 
         private static Dictionary<int,Dictionary<int,List<Asteroid>>> _roidList = null;
         /// <summary>
-        /// Builds the asteroid grid once per seed and size counts; a repeat call with the same
+        /// Builds the asteroid grid once per seed, map size and size counts; a repeat call with the same
         /// setup keeps the existing grid, so every block sees identical asteroids.
         /// </summary>
         public static void InitRoidGrid(MapSetup mapSetup)
         {
-            if (_roidList != null && _initSeed == mapSetup.Seed && _smallCount == mapSetup.SmallRoidCount && _medCount == mapSetup.MediumRoidCount && _largeCount == mapSetup.LargeRoidCount)
+            if (_roidList != null && _initSeed == mapSetup.Seed && _mapSize == mapSetup.Size && _smallCount == mapSetup.SmallRoidCount && _medCount == mapSetup.MediumRoidCount && _largeCount == mapSetup.LargeRoidCount)
                 return;
 
             _largeCount = mapSetup.LargeRoidCount;
             _medCount = mapSetup.MediumRoidCount;
             _smallCount = mapSetup.SmallRoidCount;
             _initSeed = mapSetup.Seed;
+            _mapSize = mapSetup.Size;
 
             int min = 0;
             int max = 0;
