@@ -100,7 +100,7 @@ namespace Terrain.XM_TerrainSystem.Arena_01
                             dist /= 2;
                             plainHight = PillarLip + effect - dist * dist * dist * dist * (effectAngle * effectAngle * 32 + effect2 * 8 + diffPillar * 4);
 
-                            if (dist > StepingPillarDiameter)
+                            if (dist * 2 > StepingPillarDiameter)
                             {
                                 // Edge grows as the surface nears PillarLip; if it is positive, a
                                 // hollow band is cut around 75% of the height.
