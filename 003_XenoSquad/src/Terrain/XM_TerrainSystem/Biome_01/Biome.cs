@@ -191,7 +191,7 @@ namespace Terrain.XM_TerrainSystem.Biome_01
         }
         /// <summary>
         /// Same as the single-height overload, but voxels from h1 + 1 to h2 are filled with setTo2
-        /// and the height map records h2. If h2 &lt;= h1 that band is empty.
+        /// and the height map records the higher of h1 and h2. If h2 &lt;= h1 that band is empty.
         /// </summary>
         protected virtual void FillColumn(VLockData vlock, int x, int z, int h1, float n_1, float n_02, float n_015, int h2, byte setTo2)
         {
@@ -218,7 +218,7 @@ namespace Terrain.XM_TerrainSystem.Biome_01
             byte[] voxelData = vlock.VoxelData;
             byte[] rockLayers = _rockMap.RockLayers;
 
-            vlock.HeightMap[vlockHeightMapOffset] = (byte)h2;
+            vlock.HeightMap[vlockHeightMapOffset] = (byte)Math.Max(h1, h2);
 
             //set the bottom voxel to unbreakable.
             voxelData[vlockHeightMapOffset] = 9;
@@ -240,7 +240,7 @@ namespace Terrain.XM_TerrainSystem.Biome_01
             }
 
             //fill the rest of the column with Void (empty space)
-            for (int i = h2 + 1; i < 128; i++)
+            for (int i = Math.Max(h1, h2) + 1; i < 128; i++)
             {
                 voxelData[vlockHeightMapOffset] = 0;
 
