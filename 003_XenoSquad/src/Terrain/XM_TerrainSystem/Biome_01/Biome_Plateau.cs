@@ -37,7 +37,7 @@ namespace Terrain.XM_TerrainSystem.Biome_01
         if (i < 100)
           height_kernel_plateau[i] = i;
         else
-          height_kernel_plateau[i] = steps[(i - 100) & 7] + ((i - 100) & 247) + 100;
+          height_kernel_plateau[i] = steps[(i - 100) & 7] + ((i - 100) & ~7) + 100;
       }
     }
 
