@@ -1,3 +1,4 @@
+using System;
 using Microsoft.Xna.Framework;
 using Prilerel.Primitive;
 using Prilerel.TerrainSystem;
@@ -31,10 +32,9 @@ namespace Terrain.XM_TerrainSystem {
         public override void BuildStructure( VLockData vlock, Xenominer_TerrainSystem terrainSystem ) {
             // Y is an absolute height; every layer of the tower is offset from it.
             int num = this.StructureLocation.Y;
-            // Unlike CrashSite this divides by 16 instead of shifting, which gives a different
-            // chunk index for negative X or Z.
-            int num2 = vlock.VLockX - ( int )this.StructureLocation.X / 16;
-            int num3 = vlock.VLockZ - ( int )this.StructureLocation.Z / 16;
+            // Shifts like TestLocationInVlock so negative X or Z map to the same chunk index.
+            int num2 = vlock.VLockX - ( ( int )this.StructureLocation.X >> 4 );
+            int num3 = vlock.VLockZ - ( ( int )this.StructureLocation.Z >> 4 );
             bool flag = VLockChangeLog.VLockInLog(vlock);
             if( num2 == 0 && num3 == 0 ) {
                 // Six layers shrink by one block per side while going down: layer 0 spans 2..13 at
@@ -89,10 +89,9 @@ namespace Terrain.XM_TerrainSystem {
                 terrainSystem.CreateWorldItem( "Xenotech Gravity Platform", spawnLocation, Vector3.UnitY, vlock, flag );
                 // Lift hubs are spaced from y 92 down to the platform top + 8. E.g. base 40: span
                 // 92 - 62 = 30, count 30 / 16 + 1 = 2, step 30 / 2 = 15, so hubs at 92 and 77. A
-                // span below zero gives a step of zero and the loop never ends, so base + 22 must
-                // stay at or below 92.
-                int num4 = ( 92 - ( num + PLATFORMHEIGHT + 8 ) ) / 16 + 1;
-                int num5 = ( 92 - ( num + PLATFORMHEIGHT + 8 ) ) / num4;
+                // span of zero gives a single hub at 92 and a span below zero gives none.
+                int num4 = Math.Max( 1, ( 92 - ( num + PLATFORMHEIGHT + 8 ) ) / 16 + 1 );
+                int num5 = Math.Max( 1, ( 92 - ( num + PLATFORMHEIGHT + 8 ) ) / num4 );
                 for( int n = 92; n >= num + PLATFORMHEIGHT + 8; n -= num5 ) {
                     spawnLocation = new Vector3( ( float )( vlock.VLockX * 16 + 8 ), ( float )n, ( float )( vlock.VLockZ * 16 + 7 ) );
                     terrainSystem.CreateWorldItem( "Xenotech Gravity Platform", spawnLocation, Vector3.UnitY, vlock, flag );
