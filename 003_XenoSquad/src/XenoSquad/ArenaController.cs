@@ -304,6 +304,7 @@ namespace XenoSquad
 			ClearScreen();
 			SetupPlayer();
 			MatchMaxTime = VictoryConditions.MatchMaxTime - time;
+			_lastGameOverCheck = DateTime.UtcNow;
 			State = GameControlState.Running;
 		}
 
