@@ -292,11 +292,13 @@ namespace XenoSquad.ClassSystem.SkillSystem
             AddBoost(SharpShooter, Perks);
             AddBoost(DieHard, Perks);
             AddBoost(NanogenGlands, Perks);
+            AddBoost(Unfazed, Perks);
 
             AddBoost(Berserker, Perks);
             AddBoost(BloodRage, Perks);
 
             AddBoost(SkeletalMonoweave, Perks);
+            AddBoost(MonofiberSkeleton, Perks);
             
             AddBoost(NanoLayer, Perks);
 
