@@ -93,8 +93,11 @@ namespace XenoSquad.GameObjects.Items
 			Gap = 2;
 			Scale = 1f;
 
-			// This constructor leaves _bulletCount at 0, so _rows is 0 and Height comes out
-			// negative.
+			// _bulletCount is the number of mask bits that Draw shows, one cell for each.
+			for (int m = (int)ammo & 0x7FFF; m != 0; m &= m - 1)
+			{
+				_bulletCount++;
+			}
 			RowSize = 1;
 			Ammo = ammo;
 		}
