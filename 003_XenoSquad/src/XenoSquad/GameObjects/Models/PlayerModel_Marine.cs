@@ -458,7 +458,7 @@ namespace XenoSquad.GameObjects.Models {
 
         /// <summary>
         /// Walk is not timed by clock (SetByTime false) and plays at 0.0125. Its cut-over frames
-        /// 370 and 410 are fixed here, and the per-setup WalkCutOver values are not read.
+        /// come from the per-setup WalkCutOver values.
         /// </summary>
         private AnimationStateTransition GetWalkState(AnimationSetup setup) {
             return new AnimationStateTransition() {
@@ -466,8 +466,8 @@ namespace XenoSquad.GameObjects.Models {
                 ThisWeaponCode = setup.WeaponCode,
                 StartFrame = setup.WalkStartFrame,
                 EndFrame = setup.WalkEndFrame,
-                CutOverFrameForward = 370,
-                CutOverFrameReverse = 410,
+                CutOverFrameForward = setup.WalkCutOverFrameForward,
+                CutOverFrameReverse = setup.WalkCutOverFrameReverse,
                 Loop = false,
                 LoopLast = false,
                 SetByTime = false,
