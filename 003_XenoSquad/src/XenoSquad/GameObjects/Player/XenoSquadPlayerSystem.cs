@@ -428,7 +428,7 @@ namespace XenoSquad.GameObjects.Player
             WorldAvatar vp = GetPlayer(ehp.HitPlayerID);
             if (vp != null)
             {
-                vp = _internallyManagedSnap.FindAvatar(ehp.HitPlayerID);
+                vp = (_internallyManagedSnap != null ? _internallyManagedSnap.FindAvatar(ehp.HitPlayerID) : null) ?? vp;
 
                 if (!vp.Dead)
                 {
