@@ -228,6 +228,12 @@ namespace XenoSquad.Screens
             // wait at least two seconds of wall-clock time.
             if (DateTime.Now >= _time.AddMilliseconds(UpdateTime))
             {
+                ArenaController game = GameManager.Game.GameController as ArenaController;
+                if (!string.IsNullOrEmpty(_teamTitle) && game != null && game.TeamScore != null &&
+                    _teamIndex > -1 && _teamIndex < game.TeamScore.Length)
+                {
+                    _teamTitle = string.Format("{0}  ---  {1} pts", GetTeamName(_teamIndex), (int)game.TeamScore[_teamIndex]);
+                }
                 UpdateList();
                 _time = DateTime.Now;
             }
