@@ -571,7 +571,10 @@ namespace XenoSquad.Screens
 			// The description and ammo preview are rebuilt only when the item id changes, and not
 			// on every frame.
 			if (item == null)
+			{
 				_description = null;
+				_ammoDisplay = null;
+			}
 			else if (_currentItemId != itemId)
 			{
 				var desc = item.Description ?? string.Empty;
