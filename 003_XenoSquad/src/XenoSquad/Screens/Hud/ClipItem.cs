@@ -160,7 +160,7 @@ namespace XenoSquad.Screens.Hud
 		{
 			// The offscreen texture keeps its last contents, so skipped frames still show the
 			// previous ammo display.
-			if (updateRenderTarget)
+			if (updateRenderTarget && _primaryWeapon != null)
 			{
 				GameManager.Game.GraphicsDevice.SetRenderTarget(_clipRenderTarget);
 				// Clears to transparent so only the drawn parts show when the target is
