@@ -125,6 +125,7 @@ namespace XenoSquad.Screens.Hud
                     _currentTeamScore[i] = (int)ac.TeamScore[i];
                     _teamPoints[i].Set(String.Empty);
                     _teamPoints[i].AppendNumber(_currentTeamScore[i]);
+                    updateRenderTarget = true;
                 }
             }
 
