@@ -63,9 +63,10 @@ namespace XenoSquad.Screens
       _timeWaiting += gameTime.ElapsedGameTime.TotalSeconds;
 
       // After 30 seconds of waiting, an OK box is pushed whose close action resets the game; this
-      // check runs again on each later update.
-      if (_timeWaiting >= 30)
+      // happens only once.
+      if (_timeWaiting >= 30 && !_timedOut)
       {
+        _timedOut = true;
         TransitionOffTime = TimeSpan.Zero;
 
         MessageBox msg = MessageBox.CreateOk("CONNECTION LOST", "Failed to join a game", TitleYPos);
@@ -187,5 +188,6 @@ namespace XenoSquad.Screens
     protected double _timeWaiting;
     private bool _canceled = false;
     private bool _canCancel = true;
+    private bool _timedOut = false;
   }
 }
