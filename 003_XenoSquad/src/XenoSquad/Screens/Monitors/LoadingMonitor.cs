@@ -16,7 +16,7 @@ namespace XenoSquad.Screens.Monitors {
     public class LoadingMonitor : ProgressMonitor {
         private readonly MapInfo _mapInfo;
         private XenoSquadWorld _gameWorld;
-        private NetworkMessage _joinChangeLog;
+        private volatile NetworkMessage _joinChangeLog;
         public bool IsJoining { get; set; }
 
         public Action OnInitialize { get; set; }
@@ -71,8 +71,11 @@ namespace XenoSquad.Screens.Monitors {
             if(this.IsJoining) {
                 SetDisplay("Synching Data", false);
                 // When joining, this waits without a timeout until HandleMessage stores a code-3
-                // message, and it does not check _running while waiting.
+                // message, and it stops waiting once the monitor is stopped.
                 while(_joinChangeLog == null) {
+                    if(!CheckState((Action)EndMonitor, null)) {
+                        return;
+                    }
                     Thread.Sleep(250);
                 }
                 VLockChangeLogMsg.UnPack_Append(_joinChangeLog);
