@@ -27,11 +27,13 @@ namespace XenoSquad.XM_TerrainSystem.ModSelector
             // Maps live under one folder per name with one subfolder per version, each holding a
             // single MapSetup.xml.
             var loadFile = string.Format( "{0}\\{1}\\{2}\\MapSetup.xml", _editPath, name, version );
-            // The stream is opened here and is not closed in this method; a missing file throws
+            // The stream is opened here and is closed before this method returns; a missing file throws
             // instead of returning null.
-            var xmlData = File.Open( loadFile, FileMode.Open );
-
-            var result = Prilerel.IO.Serialize.DeserializeXMLStream( xmlData, typeof( MapSetup ), XenoSquadTypes ) as MapSetup;
+            MapSetup result;
+            using (var xmlData = File.Open( loadFile, FileMode.Open ))
+            {
+                result = Prilerel.IO.Serialize.DeserializeXMLStream( xmlData, typeof( MapSetup ), XenoSquadTypes ) as MapSetup;
+            }
 
             return result;
         }
