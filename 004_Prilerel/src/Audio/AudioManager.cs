@@ -261,7 +261,7 @@ namespace Prilerel.Audio
 
         public static void PlayMainPlayList()
         {
-            if (_lastMusic != "MusicPlayList")
+            if (_lastMusic != "MusicPlayList" || !_cues.ContainsKey("MusicPlayList"))
             {
                 PlayMusic("MusicPlayList");
             }
