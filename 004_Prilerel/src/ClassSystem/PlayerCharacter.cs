@@ -123,11 +123,13 @@ namespace Prilerel.ClassSystem
             // The count comes from the file, not from SkillCount, so an older save can bring back
             // a different number of skills.
             int length = reader.ReadInt32();
-            CharacterSkills = new Skill[length];
+            CharacterSkills = new Skill[Math.Max(length, SkillCount)];
             for (int i = 0; i < length; i++)
             {
                 CharacterSkills[i] = new Skill(i, reader.ReadInt32(), reader.ReadInt32());
             }
+            for (int i = length; i < SkillCount; i++)
+                CharacterSkills[i] = new Skill(i);
         }
 
         #endregion
