@@ -296,6 +296,7 @@ namespace Prilerel.GameObjects
                 lastDTIndex = (lastDTIndex + 1) % lastDT.Length;
             }
             // Average out all dt's
+            dt = 0;
             for (int i = 0; i < lastDT.Length; ++i)
             {
                 dt += lastDT[i];
@@ -1223,7 +1224,7 @@ namespace Prilerel.GameObjects
                                             (float)(avatar.Position.Z - iPosition.Z));
             Vector3 worldPosition = iPosition.asVector3();
 
-            Vector3 headPosition = vPosition - fHEADTOP * avatar.Down - fVOX_PAD * avatar.Forward - fVOX_PAD * avatar.Right;
+            Vector3 headPosition = vPosition + fHEADTOP * avatar.Down - fVOX_PAD * avatar.Forward - fVOX_PAD * avatar.Right;
             Vector3 feetPosition = vPosition + fFOOT * avatar.Down + fVOX_PAD * avatar.Forward + fVOX_PAD * avatar.Right;
 
             Vector3 min = Vector3.Min(headPosition, feetPosition);
@@ -1252,7 +1253,7 @@ namespace Prilerel.GameObjects
             if (dot <= 0)
                 return;
 
-		    float keaters = velocity.LengthSquared() - (15 * 15);
+		    float keaters = dot * dot - (15 * 15);
             if (FootVoxel != VoxelType.PowerGenerator && keaters > 0)
             {
                 PlaySound("HardFall");
