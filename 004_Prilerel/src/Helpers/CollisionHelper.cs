@@ -100,6 +100,8 @@ namespace Prilerel.Helpers
                     // slide along the wall.
                     m_velocity *= directionMask;
                     dir *= directionMask;
+                    if (dir != Vector3.Zero)
+                        dir = Vector3.Normalize(dir);
 
                     for (int i = 0; i < dPositionCount; i++)
                         pRays[i].Direction = dir;
