@@ -39,8 +39,8 @@ namespace XenoSquad.Tests
         public void PlayerLevelStartsAtOneAndRisesAtEachThreshold()
         {
             Assert.Equal(1, ExperienceHelper.GetPlayerLevel(0));
-            Assert.Equal(1, ExperienceHelper.GetPlayerLevel(273));
-            Assert.Equal(2, ExperienceHelper.GetPlayerLevel(274));
+            Assert.Equal(1, ExperienceHelper.GetPlayerLevel(546));
+            Assert.Equal(2, ExperienceHelper.GetPlayerLevel(547));
             int last = 1;
             for (long xp = 0; xp < 200000; xp += 500)
             {

@@ -49,7 +49,7 @@ namespace Prilerel.Helpers
                 // Each level adds its own cost to the total of the level below. For level 1:
                 // 3*(0.28*(1+325*2^0)) is 273.84, which truncates to 273.
                 long CostForLevel = i == 0 ? 0 :  CalcCostForLevel(i);
-                long neededLevelXP = CostForLevel + (i == 0 ? 0 : LevelXpTable[i - 1]);
+                long neededLevelXP = CostForLevel + (i == 0 ? 0 : i == 2 ? CalcCostForLevel(1) : LevelXpTable[i - 1]);
 
                 // Skill rank 1 gets an extra 30 XP, so rank 1 needs 31 in total and rank 2 needs
                 // 33.
