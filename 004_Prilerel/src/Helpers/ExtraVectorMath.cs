@@ -61,6 +61,8 @@ namespace Prilerel.Helpers
             Vector3 cross = Vector3.Cross(source, target);
             // For parallel or opposite vectors the cross product is zero, and normalizing it gives
             // a NaN axis.
+            if (cross == Vector3.Zero)
+                return Matrix.Identity;
             cross.Normalize();
 
             // Create rotation matrix from computed angle and axis
