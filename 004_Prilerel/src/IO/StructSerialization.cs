@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using System.IO;
 using System.Text;
+using System.Collections.Generic;
 using System.Xml.Serialization;
 using Microsoft.Xna.Framework.Graphics.PackedVector;
 using Microsoft.Xna.Framework;
@@ -11,6 +12,8 @@ namespace Prilerel.IO
     public class Serialize
     {
         #region XmlSerializer Allocate
+        private static readonly Dictionary<string, XmlSerializer> s_serializerCache = new Dictionary<string, XmlSerializer>();
+
         /// <summary>
         /// Without extra types the plain constructor is used; extra types let the serializer handle
         /// derived types found in the object.
@@ -20,7 +23,15 @@ namespace Prilerel.IO
             XmlSerializer xmls;
             if (extraTypes != null)
             {
-                xmls = new XmlSerializer(type, extraTypes);
+                string key = type.AssemblyQualifiedName + "|" + string.Join("|", extraTypes.Select(t => t == null ? "" : t.AssemblyQualifiedName).ToArray());
+                lock (s_serializerCache)
+                {
+                    if (!s_serializerCache.TryGetValue(key, out xmls))
+                    {
+                        xmls = new XmlSerializer(type, extraTypes);
+                        s_serializerCache[key] = xmls;
+                    }
+                }
             }
             else
             {
@@ -538,12 +549,18 @@ namespace Prilerel.IO
         }
 
         /// <summary>
-        /// Fills from the cursor without moving it; Stream.Read may return fewer bytes than asked
-        /// for.
+        /// Fills from the cursor without moving it; reads repeat until length bytes arrive or the
+        /// stream ends.
         /// </summary>
         public void ReadFromStream(System.IO.Stream stream, int length)
         {
-            stream.Read(m_buffer, m_index, length);
+            int read = 0;
+            while (read < length)
+            {
+                int n = stream.Read(m_buffer, m_index + read, length - read);
+                if (n <= 0) { break; }
+                read += n;
+            }
         }
     }
 
