@@ -121,8 +121,9 @@ namespace Prilerel.MiniMapBase
                 // percent reads 1 and others must count up from zero.
                 Array.Clear(_teamOwnTime, 0, _teamOwnTime.Length);
                 _teamOwnTime[teamIndex] = TimeToConvert;
+                bool converted = TeamID != teamIndex;
                 TeamID = teamIndex;
-                return true;
+                return converted;
             }
             return false;
         }
