@@ -38,6 +38,8 @@ namespace Prilerel.Network
 
         private bool _invitesSetup = false;
 
+        private EventHandler<SignedInEventArgs> _signedInHandler;
+
 
         public NetworkHandler_XNA(int afinityXbox, NetworkSessionType sessionType)
             : base(afinityXbox)
@@ -240,11 +242,15 @@ namespace Prilerel.Network
             }
             else
             {
-                SignedInGamer.SignedIn += delegate(object o, SignedInEventArgs e)
+                if (_signedInHandler != null) SignedInGamer.SignedIn -= _signedInHandler;
+                _signedInHandler = delegate(object o, SignedInEventArgs e)
                 {
+                    SignedInGamer.SignedIn -= _signedInHandler;
+                    _signedInHandler = null;
                     InitializeThisGamer(e.Gamer);
                     action();
                 };
+                SignedInGamer.SignedIn += _signedInHandler;
                 try
                 {
                     Guide.ShowSignIn(1, false);
@@ -321,6 +327,11 @@ namespace Prilerel.Network
 
             try
             {
+                if (_networkSession != null)
+                {
+                    _networkSession.Dispose();
+                    _networkSession = null;
+                }
                 _networkSession = NetworkSession.Create(SessionType, MaxLocalGamers, MaxGamers, 1, properties);
                 _networkSession.AllowHostMigration = false;
                 _networkSession.AllowJoinInProgress = true;
