@@ -58,13 +58,14 @@ namespace Prilerel.Network
                     for (int o = 0; o < queue.Count; o++)
                         if (queue[o].Gamer_To == onGamer)
                         {
-                            queue[o].WriteData(_packetWriter);
+                            if (!otherGamer.HasLeftSession)
+                                queue[o].WriteData(_packetWriter);
                             _msgsSent.Add(queue[o]);
                         }
 
 
-                    // The writer has already been filled, so when this check skips the send, that
-                    // data stays in the writer and goes out in the next SendData.
+                    // The writer is only filled for a gamer still in the session, so when this
+                    // check skips the send, no data is left behind in the writer.
                     if (!otherGamer.HasLeftSession)
                         a.SendData(_packetWriter, deliveryMethod, otherGamer);
 
@@ -103,6 +104,9 @@ namespace Prilerel.Network
                 {
                     NetworkGamer dataSender;
                     nlGamer.ReceiveData(_packetReader, out dataSender);
+
+                    if (dataSender == null)
+                        continue;
 
                     PrilerelNetworkGamer gamer = handler._networkGamers.FindGamer(dataSender.Gamertag);
 
