@@ -140,6 +140,8 @@ namespace Prilerel.Primitive.Animated
             this.SegmentStart = (float)frameStart / 30;
             this.SegmentEnd = (float)frameEnd / 30;
             this.model = model;
+            foreach (BoneInfo info in boneInfos)
+                info.SetModel(model);
             Rewind();
         }
 
@@ -168,7 +170,7 @@ namespace Prilerel.Primitive.Animated
             {
                 nextPos = SegmentEnd;
             }
-            else if (nextPos >= SegmentEnd)
+            else if (SegmentEnd != 0 && nextPos >= SegmentEnd)
             {
                 nextPos = SegmentEnd;
             }
