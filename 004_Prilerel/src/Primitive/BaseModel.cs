@@ -96,8 +96,9 @@ namespace Prilerel.Primitive
                 foreach (var p in m.MeshParts)
                 {
                     // Keeps each part's material colour before the effect is swapped out, since
-                    // the colour would be lost afterwards; ms_colors holds only as many slots as
-                    // mesh 0 has parts.
+                    // the colour would be lost afterwards; ms_colors grows to hold every part.
+                    if (count >= this.ms_colors.Length)
+                        Array.Resize(ref this.ms_colors, count + 1);
                     this.ms_colors[count++] = new Vector4((p.Effect as BasicEffect).DiffuseColor, (p.Effect as BasicEffect).Alpha);
                     p.Effect = g_colorEffect;
                 }
