@@ -40,11 +40,11 @@ namespace Prilerel.Primitive
                 {
                     // Two triangles join the previous vertex pair to the current one.
                     m_indices[currIndex] = (ushort)(currVertex - 2);
-                    m_indices[currIndex + 1] = (ushort)(currVertex - 1);
-                    m_indices[currIndex + 2] = (ushort)(currVertex + 1);
+                    m_indices[currIndex + 1] = (ushort)(currVertex + 1);
+                    m_indices[currIndex + 2] = (ushort)(currVertex - 1);
                     m_indices[currIndex + 3] = (ushort)(currVertex - 2);
-                    m_indices[currIndex + 4] = (ushort)(currVertex + 1);
-                    m_indices[currIndex + 5] = (ushort)(currVertex);
+                    m_indices[currIndex + 4] = (ushort)(currVertex);
+                    m_indices[currIndex + 5] = (ushort)(currVertex + 1);
                     currIndex += 6;
                 }
                 currVertex += 2;
