@@ -337,7 +337,7 @@ namespace Prilerel.Primitive.Models
                 {
                     if (!entityModel.IsContinuousFire)
                     {
-                        int extra = fireState.StartFrame - curFrame;
+                        int extra = curFrame - fireState.StartFrame;
                         // When looped firing stops, the base clip resumes at a frame offset kept
                         // within the clip length.
                         extra %= (curState.EndFrame - curState.StartFrame) + 1;
