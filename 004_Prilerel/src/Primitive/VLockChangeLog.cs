@@ -52,13 +52,13 @@ namespace Prilerel.Primitive {
         public static Vector3 UnpackVLockKeyToWorldPosition(Int64 key) {
             // Reverses the hash and scales back to the world origin of the vlock. For example,
             // 32003 gives x=3, z=2, and the world position (48,0,32).
-            var z = (int)(key/16000);
-            var x = (int)(key - z * 16000);
+            var z = (int)Math.Floor(key / 16000d);
+            var x = (int)(key - z * (Int64)16000);
             return new Vector3(x<<4,0,z<<4);
         }
         public static Vector3i UnpackVLockKeyToWorldPosition_v3i(Int64 key) {
-            var z = (int)(key / 16000);
-            var x = (int)(key - z * 16000);
+            var z = (int)Math.Floor(key / 16000d);
+            var x = (int)(key - z * (Int64)16000);
             return new Vector3i(x << 4, 0, z << 4);
         }
 
