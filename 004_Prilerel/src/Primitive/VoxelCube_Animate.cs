@@ -27,8 +27,8 @@ namespace Prilerel.Primitive
         /// </summary>
         static List<VoxelCube_Animate> _animatedCubes = new List<VoxelCube_Animate>();
         /// <summary>
-        /// Pool of finished cubes. LaunchCube takes from it without a lock, so it is only kept
-        /// consistent when launches and updates run on one thread.
+        /// Pool of finished cubes. Guarded by the lock on _animatedCubes, in both LaunchCube
+        /// and Update.
         /// </summary>
         static List<VoxelCube_Animate> _emptyList = new List<VoxelCube_Animate>();
 
@@ -39,13 +39,16 @@ namespace Prilerel.Primitive
         public static void LaunchCube(VoxelType vType, Vector3 startPosition, Vector3 endPosition, float startScale, float endScale, float transitionTime)
         {
             VoxelCube_Animate cube;
-            if (_emptyList.Count != 0)
+            lock (_animatedCubes)
             {
-                cube = _emptyList[0];
-                _emptyList.RemoveAt(0);
+                if (_emptyList.Count != 0)
+                {
+                    cube = _emptyList[0];
+                    _emptyList.RemoveAt(0);
+                }
+                else
+                    cube = new VoxelCube_Animate();
             }
-            else
-                cube = new VoxelCube_Animate();
 
             cube.StartPosition = startPosition;
             cube.EndPosition = endPosition;
