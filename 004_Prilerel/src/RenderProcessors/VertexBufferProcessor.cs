@@ -542,7 +542,9 @@ namespace Prilerel.RenderProcessors
 
                         // Type 0 is excluded, which keeps uvOffset non-negative. Models are
                         // excluded because they are not drawn as cubes here.
-                        if (VertexLightProcessor._translucentTypes[blockType] && blockType != 0 && !VertexLightProcessor._isModel[blockType])
+                        // A block is only built while the scratch arrays still have room for all
+                        // six of its quads (24 vertices).
+                        if (VertexLightProcessor._translucentTypes[blockType] && blockType != 0 && !VertexLightProcessor._isModel[blockType] && offset <= ms_verts.Length - 24)
                         {
                             int uvOffset = (blockType - 1) * 24;
 
