@@ -138,14 +138,14 @@ namespace Prilerel.RenderProcessors
         /// After a removal flood, only seeds whose final value differs from the value recorded
         /// before clearing need their sections redrawn.
         /// </summary>
-        void TestDirtyVlocks_DirtyQueue() {
+        void TestDirtyVlocks_DirtyQueue(bool radiation = false) {
             for(int j = 0; j < _queueEndDirty; j += 3) {
                 int vlock = _dirtySeedQueue[j];
                 int vox = _dirtySeedQueue[j + 1];
 
-                // Slot j+2 holds the light value before clearing. If the refill puts back the same
-                // value, the look has not changed.
-                if(_lights[vlock][vox] != _dirtySeedQueue[j + 2]) {
+                // Slot j+2 holds the light (with radiation set, the radiation) value before
+                // clearing. If the refill puts back the same value, the look has not changed.
+                if((radiation ? _radiation[vlock][vox] : _lights[vlock][vox]) != _dirtySeedQueue[j + 2]) {
                     int modX = (vox & 0b0000_0000_0000_1111) + ((vlock & 3) << 4);
                     int voxY = vox >> 8;
                     int modZ = ((vox >> 4) & 0b1111) + ((vlock >> 2) << 4);
@@ -196,7 +196,9 @@ namespace Prilerel.RenderProcessors
                         // 1.
                         int yy = (y + i) >> 4;
 
-                        _dirty[neighVlock][yy] = true;
+                        if(yy < 8) {
+                            _dirty[neighVlock][yy] = true;
+                        }
                     }
                 }
             }
@@ -1554,8 +1556,8 @@ namespace Prilerel.RenderProcessors
 
             _dirtySeedQueue[_queueEndDirty] = 5;
             _dirtySeedQueue[_queueEndDirty + 1] = (ushort)vox;
-            // This stores the pre-clear radiation as a ushort, so TestDirtyVlocks_DirtyQueue,
-            // which reads _lights, can compare it.
+            // This stores the pre-clear radiation as a ushort, so TestDirtyVlocks_DirtyQueue(true)
+            // can compare it.
             _dirtySeedQueue[_queueEndDirty + 2] = _radiation[5][vox];
             _queueEndDirty += 3;
 
@@ -1564,9 +1566,8 @@ namespace Prilerel.RenderProcessors
 
             PropRadiation();
 
-            // The test compares _lights with values recorded from _radiation, so it checks the
-            // light array and not the radiation array.
-            TestDirtyVlocks_DirtyQueue();
+            // The test compares _radiation with the values recorded from _radiation.
+            TestDirtyVlocks_DirtyQueue(true);
         }
 
         /// <summary>
@@ -1841,7 +1842,7 @@ namespace Prilerel.RenderProcessors
 
                 _vTypes[vlock][vox] = prevType;
 
-                TestDirtyVlocks_DirtyQueue();
+                TestDirtyVlocks_DirtyQueue(true);
             }   // if
 
             _vTypes[vlock][vox] = setType;
