@@ -62,7 +62,7 @@ namespace Prilerel.Screens.Menu
 
         public override BaseBackground Clone()
         {
-            return new AnimationBackground(_backgrounds, _timer.Delay);
+            return new AnimationBackground(_backgrounds, _timer.Delay * _backgrounds.Length) { Wrap = Wrap };
         }
     }
 }
