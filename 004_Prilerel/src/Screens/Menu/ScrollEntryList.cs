@@ -95,7 +95,7 @@ namespace Prilerel.Screens.Menu
                 }
                 else if (MenuIndex == MenuEntries.Count - 1)
                 {
-                    ScrollIndex = MenuEntries.Count - MaxEntries;
+                    ScrollIndex = MaxEntries != 0 ? MenuEntries.Count - MaxEntries : 0;
                 }
             }
             return res;
