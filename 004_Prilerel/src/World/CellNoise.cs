@@ -28,8 +28,8 @@ namespace Prilerel.World
                 distanceArray[i] = 6666;
             }
             
-            int currentX = (int)input.X;
-            int currentY = (int)input.Y;
+            int currentX = (int)Math.Floor(input.X);
+            int currentY = (int)Math.Floor(input.Y);
             
             uint r;
             uint probValue;
@@ -103,8 +103,8 @@ namespace Prilerel.World
                 distanceArray[i] = 6666;
             }
             
-            int currentX = (int)input.X;
-            int currentY = (int)input.Y;
+            int currentX = (int)Math.Floor(input.X);
+            int currentY = (int)Math.Floor(input.Y);
             
             uint r;
             uint probValue;
@@ -218,8 +218,8 @@ namespace Prilerel.World
         {
             float distMin = 6666.0f;
             
-            int currentX = (int)x;
-            int currentY = (int)y;
+            int currentX = (int)Math.Floor(x);
+            int currentY = (int)Math.Floor(y);
 
             int neighborX, neighborY;
             uint lastRand;
@@ -297,8 +297,8 @@ namespace Prilerel.World
             
             float distMin = 6666.0f;
             
-            int currentX = (int)x;
-            int currentY = (int)y;
+            int currentX = (int)Math.Floor(x);
+            int currentY = (int)Math.Floor(y);
 
             int neighborX, neighborY;
             uint lastRand;
@@ -375,8 +375,8 @@ namespace Prilerel.World
         {
             float distMin = 6666.0f;
             
-            int currentX = (int)x;
-            int currentY = (int)y;
+            int currentX = (int)Math.Floor(x);
+            int currentY = (int)Math.Floor(y);
 
             int neighborX, neighborY;
             uint lastRand;
@@ -427,8 +427,8 @@ namespace Prilerel.World
             // the first point.
             float distMin = 6666.0f;
             
-            int currentX = (int)x;
-            int currentY = (int)y;
+            int currentX = (int)Math.Floor(x);
+            int currentY = (int)Math.Floor(y);
 
             int neighborX, neighborY;
             uint lastRand;
@@ -481,9 +481,9 @@ namespace Prilerel.World
 
             float distMin = 6666;
             
-            int currentX = (int)x;
-            int currentY = (int)y;
-            int currentZ = (int)z;
+            int currentX = (int)Math.Floor(x);
+            int currentY = (int)Math.Floor(y);
+            int currentZ = (int)Math.Floor(z);
 
             int neighborX, neighborY, neighborZ;
 
@@ -498,8 +498,8 @@ namespace Prilerel.World
                         neighborY = currentY + b;
                         neighborZ = currentZ + c;
 
-                        // The cell hash takes only X with the seed, and Y.
-                        uint r = hash((uint)(neighborX + seed), (uint)neighborY);
+                        // The cell hash takes X with the seed, Y and Z.
+                        uint r = hash((uint)(neighborX + seed), (uint)neighborY, (uint)neighborZ);
 
                         lastRand = (uint)((1103515245 * r + 12345) % 4294967296);
 
@@ -544,9 +544,9 @@ namespace Prilerel.World
 
             float distMin = 6666;
             
-            int currentX = (int)x;
-            int currentY = (int)y;
-            int currentZ = (int)z;
+            int currentX = (int)Math.Floor(x);
+            int currentY = (int)Math.Floor(y);
+            int currentZ = (int)Math.Floor(z);
 
             int neighborX, neighborY, neighborZ;
 
@@ -561,7 +561,7 @@ namespace Prilerel.World
                         neighborY = currentY + b;
                         neighborZ = currentZ + c;
 
-                        uint r = hash((uint)(neighborX + seed), (uint)neighborY);
+                        uint r = hash((uint)(neighborX + seed), (uint)neighborY, (uint)neighborZ);
 
                         lastRand = (uint)((1103515245 * r + 12345) % 4294967296);
 
