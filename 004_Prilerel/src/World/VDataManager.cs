@@ -139,7 +139,7 @@ namespace Prilerel.World
         {
             int vlckX = (worldX & _XZMask) >> 4;
             int vlckZ = (worldZ & _XZMask) >> 4;
-            return _VlockBuffer[vlckX + vlckZ * _XZSize].GetTerrainHeight(vlckX, vlckZ);
+            return _VlockBuffer[vlckX + vlckZ * _XZSize].GetTerrainHeight(worldX & 15, worldZ & 15);
         }
 
         /// <summary>
@@ -399,6 +399,8 @@ namespace Prilerel.World
             {
                 _VlockBuffer[i] = ErrorVlock;
             }
+            if (m_swapArray == null) { m_swapArray = new RenderList(); }
+            if (m_renderList == null) { m_renderList = new RenderList(); }
             serializationPath = string.Format("{0}\\{1}\\vlocks.dat", ".\\Content\\Maps", mapSetup.Name);
         }
 
