@@ -89,9 +89,9 @@ namespace Prilerel
 
                 // Queue entries are bare "X-Z" names; the reverse of GetFilename without the
                 // directory.
-                string[] point = file.Split('-');
-                int x = Convert.ToInt32(point[0]);
-                int z = Convert.ToInt32(point[1]);
+                int sep = file.IndexOf('-', 1);
+                int x = Convert.ToInt32(file.Substring(0, sep));
+                int z = Convert.ToInt32(file.Substring(sep + 1));
 
                 VLockData vlockOld = new VLockData();
                 vlockOld.VLockX = x;
@@ -100,8 +100,13 @@ namespace Prilerel
                 vlockOld.Position.Z = z << 4;
                 if (!LoadVlock(vlockOld))
                 {
-                    // A missing file ends the whole worker, leaving any later entries unconverted.
-                    return; //this vlock didn't exist
+                    // A file that is missing or fails to load is counted and skipped, so later
+                    // entries are still converted.
+                    lock (_convertVlocks)
+                    {
+                        _converted++;
+                    }
+                    continue; //this vlock didn't exist
                 }
 
                 VLockData vlockNew = new VLockData();
@@ -154,11 +159,10 @@ namespace Prilerel
         }
         public void FinalizeConvert()
         {
-            _customBuffer = null;
-
             // Join must come before the change log is saved and files deleted, or the worker could
             // still be logging.
             _ConversionPool[0].Join();
+            _customBuffer = null;
             _ConversionPool = null;
             _TerrainGenerators = null;
 
@@ -262,8 +266,9 @@ namespace Prilerel
 
                 return false;
             }
-            catch (Exception)
+            catch (Exception e)
             {
+                Logger.Log(e);
             }
             finally
             {
