@@ -407,6 +407,8 @@ namespace Prilerel.GameObjects
                         _velocity *= moveStopMask;
                         _throwVelocity *= moveStopMask;
                         moveDir *= moveStopMask;
+                        if (moveDir != Vector3.Zero)
+                            moveDir = Vector3.Normalize(moveDir);
                         for (int i = 0; i < _positionCount; i++)
                         {
                             pRays[i].Direction = moveDir;
