@@ -63,6 +63,11 @@ namespace Prilerel.Screens.Hud {
 
         public abstract void Draw(SpriteBatch spriteBatch, GameTime gameTime);
 
+        /// <summary>
+        /// Frees what LoadContent made; the HUD screen calls it when it is destroyed.
+        /// </summary>
+        public virtual void Dispose() { }
+
         public short Location { get; set; }
 
         public short Gap { get; set; }

@@ -86,6 +86,14 @@ namespace Prilerel.Screens.Hud
             base.LoadContent();
         }
 
+        protected override void Dispose(bool disposeResources)
+        {
+            foreach (HudItem<TW, TP> item in Items)
+            {
+                item.Dispose();
+            }
+        }
+
         public override void Update(GameTime gameTime, bool otherScreenHasFocus, bool coveredByOtherScreen)
         {
             // Covered Hud needs to be updated regardless of Covered state. If covered it will be for the MessageBoxScreen

@@ -291,5 +291,11 @@ namespace XenoSquad.Screens.Hud
 			ClipResource.Clip_Effect.CurrentTechnique.Passes[0].Apply();
 			RenderRect.Draw(GameManager.Game.GraphicsDevice);
 		}
+
+		public override void Dispose()
+		{
+			if (_clipRenderTarget != null)
+				_clipRenderTarget.Dispose();
+		}
 	}
 }

@@ -292,5 +292,11 @@ namespace XenoSquad.Screens.Hud
 			}
 		}
 		#endregion Public Methods
+
+		public override void Dispose()
+		{
+			if (_grenadeRenderTarget != null)
+				_grenadeRenderTarget.Dispose();
+		}
 	}
 }

@@ -341,7 +341,7 @@ namespace XenoSquad.Screens.Hud
         /// <summary>
         /// Frees the render target; it is set to null so a second call does nothing.
         /// </summary>
-        public void Dispose()
+        public override void Dispose()
         {
             if (_miniMapTarget != null)
             {

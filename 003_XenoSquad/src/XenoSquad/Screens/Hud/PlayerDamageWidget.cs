@@ -255,5 +255,13 @@ namespace XenoSquad.Screens.Hud
         XenoSquadPlayer _lastTarget = null;
 
         string _targetName = "";
+
+        public override void Dispose()
+        {
+            if (_pdamRenderTarget_Primary != null)
+                _pdamRenderTarget_Primary.Dispose();
+            if (_pdamRenderTarget_Targeted != null)
+                _pdamRenderTarget_Targeted.Dispose();
+        }
     }
 }

@@ -173,5 +173,11 @@ namespace XenoSquad.Screens.Hud
 			}
 		}
 		#endregion public methods
+
+		public override void Dispose()
+		{
+			if (_renderTarget != null)
+				_renderTarget.Dispose();
+		}
 	}
 }

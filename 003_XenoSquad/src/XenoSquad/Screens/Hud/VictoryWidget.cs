@@ -246,5 +246,11 @@ namespace XenoSquad.Screens.Hud
                 Prilerel.Primitive.RenderRect.Draw(GameManager.Game.GraphicsDevice);
             }
         }
+
+        public override void Dispose()
+        {
+            if (_victoryTallyRenderTarget != null)
+                _victoryTallyRenderTarget.Dispose();
+        }
     }
 }
