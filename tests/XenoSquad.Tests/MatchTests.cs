@@ -320,6 +320,12 @@ namespace XenoSquad.Tests
                 Assert.True(FramesUntil(() => World.VoxelAt(above) == item.VoxType, 5), "the voxel was not built");
                 Assert.Equal((byte)item.VoxType, VLockChangeLog.GatherTypeAt(above.X, above.Y, above.Z));
 
+                // A block in the top row (127) lights and redraws the sections below it, the highest there are.
+                var top = (VoxelTypeItem)ItemFactory.GetItem(item.VoxType);
+                Vector3i roof = top.Position = new Vector3i(ground.X, 127, ground.Z);
+                Assert.True(World.SetVoxel(top, Player.Gamer, Player));
+                Assert.True(FramesUntil(() => World.VoxelAt(roof) == top.VoxType, 5), "the top-row block was not built");
+
                 // A gravity shift turns the drone's down sideways, toward a block in reach: one built in open air,
                 // three cells along +X, so the turned body (its feet 1.5 cells toward the block) still fits.
                 var wall = (VoxelTypeItem)ItemFactory.GetItem(item.VoxType);
@@ -373,6 +379,12 @@ namespace XenoSquad.Tests
                 Assert.Equal(before + 3f + 2f, Controller.TeamScore[Player.TeamId]);
                 Assert.False(Controller.MatchOver);
                 float held = Controller.TeamScore[Player.TeamId];
+
+                // A battle begun an hour after the last check (a wait between matches) scores none of that hour.
+                typeof(ArenaController).GetField("_lastGameOverCheck", Private).SetValue(Controller, DateTime.UtcNow.AddHours(-1));
+                typeof(ArenaController).GetMethod("BeginBattle", Private).Invoke(Controller, new object[] { 0f });
+                Frames(2);
+                Assert.Equal(held, Controller.TeamScore[Player.TeamId]);
 
                 double hours = Player.Profile.TotalGameHours;
                 int needed = Controller.VictoryConditions.MatchPointVictoryThreshold;

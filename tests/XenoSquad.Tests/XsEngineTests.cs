@@ -129,6 +129,14 @@ namespace XenoSquad.Tests
                 clip.AddExtraClips(5);                    // never above the maximum reserve
                 Assert.Equal(30, clip.RoundsInReserve);
 
+                // a pickup fills the reserve from the other clip's reserve, then from its clip; the rest stays there
+                var full = new AmmoClip(30, 20, 10, new[] { 9001 });
+                var pickup = new AmmoClip(30, 4, 8, new[] { 9001 });
+                full.Add(pickup);
+                Assert.Equal(30, full.RoundsInReserve);
+                Assert.Equal(0, pickup.RoundsInReserve);
+                Assert.Equal(2, pickup.ClipAmmo);
+
                 // a bullet that uses two units per round halves the counts
                 Assert.True(clip.SetBullet(9002));
                 Assert.Equal(5, clip.ClipSize);
