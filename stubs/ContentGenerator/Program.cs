@@ -50,7 +50,7 @@ namespace ContentGenerator
                     }
         }
 
-        /// <summary>XML content built with the 002 library's types (IntermediateXml).</summary>
+        /// <summary>XML content built with the Prilerel.Content library's types (IntermediateXml).</summary>
         static readonly string[] XmlContent =
         {
             "VoxelTypes.xml", "Items.xml", "ComingSoon-xbox.xml", "WhatsNew-xbox.xml", "BugFixes-xbox.xml", "CREDITS.xml",
