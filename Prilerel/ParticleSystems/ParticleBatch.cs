@@ -206,15 +206,15 @@ namespace Prilerel.ParticleSystems
             m_localBatch[m_localBatchIndex].EndColor = endColor; //packed end color, a,b,g,r
 
             //Calculate and fill out the packed random data, packs 4 random numbers low byte first into an integer
-            float num0 = size * (float).5 * 8;
-            // Size bytes are size * 4 scaled by the shape factor. Here num0 = size*4 and num1 =
+            float sizeByte0 = size * (float).5 * 8;
+            // Size bytes are size * 4 scaled by the shape factor. Here sizeByte0 = size*4 and sizeByte1 =
             // size*0.5, so size 10 packs 40 and 5. The int-to-byte cast keeps only the low 8 bits,
-            // so num0 wraps back to small values from size 64 up.
-            float num1 = size * (float).25 * .5f * 8;
-            byte num2 = 0;
-            byte num3 = 0;
+            // so sizeByte0 wraps back to small values from size 64 up.
+            float sizeByte1 = size * (float).25 * .5f * 8;
+            byte randomByte0 = 0;
+            byte randomByte1 = 0;
             // The two random bytes are zero, so this flash gets no per-particle variation.
-            Color r = new Color((byte)(int)num0, (byte)(int)num1, num2, num3);
+            Color r = new Color((byte)(int)sizeByte0, (byte)(int)sizeByte1, randomByte0, randomByte1);
 
             //Packed corner data. In order to optimize the number of vertices per particle
             //particles will be rendered as quads with special shader logic to position the 
@@ -285,23 +285,23 @@ namespace Prilerel.ParticleSystems
                 m_localBatch[m_localBatchIndex].EndColor = Color.Transparent;
 
                 //Calculate and fill out the packed random data, packs 4 random numbers low byte first into an integer
-                float num0 = (size * 0.25f) * .5f * 8;
-                // num1 is three times num0.
-                float num1 = (size * 0.75f) * .5f * 8;
+                float sizeByte0 = (size * 0.25f) * .5f * 8;
+                // sizeByte1 is three times sizeByte0.
+                float sizeByte1 = (size * 0.75f) * .5f * 8;
 
-                // num2 in 31 to 223. Adding or subtracting phase & 31 (at most 31) keeps num3 in 0
+                // randomByte0 in 31 to 223. Adding or subtracting phase & 31 (at most 31) keeps randomByte1 in 0
                 // to 254, so its byte cast never wraps.
-                int num2 = 31 + ParticleSystem.gs_random.Next(193);
-                int num3 = (phase & 31);
+                int randomByte0 = 31 + ParticleSystem.gs_random.Next(193);
+                int randomByte1 = (phase & 31);
 
                 // Even phases add and odd phases subtract, so alternating particles get offsets on
-                // opposite sides of num2.
+                // opposite sides of randomByte0.
                 if ((phase & 1) == 0)
-                    num3 = num2 + num3;
+                    randomByte1 = randomByte0 + randomByte1;
                 else
-                    num3 = num2 - num3;
+                    randomByte1 = randomByte0 - randomByte1;
 
-                Color r = new Color((byte)(int)num0, (byte)(int)num1, (byte)num2, (byte)num3);
+                Color r = new Color((byte)(int)sizeByte0, (byte)(int)sizeByte1, (byte)randomByte0, (byte)randomByte1);
 
                 //Packed corner data. In order to optimize the number of vertices per particle
                 //particles will be rendered as quads with special shader logic to position the 
@@ -351,12 +351,12 @@ namespace Prilerel.ParticleSystems
             m_localBatch[m_localBatchIndex].EndColor = Color.Transparent; //packed end color, a,b,g,r
 
             //Calculate and fill out the packed random data, packs 4 random numbers low byte first into an integer
-            float num0 = size * .5f * 8;
+            float sizeByte0 = size * .5f * 8;
             // Square quad: both size bytes are size * 4.
-            float num1 = size * .5f * 8;
-            byte num2 = 0;
-            byte num3 = 0;
-            Color r = new Color((byte)(int)num0, (byte)(int)num1, num2, num3);
+            float sizeByte1 = size * .5f * 8;
+            byte randomByte0 = 0;
+            byte randomByte1 = 0;
+            Color r = new Color((byte)(int)sizeByte0, (byte)(int)sizeByte1, randomByte0, randomByte1);
 
             //Packed corner data. In order to optimize the number of vertices per particle
             //particles will be rendered as quads with special shader logic to position the 
@@ -418,21 +418,21 @@ namespace Prilerel.ParticleSystems
                 m_localBatch[m_localBatchIndex].EndColor = Color.Transparent;
 
                 //Calculate and fill out the packed random data, packs 4 random numbers low byte first into an integer
-                float num0 = (size * 0.25f) * .5f * 8;
-                float num1 = (size * 0.75f) * .5f * 8;
+                float sizeByte0 = (size * 0.25f) * .5f * 8;
+                float sizeByte1 = (size * 0.75f) * .5f * 8;
 
-                int num2 = 31 + ParticleSystem.gs_random.Next(193);
-                // num3 offset in -16 to 15, taken from the low 5 bits of num2.
-                int num3 = 15 - (num2 & 31);
+                int randomByte0 = 31 + ParticleSystem.gs_random.Next(193);
+                // randomByte1 offset in -16 to 15, taken from the low 5 bits of randomByte0.
+                int randomByte1 = 15 - (randomByte0 & 31);
 
-                // If num2 + offset would leave 0 to 255, the offset is subtracted instead. The &
+                // If randomByte0 + offset would leave 0 to 255, the offset is subtracted instead. The &
                 // 255 below keeps the packed byte in range either way.
-                if (((int)num2 + (int)num3) < 0 || ((int)num2 + (int)num3) > 255)
-                    num3 = num2 - num3;
+                if (((int)randomByte0 + (int)randomByte1) < 0 || ((int)randomByte0 + (int)randomByte1) > 255)
+                    randomByte1 = randomByte0 - randomByte1;
                 else
-                    num3 = num2 + num3;
+                    randomByte1 = randomByte0 + randomByte1;
 
-                Color r = new Color((byte)(int)num0, (byte)(int)num1, (byte)num2, (byte)(num3 & 255));
+                Color r = new Color((byte)(int)sizeByte0, (byte)(int)sizeByte1, (byte)randomByte0, (byte)(randomByte1 & 255));
 
                 //Packed corner data. In order to optimize the number of vertices per particle
                 //particles will be rendered as quads with special shader logic to position the 
@@ -486,12 +486,12 @@ namespace Prilerel.ParticleSystems
             m_localBatch[m_localBatchIndex].EndColor = endColor; //packed end color, a,b,g,r
 
             //Calculate and fill out the packed random data, packs 4 random numbers low byte first into an integer
-            float num0 = size * .5f * 8;
+            float sizeByte0 = size * .5f * 8;
             // The second size byte is an eighth of the first: size 8 gives 32 and 4.
-            float num1 = size * .25f * .5f * 8;
-            byte num2 = 0;
-            byte num3 = 0;
-            Color r = new Color((byte)(int)num0, (byte)(int)num1, num2, num3);
+            float sizeByte1 = size * .25f * .5f * 8;
+            byte randomByte0 = 0;
+            byte randomByte1 = 0;
+            Color r = new Color((byte)(int)sizeByte0, (byte)(int)sizeByte1, randomByte0, randomByte1);
 
             //Packed corner data. In order to optimize the number of vertices per particle
             //particles will be rendered as quads with special shader logic to position the 
@@ -538,11 +538,11 @@ namespace Prilerel.ParticleSystems
             m_localBatch[m_localBatchIndex].EndColor = Color.Transparent; //packed end color, a,b,g,r
 
             //Calculate and fill out the packed random data, packs 4 random numbers low byte first into an integer
-            float num0 = (size * 1f) * .5f * 8;
-            float num1 = (size * 0.25f) * .5f * 8;
-            byte num2 = 0;
-            byte num3 = 0;
-            Color r = new Color((byte)(int)num0, (byte)(int)num1, num2, num3);
+            float sizeByte0 = (size * 1f) * .5f * 8;
+            float sizeByte1 = (size * 0.25f) * .5f * 8;
+            byte randomByte0 = 0;
+            byte randomByte1 = 0;
+            Color r = new Color((byte)(int)sizeByte0, (byte)(int)sizeByte1, randomByte0, randomByte1);
 
             //Packed corner data. In order to optimize the number of vertices per particle
             //particles will be rendered as quads with special shader logic to position the 
@@ -591,20 +591,20 @@ namespace Prilerel.ParticleSystems
             m_localBatch[m_localBatchIndex].EndColor = Color.Transparent; //packed end color, a,b,g,r
 
             //Calculate and fill out the packed random data, packs 4 random numbers low byte first into an integer
-            float num0 = (size * 1f) * .5f * 8;
+            float sizeByte0 = (size * 1f) * .5f * 8;
 
-            // num2 covers the full 0 to 255 range. The offset rule below keeps num3 within 16 of
+            // randomByte0 covers the full 0 to 255 range. The offset rule below keeps randomByte1 within 16 of
             // it.
-            int num2 = ParticleSystem.gs_random.Next() % 256;
-            int num3 = 15 - (num2 & 31);
+            int randomByte0 = ParticleSystem.gs_random.Next() % 256;
+            int randomByte1 = 15 - (randomByte0 & 31);
 
-            if (((int)num2 + (int)num3) < 0 || ((int)num2 + (int)num3) > 255)
-                num3 = num2 - num3;
+            if (((int)randomByte0 + (int)randomByte1) < 0 || ((int)randomByte0 + (int)randomByte1) > 255)
+                randomByte1 = randomByte0 - randomByte1;
             else
-                num3 = num2 + num3;
+                randomByte1 = randomByte0 + randomByte1;
 
-            // Square quad: num0 fills both size bytes.
-            Color r = new Color((byte)(int)num0, (byte)(int)num0, (byte)num2, (byte)(num3 & 255));
+            // Square quad: sizeByte0 fills both size bytes.
+            Color r = new Color((byte)(int)sizeByte0, (byte)(int)sizeByte0, (byte)randomByte0, (byte)(randomByte1 & 255));
 
             //Packed corner data. In order to optimize the number of vertices per particle
             //particles will be rendered as quads with special shader logic to position the 
@@ -665,19 +665,19 @@ namespace Prilerel.ParticleSystems
                 m_localBatch[m_localBatchIndex].EndColor = Color.Transparent;
 
                 //Calculate and fill out the packed random data, packs 4 random numbers low byte first into an integer
-                float num0 = (size * .25f) * .5f * 8;
-                // num1 is four times num0: size 4 gives 2 and 8.
-                float num1 = (size * 1f) * .5f * 8;
+                float sizeByte0 = (size * .25f) * .5f * 8;
+                // sizeByte1 is four times sizeByte0: size 4 gives 2 and 8.
+                float sizeByte1 = (size * 1f) * .5f * 8;
 
-                int num2 = ParticleSystem.gs_random.Next() % 256;
-                int num3 = 15 - (num2 & 31);
+                int randomByte0 = ParticleSystem.gs_random.Next() % 256;
+                int randomByte1 = 15 - (randomByte0 & 31);
 
-                if (((int)num2 + (int)num3) < 0 || ((int)num2 + (int)num3) > 255)
-                    num3 = num2 - num3;
+                if (((int)randomByte0 + (int)randomByte1) < 0 || ((int)randomByte0 + (int)randomByte1) > 255)
+                    randomByte1 = randomByte0 - randomByte1;
                 else
-                    num3 = num2 + num3;
+                    randomByte1 = randomByte0 + randomByte1;
 
-                Color r = new Color((byte)(int)num0, (byte)(int)num1, (byte)num2, (byte)(num3 & 255));
+                Color r = new Color((byte)(int)sizeByte0, (byte)(int)sizeByte1, (byte)randomByte0, (byte)(randomByte1 & 255));
 
                 //Packed corner data. In order to optimize the number of vertices per particle
                 //particles will be rendered as quads with special shader logic to position the 
@@ -729,18 +729,18 @@ namespace Prilerel.ParticleSystems
             m_localBatch[m_localBatchIndex].EndColor = Color.Transparent;
 
             //Calculate and fill out the packed random data, packs 4 random numbers low byte first into an integer
-            float num0 = (size * 1f) * .5f * 8;
+            float sizeByte0 = (size * 1f) * .5f * 8;
 
-            int num2 = ParticleSystem.gs_random.Next() % 256;
-            int num3 = 15 - (num2 & 31);
+            int randomByte0 = ParticleSystem.gs_random.Next() % 256;
+            int randomByte1 = 15 - (randomByte0 & 31);
 
-            if (((int)num2 + (int)num3) < 0 || ((int)num2 + (int)num3) > 255)
-                num3 = num2 - num3;
+            if (((int)randomByte0 + (int)randomByte1) < 0 || ((int)randomByte0 + (int)randomByte1) > 255)
+                randomByte1 = randomByte0 - randomByte1;
             else
-                num3 = num2 + num3;
+                randomByte1 = randomByte0 + randomByte1;
 
-            // Square quad: num0 fills both size bytes.
-            Color r = new Color((byte)(int)num0, (byte)(int)num0, (byte)num2, (byte)(num3 & 255));
+            // Square quad: sizeByte0 fills both size bytes.
+            Color r = new Color((byte)(int)sizeByte0, (byte)(int)sizeByte0, (byte)randomByte0, (byte)(randomByte1 & 255));
 
             //Packed corner data. In order to optimize the number of vertices per particle
             //particles will be rendered as quads with special shader logic to position the 
@@ -806,21 +806,21 @@ namespace Prilerel.ParticleSystems
                 m_localBatch[m_localBatchIndex].EndColor = Color.Transparent;
 
                 //Calculate and fill out the packed random data, packs 4 random numbers low byte first into an integer
-                float bVal = size * .5f * 8;
-                // Tall quads: gVal is 4 to 8 times bVal as phaseNormal goes from 0 to 1. Large
+                float sizeByte0 = size * .5f * 8;
+                // Tall quads: sizeByte1 is 4 to 8 times sizeByte0 as phaseNormal goes from 0 to 1. Large
                 // sizes wrap in the byte cast.
-                float gVal = (float)(4.0f * size * (1 + phaseNormal) * .5f * 8);
+                float sizeByte1 = (float)(4.0f * size * (1 + phaseNormal) * .5f * 8);
 
-                int num2 = ParticleSystem.gs_random.Next() % 256;
-                // A wider offset than elsewhere: 31 - (num2 & 63) lies in -32 to 31.
-                int num3 = 31 - (num2 & 63);
+                int randomByte0 = ParticleSystem.gs_random.Next() % 256;
+                // A wider offset than elsewhere: 31 - (randomByte0 & 63) lies in -32 to 31.
+                int randomByte1 = 31 - (randomByte0 & 63);
 
-                if (((int)num2 + (int)num3) < 0 || ((int)num2 + (int)num3) > 255)
-                    num3 = num2 - num3;
+                if (((int)randomByte0 + (int)randomByte1) < 0 || ((int)randomByte0 + (int)randomByte1) > 255)
+                    randomByte1 = randomByte0 - randomByte1;
                 else
-                    num3 = num2 + num3;
+                    randomByte1 = randomByte0 + randomByte1;
 
-                Color r = new Color((byte)(int)bVal, (byte)(int)gVal, (byte)num2, (byte)(num3 & 255));
+                Color r = new Color((byte)(int)sizeByte0, (byte)(int)sizeByte1, (byte)randomByte0, (byte)(randomByte1 & 255));
 
                 //Packed corner data. In order to optimize the number of vertices per particle
                 //particles will be rendered as quads with special shader logic to position the 
@@ -878,18 +878,18 @@ namespace Prilerel.ParticleSystems
                 m_localBatch[m_localBatchIndex].EndColor = Color.Transparent;
 
                 //Calculate and fill out the packed random data, packs 4 random numbers low byte first into an integer
-                float num0 = (float)((size * .5f) * .5f * 8);
-                float num1 = (float)((size * 1f) * .5f * 8);
+                float sizeByte0 = (float)((size * .5f) * .5f * 8);
+                float sizeByte1 = (float)((size * 1f) * .5f * 8);
 
-                int num2 = ParticleSystem.gs_random.Next() % 256;
-                int num3 = 15 - (num2 & 31);
+                int randomByte0 = ParticleSystem.gs_random.Next() % 256;
+                int randomByte1 = 15 - (randomByte0 & 31);
 
-                if (((int)num2 + (int)num3) < 0 || ((int)num2 + (int)num3) > 255)
-                    num3 = num2 - num3;
+                if (((int)randomByte0 + (int)randomByte1) < 0 || ((int)randomByte0 + (int)randomByte1) > 255)
+                    randomByte1 = randomByte0 - randomByte1;
                 else
-                    num3 = num2 + num3;
+                    randomByte1 = randomByte0 + randomByte1;
 
-                Color r = new Color((byte)(int)num0, (byte)(int)num1, (byte)num2, (byte)(num3 & 255));
+                Color r = new Color((byte)(int)sizeByte0, (byte)(int)sizeByte1, (byte)randomByte0, (byte)(randomByte1 & 255));
 
                 //Packed corner data. In order to optimize the number of vertices per particle
                 //particles will be rendered as quads with special shader logic to position the 
@@ -949,11 +949,11 @@ namespace Prilerel.ParticleSystems
                 m_localBatch[m_localBatchIndex].EndColor = endColor;
 
                 //Calculate and fill out the packed random data, packs 4 random numbers low byte first into an integer
-                float num0 = (size * .25f) * .5f * 8;
-                float num1 = (size * 1f) * .5f * 8;
-                byte num2 = 0;
-                byte num3 = 0;
-                Color r = new Color((byte)(int)num0, (byte)(int)num1, num2, num3);
+                float sizeByte0 = (size * .25f) * .5f * 8;
+                float sizeByte1 = (size * 1f) * .5f * 8;
+                byte randomByte0 = 0;
+                byte randomByte1 = 0;
+                Color r = new Color((byte)(int)sizeByte0, (byte)(int)sizeByte1, randomByte0, randomByte1);
 
                 //Packed corner data. In order to optimize the number of vertices per particle
                 //particles will be rendered as quads with special shader logic to position the 
@@ -999,7 +999,7 @@ namespace Prilerel.ParticleSystems
 
         /// <summary>
         /// count flame quads around position that fade from startColor to the same colour at alpha
-        /// 64. spin scales the rotation-related num3 spread.
+        /// 64. spin scales the rotation-related randomByte1 spread.
         /// </summary>
         public void ExplosionFlames(Vector3 position, Color startColor, float size, float flameDuration, float spin, int count)
         {
@@ -1024,24 +1024,24 @@ namespace Prilerel.ParticleSystems
                 m_localBatch[m_localBatchIndex].EndColor = endColor;
 
                 //Calculate and fill out the packed random data, packs 4 random numbers low byte first into an integer
-                float num0 = (size * .25f) * .5f * 8;
-                float num1 = (size * 1f) * .5f * 8;
+                float sizeByte0 = (size * .25f) * .5f * 8;
+                float sizeByte1 = (size * 1f) * .5f * 8;
 
-                // num2 in 63 to 190.
-                int num2 = 63 + ParticleSystem.gs_random.Next(128);
+                // randomByte0 in 63 to 190.
+                int randomByte0 = 63 + ParticleSystem.gs_random.Next(128);
                 // The offset magnitude is 32 to 63 scaled by spin. At spin 1 the result stays in 0
                 // to 253. Larger spin can push it past a byte, and the int Color constructor then
                 // clamps it to 0 to 255.
-                int num3 = (int)((32 + (phase & 31)) * spin);
+                int randomByte1 = (int)((32 + (phase & 31)) * spin);
 
                 if ((phase & 1) == 0)
-                    num3 = num2 + num3;
+                    randomByte1 = randomByte0 + randomByte1;
                 else
-                    num3 = num2 - num3;
+                    randomByte1 = randomByte0 - randomByte1;
 
-                // num2 and num3 are passed as ints, so they are clamped rather than wrapped. The
+                // randomByte0 and randomByte1 are passed as ints, so they are clamped rather than wrapped. The
                 // size bytes are still wrapped by their byte casts.
-                Color r = new Color((byte)(int)num0, (byte)(int)num1, num2, num3);
+                Color r = new Color((byte)(int)sizeByte0, (byte)(int)sizeByte1, randomByte0, randomByte1);
 
                 //Packed corner data. In order to optimize the number of vertices per particle
                 //particles will be rendered as quads with special shader logic to position the 
@@ -1119,20 +1119,20 @@ namespace Prilerel.ParticleSystems
                 m_localBatch[m_localBatchIndex].EndColor = adjColor; //packed end color, a,b,g,r
 
                 //Calculate and fill out the packed random data, packs 4 random numbers low byte first into an integer
-                float num0 = size * (1.0f + pLife) * .25f;
-                num0 = num0 * .5f * 8;
-                float num1 = size * (1.0f + pLife) * .5f;
-                num1 = num1 * 1.0f * .5f * 8;
-                // num2 in 31 to 222, so num2 plus or minus up to 31 stays in 0 to 253.
-                int num2 = 31 + ParticleSystem.gs_random.Next(192);
-                int num3 = phase & 31;
+                float sizeByte0 = size * (1.0f + pLife) * .25f;
+                sizeByte0 = sizeByte0 * .5f * 8;
+                float sizeByte1 = size * (1.0f + pLife) * .5f;
+                sizeByte1 = sizeByte1 * 1.0f * .5f * 8;
+                // randomByte0 in 31 to 222, so randomByte0 plus or minus up to 31 stays in 0 to 253.
+                int randomByte0 = 31 + ParticleSystem.gs_random.Next(192);
+                int randomByte1 = phase & 31;
 
                 if ((phase & 1) == 0)
-                    num3 = num2 + num3;
+                    randomByte1 = randomByte0 + randomByte1;
                 else
-                    num3 = num2 - num3;
+                    randomByte1 = randomByte0 - randomByte1;
 
-                Color r = new Color((byte)(int)num0, (byte)(int)num1, (byte)num2, (byte)num3);
+                Color r = new Color((byte)(int)sizeByte0, (byte)(int)sizeByte1, (byte)randomByte0, (byte)randomByte1);
 
                 //Packed corner data. In order to optimize the number of vertices per particle
                 //particles will be rendered as quads with special shader logic to position the 
@@ -1197,18 +1197,18 @@ namespace Prilerel.ParticleSystems
                 m_localBatch[m_localBatchIndex].EndColor = adjColor; //packed end color, a,b,g,r
 
                 //Calculate and fill out the packed random data, packs 4 random numbers low byte first into an integer
-                float num0 = (size * .5f) * .5f * 8;
-                float num1 = (size * 1f) * .5f * 8;
+                float sizeByte0 = (size * .5f) * .5f * 8;
+                float sizeByte1 = (size * 1f) * .5f * 8;
 
-                int num2 = 31 + ParticleSystem.gs_random.Next(193);
-                int num3 = phase & 31;
+                int randomByte0 = 31 + ParticleSystem.gs_random.Next(193);
+                int randomByte1 = phase & 31;
 
                 if ((phase & 1) == 0)
-                    num3 = num2 + num3;
+                    randomByte1 = randomByte0 + randomByte1;
                 else
-                    num3 = num2 - num3;
+                    randomByte1 = randomByte0 - randomByte1;
 
-                Color r = new Color((byte)(int)num0, (byte)(int)num1, (byte)num2, (byte)num3);
+                Color r = new Color((byte)(int)sizeByte0, (byte)(int)sizeByte1, (byte)randomByte0, (byte)randomByte1);
 
                 //Packed corner data. In order to optimize the number of vertices per particle
                 //particles will be rendered as quads with special shader logic to position the 
@@ -1271,18 +1271,18 @@ namespace Prilerel.ParticleSystems
                 m_localBatch[m_localBatchIndex].EndColor = adjColor; //packed end color, a,b,g,r
 
                 //Calculate and fill out the packed random data, packs 4 random numbers low byte first into an integer
-                float num0 = (size * .5f) * .5f * 8;
-                float num1 = (size * 1f) * .5f * 8;
+                float sizeByte0 = (size * .5f) * .5f * 8;
+                float sizeByte1 = (size * 1f) * .5f * 8;
 
-                int num2 = 31 + ParticleSystem.gs_random.Next(193);
-                int num3 = phase & 31;
+                int randomByte0 = 31 + ParticleSystem.gs_random.Next(193);
+                int randomByte1 = phase & 31;
 
                 if ((phase & 1) == 0)
-                    num3 = num2 + num3;
+                    randomByte1 = randomByte0 + randomByte1;
                 else
-                    num3 = num2 - num3;
+                    randomByte1 = randomByte0 - randomByte1;
 
-                Color r = new Color((byte)(int)num0, (byte)(int)num1, (byte)num2, (byte)num3);
+                Color r = new Color((byte)(int)sizeByte0, (byte)(int)sizeByte1, (byte)randomByte0, (byte)randomByte1);
 
                 //Packed corner data. In order to optimize the number of vertices per particle
                 //particles will be rendered as quads with special shader logic to position the 
@@ -1345,18 +1345,18 @@ namespace Prilerel.ParticleSystems
                 m_localBatch[m_localBatchIndex].EndColor = adjColor; //packed end color, a,b,g,r
 
                 //Calculate and fill out the packed random data, packs 4 random numbers low byte first into an integer
-                float num0 = (size * .5f) * .5f * 8;
-                float num1 = (size * 1f) * .5f * 8;
+                float sizeByte0 = (size * .5f) * .5f * 8;
+                float sizeByte1 = (size * 1f) * .5f * 8;
 
-                int num2 = 31 + ParticleSystem.gs_random.Next(193);
-                int num3 = phase & 31;
+                int randomByte0 = 31 + ParticleSystem.gs_random.Next(193);
+                int randomByte1 = phase & 31;
 
                 if ((phase & 1) == 0)
-                    num3 = num2 + num3;
+                    randomByte1 = randomByte0 + randomByte1;
                 else
-                    num3 = num2 - num3;
+                    randomByte1 = randomByte0 - randomByte1;
 
-                Color r = new Color((byte)(int)num0, (byte)(int)num1, (byte)num2, (byte)num3);
+                Color r = new Color((byte)(int)sizeByte0, (byte)(int)sizeByte1, (byte)randomByte0, (byte)randomByte1);
 
                 //Packed corner data. In order to optimize the number of vertices per particle
                 //particles will be rendered as quads with special shader logic to position the 
@@ -1409,12 +1409,12 @@ namespace Prilerel.ParticleSystems
             m_localBatch[m_localBatchIndex].EndColor = Color.Transparent;
 
             //Calculate and fill out the packed random data, packs 4 random numbers low byte first into an integer
-            float num0 = size * .5f * 8;
-            float num1 = size * .5f * 8;
-            float num2 = 0;
-            float num3 = 0;
+            float sizeByte0 = size * .5f * 8;
+            float sizeByte1 = size * .5f * 8;
+            float randomByte0 = 0;
+            float randomByte1 = 0;
             // Square quad of size * 4. The two random bytes are zero.
-            Color r = new Color((byte)(int)num0, (byte)(int)num1, (byte)(int)num2, (byte)num3);
+            Color r = new Color((byte)(int)sizeByte0, (byte)(int)sizeByte1, (byte)(int)randomByte0, (byte)randomByte1);
 
             //Packed corner data. In order to optimize the number of vertices per particle
             //particles will be rendered as quads with special shader logic to position the 
@@ -1473,13 +1473,13 @@ namespace Prilerel.ParticleSystems
                 float life = ((0.5f) + 0.25f * ((float)ParticleSystem.gs_random.NextDouble()));
 
                 //Calculate and fill out the packed random data, packs 4 random numbers low byte first into an integer
-                float num0 = (float)(2.0) * .5f * 8;
-                float num1 = (float)(0.5) * .5f * 8;
+                float sizeByte0 = (float)(2.0) * .5f * 8;
+                float sizeByte1 = (float)(0.5) * .5f * 8;
 
                 // Fully random bytes in 0 to 254. NextDouble is below 1, so 255 is never reached.
-                float num2 = (float)(255d * ParticleSystem.gs_random.NextDouble());
-                float num3 = (float)(255d * ParticleSystem.gs_random.NextDouble());
-                Color r = new Color((byte)(int)num0, (byte)(int)num1, (byte)(int)num2, (byte)(int)num3);
+                float randomByte0 = (float)(255d * ParticleSystem.gs_random.NextDouble());
+                float randomByte1 = (float)(255d * ParticleSystem.gs_random.NextDouble());
+                Color r = new Color((byte)(int)sizeByte0, (byte)(int)sizeByte1, (byte)(int)randomByte0, (byte)(int)randomByte1);
 
                 //Packed corner data. In order to optimize the number of vertices per particle
                 //particles will be rendered as quads with special shader logic to position the 
@@ -1551,18 +1551,18 @@ namespace Prilerel.ParticleSystems
                 m_localBatch[m_localBatchIndex].EndColor = adjColor;
 
                 // Square quad of size * 4.
-                float num0 = (size) * 1f * .5f * 8;
-                float num1 = (size) * 1f * .5f * 8;
+                float sizeByte0 = (size) * 1f * .5f * 8;
+                float sizeByte1 = (size) * 1f * .5f * 8;
 
-                int num2 = 31 + ParticleSystem.gs_random.Next(193);
-                int num3 = phase & 31;
+                int randomByte0 = 31 + ParticleSystem.gs_random.Next(193);
+                int randomByte1 = phase & 31;
 
                 if ((phase & 1) == 0)
-                    num3 = num2 + num3;
+                    randomByte1 = randomByte0 + randomByte1;
                 else
-                    num3 = num2 - num3;
+                    randomByte1 = randomByte0 - randomByte1;
 
-                Color r = new Color((byte)(int)num0, (byte)(int)num1, (byte)num2, (byte)num3);
+                Color r = new Color((byte)(int)sizeByte0, (byte)(int)sizeByte1, (byte)randomByte0, (byte)randomByte1);
 
                 //Packed corner data. In order to optimize the number of vertices per particle
                 //particles will be rendered as quads with special shader logic to position the 
@@ -1618,12 +1618,12 @@ namespace Prilerel.ParticleSystems
                 Vector3 myVelocity = ((target - emitPoint) - ((myAccel * life * life) / 2.0f)) / life;
 
                 //Calculate and fill out the packed random data, packs 4 random numbers low byte first into an integer
-                float num0 = size * .5f * 8;
-                float num1 = size * .5f * .5f * 8;
-                float num2 = 0;
-                float num3 = 0;
+                float sizeByte0 = size * .5f * 8;
+                float sizeByte1 = size * .5f * .5f * 8;
+                float randomByte0 = 0;
+                float randomByte1 = 0;
                 // The first size byte is twice the second: size 4 gives 16 and 8.
-                Color r = new Color((byte)num0, (byte)num1, (byte)(int)num2, (byte)(int)num3);
+                Color r = new Color((byte)sizeByte0, (byte)sizeByte1, (byte)(int)randomByte0, (byte)(int)randomByte1);
 
                 //Packed corner data. In order to optimize the number of vertices per particle
                 //particles will be rendered as quads with special shader logic to position the 
@@ -1685,12 +1685,12 @@ namespace Prilerel.ParticleSystems
                 m_localBatch[m_localBatchIndex].EndColor = Color.Transparent;
 
                 //Calculate and fill out the packed random data, packs 4 random numbers low byte first into an integer
-                float num0 = size * .5f * 8;
-                float num1 = size * .5f * 8;
+                float sizeByte0 = size * .5f * 8;
+                float sizeByte1 = size * .5f * 8;
                 // Both random bytes are 1.
-                float num2 = 1.0f;
-                float num3 = 1.0f;
-                Color r = new Color((byte)(int)num0, (byte)(int)num1, (byte)(int)num2, (byte)(int)num3);
+                float randomByte0 = 1.0f;
+                float randomByte1 = 1.0f;
+                Color r = new Color((byte)(int)sizeByte0, (byte)(int)sizeByte1, (byte)(int)randomByte0, (byte)(int)randomByte1);
 
                 //Packed corner data. In order to optimize the number of vertices per particle
                 //particles will be rendered as quads with special shader logic to position the 
@@ -1738,9 +1738,9 @@ namespace Prilerel.ParticleSystems
         {
             //Calculate and fill out the packed random data, packs 4 random numbers low byte first into an integer
             Color r = new Color(0,0,0,0);
-            Color color2 = color;
+            Color endColor = color;
             // Same colour at alpha 0, so each ring fades out.
-            color2.A = 0;
+            endColor.A = 0;
 
             // i is the ring count and j the ring index. j * 4 + 3 tops out at 11, the last slot
             // InitEMP fills.
@@ -1748,7 +1748,7 @@ namespace Prilerel.ParticleSystems
             {
                 if (m_localBatchIndex >= m_localMaxBatchSize) return;
                 m_localBatch[m_localBatchIndex].StartColor = color; //packed start color, a,b,g,r
-                m_localBatch[m_localBatchIndex].EndColor = color2; //packed end color, a,b,g,r
+                m_localBatch[m_localBatchIndex].EndColor = endColor; //packed end color, a,b,g,r
 
                 //Packed corner data. In order to optimize the number of vertices per particle
                 //particles will be rendered as quads with special shader logic to position the 
@@ -1814,11 +1814,11 @@ namespace Prilerel.ParticleSystems
                 if (m_localBatchIndex >= m_localMaxBatchSize) return;
 
                 //Calculate and fill out the packed random data, packs 4 random numbers low byte first into an integer
-                float num0 = (float)(0.5) * .5f * 8;
-                float num1 = (float)(0.5) * .5f * 8;
-                float num2 = 0;
-                float num3 = 0;
-                Color r = new Color((byte)(int)num0, (byte)(int)num1, (byte)(int)num2, (byte)(int)num3);
+                float sizeByte0 = (float)(0.5) * .5f * 8;
+                float sizeByte1 = (float)(0.5) * .5f * 8;
+                float randomByte0 = 0;
+                float randomByte1 = 0;
+                Color r = new Color((byte)(int)sizeByte0, (byte)(int)sizeByte1, (byte)(int)randomByte0, (byte)(int)randomByte1);
 
                 //Packed corner data. In order to optimize the number of vertices per particle
                 //particles will be rendered as quads with special shader logic to position the 
@@ -1882,7 +1882,7 @@ namespace Prilerel.ParticleSystems
             {
                 // Size profile across the ten quads: 0.05 at i = 0, peaking at 1.05 at i = 5, 0.25
                 // at i = 9.
-                float itemp = 1.05f - Math.Abs(5 - i) / 5.0f;
+                float quadSize = 1.05f - Math.Abs(5 - i) / 5.0f;
 
                 Vector3 position = runningPos;
                 // Quads 4 and 8 use type 2 and endColor. The rest use type 1 and startColor.
@@ -1894,11 +1894,11 @@ namespace Prilerel.ParticleSystems
                 if (m_localBatchIndex >= m_localMaxBatchSize) return;
 
                 //Calculate and fill out the packed random data, packs 4 random numbers low byte first into an integer
-                float num0 = (itemp) * .5f * 8;
-                float num1 = (itemp) * .5f * 8;
-                float num2 = (float)(255d * ParticleSystem.gs_random.NextDouble());
-                float num3 = (float)(255d * ParticleSystem.gs_random.NextDouble());
-                Color r = new Color((byte)(int)num0, (byte)(int)num1, (byte)(int)num2, (byte)(int)num3);
+                float sizeByte0 = (quadSize) * .5f * 8;
+                float sizeByte1 = (quadSize) * .5f * 8;
+                float randomByte0 = (float)(255d * ParticleSystem.gs_random.NextDouble());
+                float randomByte1 = (float)(255d * ParticleSystem.gs_random.NextDouble());
+                Color r = new Color((byte)(int)sizeByte0, (byte)(int)sizeByte1, (byte)(int)randomByte0, (byte)(int)randomByte1);
 
                 //Packed corner data. In order to optimize the number of vertices per particle
                 //particles will be rendered as quads with special shader logic to position the 
@@ -1968,13 +1968,13 @@ namespace Prilerel.ParticleSystems
                 float myLife = endLife + 2.5f*(float)(ParticleSystem.gs_random.NextDouble());
 
                 // Each bias is in -0.5 to 0.5 and becomes one velocity component.
-                float bias = (float)(ParticleSystem.gs_random.NextDouble() - 0.5);
-                float bias2 = (float)(ParticleSystem.gs_random.NextDouble() - 0.5);
-                float bias3 = (float)(ParticleSystem.gs_random.NextDouble() - 0.5);
+                float biasX = (float)(ParticleSystem.gs_random.NextDouble() - 0.5);
+                float biasY = (float)(ParticleSystem.gs_random.NextDouble() - 0.5);
+                float biasZ = (float)(ParticleSystem.gs_random.NextDouble() - 0.5);
                 Vector3 myVelocity = burstPosition;
-                myVelocity.X += bias * 0.5f;
-                myVelocity.Y += bias2 * 0.5f;
-                myVelocity.Z += bias3 * 0.5f;
+                myVelocity.X += biasX * 0.5f;
+                myVelocity.Y += biasY * 0.5f;
+                myVelocity.Z += biasZ * 0.5f;
 
 
                 //Add some variaty to the different rings of particles.
@@ -1983,9 +1983,9 @@ namespace Prilerel.ParticleSystems
                     // Style 0: bright, at half speed and half size range.
                     case 0:
                         m_localBatch[m_localBatchIndex].StartColor = _EMB_StartColor0;
-                        bias *= 0.5f;
-                        bias2 *= 0.5f;
-                        bias3 *= 0.5f;
+                        biasX *= 0.5f;
+                        biasY *= 0.5f;
+                        biasZ *= 0.5f;
                         myLife *= 0.5f;
                         break;
                     // Styles 1 and 2 use the caller's colour unchanged.
@@ -1995,9 +1995,9 @@ namespace Prilerel.ParticleSystems
                         break;
                     // Style 3: dark, at double speed and double size range.
                     case 3:
-                        bias *= 2.0f;
-                        bias2 *= 2.0f;
-                        bias3 *= 2.0f;
+                        biasX *= 2.0f;
+                        biasY *= 2.0f;
+                        biasZ *= 2.0f;
                         myLife *= 2.0f;
 
                         m_localBatch[m_localBatchIndex].StartColor = _EMB_StartColor3;
@@ -2008,11 +2008,11 @@ namespace Prilerel.ParticleSystems
                 m_localBatch[m_localBatchIndex].EndColor = _EMB_EndColor;
 
                 //Random pack for the size. Low byte first a max random size plus 1 of 32.
-                float num0 = (endLife) * .5f * 8;
-                float num1 = (myLife) * .5f * 8;
-                float num2 = (float)(255d * ParticleSystem.gs_random.NextDouble());
-                float num3 = (float)(255d * ParticleSystem.gs_random.NextDouble());
-                Color r = new Color((byte)(int)num0, (byte)(int)num1, (byte)(int)num2, (byte)(int)num3);
+                float sizeByte0 = (endLife) * .5f * 8;
+                float sizeByte1 = (myLife) * .5f * 8;
+                float randomByte0 = (float)(255d * ParticleSystem.gs_random.NextDouble());
+                float randomByte1 = (float)(255d * ParticleSystem.gs_random.NextDouble());
+                Color r = new Color((byte)(int)sizeByte0, (byte)(int)sizeByte1, (byte)(int)randomByte0, (byte)(int)randomByte1);
 
                 //Corners are packed in the shader this will give the vertex shader the data it needs.
                 //lifetime is packed with each corner. This allows us to give each particle a different lifespan
@@ -2025,7 +2025,7 @@ namespace Prilerel.ParticleSystems
                 m_localBatch[m_localBatchIndex].Position = burstPosition;
                 // Velocity is the scaled bias alone, so the burst spreads evenly in all
                 // directions.
-                m_localBatch[m_localBatchIndex].Velocity = new Vector3(bias, bias2, bias3);
+                m_localBatch[m_localBatchIndex].Velocity = new Vector3(biasX, biasY, biasZ);
                 m_localBatch[m_localBatchIndex].Random = r;
                 m_localBatch[m_localBatchIndex].Corner = new Byte4(ulCorner);
 
@@ -2082,11 +2082,11 @@ namespace Prilerel.ParticleSystems
 
 
                 //Random pack for the size. Low byte first a max random size plus 1 of 32.
-                float num0 = (endLife) * .5f * 8;
-                float num1 = (myLifeMin) * .5f * 8;
-                float num2 = (float)(255d * ParticleSystem.gs_random.NextDouble());
-                float num3 = (float)(255d * ParticleSystem.gs_random.NextDouble());
-                Color r = new Color((byte)(int)num0, (byte)(int)num1, (byte)(int)num2, (byte)(int)num3);
+                float sizeByte0 = (endLife) * .5f * 8;
+                float sizeByte1 = (myLifeMin) * .5f * 8;
+                float randomByte0 = (float)(255d * ParticleSystem.gs_random.NextDouble());
+                float randomByte1 = (float)(255d * ParticleSystem.gs_random.NextDouble());
+                Color r = new Color((byte)(int)sizeByte0, (byte)(int)sizeByte1, (byte)(int)randomByte0, (byte)(int)randomByte1);
 
                 //Corners are packed in the shader this will give the vertex shader the data it needs.
                 //lifetime is packed with each corner. This allows us to give each particle a different lifespan
@@ -2142,11 +2142,11 @@ namespace Prilerel.ParticleSystems
                 m_localBatch[m_localBatchIndex].EndColor = color;
 
                 // Size bytes are quadSize * 4 truncated: 4, 2, 1, 1, 0.
-                float num0 = quadSize * .5f * 8;
-                float num1 = quadSize * .5f * 8;
-                float num2 = 1.0f;
-                float num3 = 1.0f;
-                Color r = new Color((byte)(int)num0, (byte)(int)num1, (byte)(int)num2, (byte)(int)num3);
+                float sizeByte0 = quadSize * .5f * 8;
+                float sizeByte1 = quadSize * .5f * 8;
+                float randomByte0 = 1.0f;
+                float randomByte1 = 1.0f;
+                Color r = new Color((byte)(int)sizeByte0, (byte)(int)sizeByte1, (byte)(int)randomByte0, (byte)(int)randomByte1);
 
                 ulCorner.Z = type * 2;
                 ulCorner.W = lifet * (255 / PS_DURATION); //age 4.4 bits
@@ -2198,10 +2198,10 @@ namespace Prilerel.ParticleSystems
                 m_localBatch[m_localBatchIndex].StartColor = color;
                 m_localBatch[m_localBatchIndex].EndColor = color;
 
-                float num0 = quadSize * .5f * 8;
-                float num1 = quadSize * .5f * 8;
-                float num2 = 1.0f;
-                float num3 = 1.0f;
+                float sizeByte0 = quadSize * .5f * 8;
+                float sizeByte1 = quadSize * .5f * 8;
+                float randomByte0 = 1.0f;
+                float randomByte1 = 1.0f;
 
                 // The head overrides the caller's green to 125 and uses fixed size bytes of 5.
                 if (i == 0)
@@ -2210,18 +2210,18 @@ namespace Prilerel.ParticleSystems
                     m_localBatch[m_localBatchIndex].EndColor.G = 125;
 
                     type = 0;
-                    num0 = 5.0f;
-                    num1 = 5.0f;//let it be large
-                    num2 = 0.0f;
-                    // num3 in 200 to 255 varies the head's frame from shot to shot.
-                    num3 = 200.0f+55.0f*(float)(ParticleSystem.gs_random.NextDouble());//Vary frames
+                    sizeByte0 = 5.0f;
+                    sizeByte1 = 5.0f;//let it be large
+                    randomByte0 = 0.0f;
+                    // randomByte1 in 200 to 255 varies the head's frame from shot to shot.
+                    randomByte1 = 200.0f+55.0f*(float)(ParticleSystem.gs_random.NextDouble());//Vary frames
                 }
                 else
                 {
                     type = 1;
                 }
 
-                Color r = new Color((byte)(int)num0, (byte)(int)num1, (byte)(int)num2, (byte)(int)num3);
+                Color r = new Color((byte)(int)sizeByte0, (byte)(int)sizeByte1, (byte)(int)randomByte0, (byte)(int)randomByte1);
 
                 ulCorner.Z = type * 2;
                 ulCorner.W = lifet * (255 / PS_DURATION); //age 4.4 bits
@@ -2273,11 +2273,11 @@ namespace Prilerel.ParticleSystems
                 m_localBatch[m_localBatchIndex].EndColor = color;
 
                 // Size bytes are 0.75 * 4 = 3, truncated to 3.
-                float num0 = quadSize * .5f * 8;
-                float num1 = quadSize * .5f * 8;
-                float num2 = 1.0f;
-                float num3 = 1.0f;
-                Color r = new Color((byte)(int)num0, (byte)(int)num1, (byte)(int)num2, (byte)(int)num3);
+                float sizeByte0 = quadSize * .5f * 8;
+                float sizeByte1 = quadSize * .5f * 8;
+                float randomByte0 = 1.0f;
+                float randomByte1 = 1.0f;
+                Color r = new Color((byte)(int)sizeByte0, (byte)(int)sizeByte1, (byte)(int)randomByte0, (byte)(int)randomByte1);
 
                 ulCorner.Z = type * 2;
                 ulCorner.W = lifet * (255 / PS_DURATION); //age 4.4 bits
@@ -2325,11 +2325,11 @@ namespace Prilerel.ParticleSystems
                 m_localBatch[m_localBatchIndex].StartColor = color;
                 m_localBatch[m_localBatchIndex].EndColor = color;
 
-                float num0 = quadSize * .5f * 8;
-                float num1 = quadSize * .5f * 8;
-                float num2 = 1.0f;
-                float num3 = 1.0f;
-                Color r = new Color((byte)(int)num0, (byte)(int)num1, (byte)(int)num2, (byte)(int)num3);
+                float sizeByte0 = quadSize * .5f * 8;
+                float sizeByte1 = quadSize * .5f * 8;
+                float randomByte0 = 1.0f;
+                float randomByte1 = 1.0f;
+                Color r = new Color((byte)(int)sizeByte0, (byte)(int)sizeByte1, (byte)(int)randomByte0, (byte)(int)randomByte1);
 
                 ulCorner.Z = type * 2;
                 ulCorner.W = lifet * (255 / PS_DURATION); //age 4.4 bits
@@ -2399,12 +2399,12 @@ namespace Prilerel.ParticleSystems
                 m_localBatch[m_localBatchIndex].StartColor = _rocketTailColors[(ParticleSystem.gs_random.Next()) & 31]; //packed start color, a,b,g,r
                 m_localBatch[m_localBatchIndex].EndColor = Color.Transparent; //packed end color, a,b,g,r
 
-                float num0 = 2.0f;
-                // num0 is 2. num1 is 4 to 8. num2 and num3 are in 0 to 1 and truncate to 0.
-                float num1 = (float)(1.0 + 1.0 * ParticleSystem.gs_random.NextDouble()) * .5f * 8;
-                float num2 = (float)(0.0 + 1.0 * ParticleSystem.gs_random.NextDouble());
-                float num3 = (float)(0.0 + 1.0 * ParticleSystem.gs_random.NextDouble());
-                Color r = new Color((byte)(int)num0, (byte)(int)num1, (byte)(int)num2, (byte)(int)num3);
+                float sizeByte0 = 2.0f;
+                // sizeByte0 is 2. sizeByte1 is 4 to 8. randomByte0 and randomByte1 are in 0 to 1 and truncate to 0.
+                float sizeByte1 = (float)(1.0 + 1.0 * ParticleSystem.gs_random.NextDouble()) * .5f * 8;
+                float randomByte0 = (float)(0.0 + 1.0 * ParticleSystem.gs_random.NextDouble());
+                float randomByte1 = (float)(0.0 + 1.0 * ParticleSystem.gs_random.NextDouble());
+                Color r = new Color((byte)(int)sizeByte0, (byte)(int)sizeByte1, (byte)(int)randomByte0, (byte)(int)randomByte1);
 
                 ulCorner.Z = type * 2;
                 // Life 1 to 2 s, drawn per quad.
@@ -2457,12 +2457,12 @@ namespace Prilerel.ParticleSystems
                 // Sparks fade toward _darkStop rather than full transparency.
                 m_localBatch[m_localBatchIndex].EndColor = _darkStop; //packed end color, a,b,g,r
 
-                float num0 = 4.0f;
-                // num0 is 4. num1 is 4 to 12, a longer spread than the smoke.
-                float num1 = (float)(1.0 + 2.0 * ParticleSystem.gs_random.NextDouble()) * .5f * 8;
-                float num2 = (float)(0.0 + 1.0 * ParticleSystem.gs_random.NextDouble());
-                float num3 = (float)(0.0 + 1.0 * ParticleSystem.gs_random.NextDouble());
-                Color r = new Color((byte)(int)num0, (byte)(int)num1, (byte)(int)num2, (byte)(int)num3);
+                float sizeByte0 = 4.0f;
+                // sizeByte0 is 4. sizeByte1 is 4 to 12, a longer spread than the smoke.
+                float sizeByte1 = (float)(1.0 + 2.0 * ParticleSystem.gs_random.NextDouble()) * .5f * 8;
+                float randomByte0 = (float)(0.0 + 1.0 * ParticleSystem.gs_random.NextDouble());
+                float randomByte1 = (float)(0.0 + 1.0 * ParticleSystem.gs_random.NextDouble());
+                Color r = new Color((byte)(int)sizeByte0, (byte)(int)sizeByte1, (byte)(int)randomByte0, (byte)(int)randomByte1);
 
                 ulCorner.Z = type * 2;
                 ulCorner.W = (float)(1 + ParticleSystem.gs_random.NextDouble()) * (255 / PS_DURATION);
@@ -2519,11 +2519,11 @@ namespace Prilerel.ParticleSystems
                 m_localBatch[m_localBatchIndex].EndColor = targetColor; //packed end color, a,b,g,r
 
                 //Calculate and fill out the packed random data, packs 4 random numbers low byte first into an integer
-                float num0 = size * .5f * 8;
+                float sizeByte0 = size * .5f * 8;
                 // The second size byte is an eighth of the first.
-                float num1 = size *0.25f * .5f * 8;
-                float num2 = 0;
-                Color r = new Color((byte)(int)num0, (byte)(int)num1, (byte)(int)num2, (byte)(int)num2);
+                float sizeByte1 = size *0.25f * .5f * 8;
+                float randomByte0 = 0;
+                Color r = new Color((byte)(int)sizeByte0, (byte)(int)sizeByte1, (byte)(int)randomByte0, (byte)(int)randomByte0);
 
                 ulCorner.Z = type * 2;
                 // Life of 0.5 s for the flash and the drops.
@@ -2560,29 +2560,29 @@ namespace Prilerel.ParticleSystems
                 if (m_localBatchIndex >= m_localMaxBatchSize) return;
 
                 //Emit drops
-                float bias = (float)(ParticleSystem.gs_random.NextDouble() - 0.5);
-                float bias2 = (float)(ParticleSystem.gs_random.NextDouble() - 0.5);
-                float bias3 = (float)(ParticleSystem.gs_random.NextDouble() - 0.5);
+                float biasX = (float)(ParticleSystem.gs_random.NextDouble() - 0.5);
+                float biasY = (float)(ParticleSystem.gs_random.NextDouble() - 0.5);
+                float biasZ = (float)(ParticleSystem.gs_random.NextDouble() - 0.5);
                 // Each drop leaves along the normal with up to a quarter unit of random deviation
                 // per axis.
-                drop.X = dropAccel.X + bias * 0.5f;
-                drop.Y = dropAccel.Y + bias2 * 0.5f;
-                drop.Z = dropAccel.Z + bias3 * 0.5f;
+                drop.X = dropAccel.X + biasX * 0.5f;
+                drop.Y = dropAccel.Y + biasY * 0.5f;
+                drop.Z = dropAccel.Z + biasZ * 0.5f;
 
                 m_localBatch[m_localBatchIndex].StartColor = color; //packed start color, a,b,g,r
                 m_localBatch[m_localBatchIndex].EndColor = targetColor; //packed end color, a,b,g,r
 
                 //Calculate and fill out the packed random data, packs 4 random numbers low byte first into an integer
-                float num0 = 4;
-                float num1 = 1.0f;
-                float num2 = 1.0f;
-                Color r = new Color((byte)(int)num0, (byte)(int)num1, (byte)(int)num2, (byte)(int)num2);
+                float sizeByte0 = 4;
+                float sizeByte1 = 1.0f;
+                float randomByte0 = 1.0f;
+                Color r = new Color((byte)(int)sizeByte0, (byte)(int)sizeByte1, (byte)(int)randomByte0, (byte)(int)randomByte0);
 
                 ulCorner.Z = type * 2;
                 ulCorner.W = 0.5f * (255 / PS_DURATION); //age 4.4 bits
                 // Acceleration opposes each drop's random deviation, so the spread narrows back
                 // toward the normal over its life.
-                m_localBatch[m_localBatchIndex].Acceleration = new Vector3(bias, bias2, bias3) * -0.25f;
+                m_localBatch[m_localBatchIndex].Acceleration = new Vector3(biasX, biasY, biasZ) * -0.25f;
                 m_localBatch[m_localBatchIndex].Position = position;
                 m_localBatch[m_localBatchIndex].Velocity = drop;
                 m_localBatch[m_localBatchIndex].Random = r;
@@ -2631,22 +2631,22 @@ namespace Prilerel.ParticleSystems
                 float myLifeMax = endLife + 1.25f * (float)(ParticleSystem.gs_random.NextDouble());
 
                 //Some random offset bias for the visual dipiction of depth
-                float bias = (float)(ParticleSystem.gs_random.NextDouble() - 0.5);
-                float bias2 = (float)(ParticleSystem.gs_random.NextDouble() - 0.5);
-                float bias3 = (float)(ParticleSystem.gs_random.NextDouble() - 0.5);
+                float biasX = (float)(ParticleSystem.gs_random.NextDouble() - 0.5);
+                float biasY = (float)(ParticleSystem.gs_random.NextDouble() - 0.5);
+                float biasZ = (float)(ParticleSystem.gs_random.NextDouble() - 0.5);
                 Vector3 myVelocity = burstPosition;
-                myVelocity.X += bias * 0.5f;
-                myVelocity.Y += bias2 * 0.5f;
-                myVelocity.Z += bias3 * 0.5f;
+                myVelocity.X += biasX * 0.5f;
+                myVelocity.Y += biasY * 0.5f;
+                myVelocity.Z += biasZ * 0.5f;
 
                 // Style 0: light and slow. Styles 1 and 2: mid grey. Style 3: dark and fast.
                 switch (i % 4)
                 {
                     case 0:
                         m_localBatch[m_localBatchIndex].StartColor = _EP_Start0;
-                        bias *= 0.5f;
-                        bias2 *= 0.5f;
-                        bias3 *= 0.5f;
+                        biasX *= 0.5f;
+                        biasY *= 0.5f;
+                        biasZ *= 0.5f;
                         myLifeMax *= 0.5f;
                         type = 5;
                         break;
@@ -2656,9 +2656,9 @@ namespace Prilerel.ParticleSystems
                         type = 3;
                         break;
                     case 3:
-                        bias *= 2;
-                        bias2 *= 2;
-                        bias3 *= 2;
+                        biasX *= 2;
+                        biasY *= 2;
+                        biasZ *= 2;
                         myLifeMax *= 2;
                         m_localBatch[m_localBatchIndex].StartColor = _EP_Start3;
                         type = 5;
@@ -2668,11 +2668,11 @@ namespace Prilerel.ParticleSystems
                 m_localBatch[m_localBatchIndex].EndColor = _EP_End;
 
                 //Random pack for the size. Low byte first a max random size plus 1 of 32.
-                float num0 = (endLife) * .5f * 8;
-                float num1 = (myLifeMax) * .5f * 8;
-                float num2 = (float)(255d * ParticleSystem.gs_random.NextDouble());
-                float num3 = (float)(255d * ParticleSystem.gs_random.NextDouble());
-                Color r = new Color((byte)(int)num0, (byte)(int)num1, (byte)(int)num2, (byte)(int)num3);
+                float sizeByte0 = (endLife) * .5f * 8;
+                float sizeByte1 = (myLifeMax) * .5f * 8;
+                float randomByte0 = (float)(255d * ParticleSystem.gs_random.NextDouble());
+                float randomByte1 = (float)(255d * ParticleSystem.gs_random.NextDouble());
+                Color r = new Color((byte)(int)sizeByte0, (byte)(int)sizeByte1, (byte)(int)randomByte0, (byte)(int)randomByte1);
 
                 //Corners are packed in the shader this will give the vertex shader the data it needs.
                 //lifetime is packed with each corner. This allows us to give each particle a different lifespan
@@ -2685,7 +2685,7 @@ namespace Prilerel.ParticleSystems
                 m_localBatch[m_localBatchIndex].Position = burstPosition;
                 // The random spread plus half the caller's velocity, so the puffs drift along the
                 // normal.
-                m_localBatch[m_localBatchIndex].Velocity = new Vector3(bias, bias2, bias3) + velocity * .5f;
+                m_localBatch[m_localBatchIndex].Velocity = new Vector3(biasX, biasY, biasZ) + velocity * .5f;
                 m_localBatch[m_localBatchIndex].Random = r;
                 m_localBatch[m_localBatchIndex].Corner = new Byte4(ulCorner);
 
