@@ -35,21 +35,21 @@ namespace Prilerel
         
         public static Rectangle Scale(this Rectangle rectangle, float scale, bool round)
         {
-            float num1 = (float)rectangle.X * scale;
-            float num2 = (float)rectangle.Y * scale;
-            float num3 = (float)rectangle.Width * scale;
-            float num4 = (float)rectangle.Height * scale;
+            float x = rectangle.X * scale;
+            float y = rectangle.Y * scale;
+            float width = rectangle.Width * scale;
+            float height = rectangle.Height * scale;
             if (round)
             {
                 // Rounds each scaled value to the nearest integer, where the plain cast below
                 // would truncate toward zero.
-                num1 = (float)(int)Math.Round((double)num1);
-                num2 = (float)(int)Math.Round((double)num2);
-                num3 = (float)(int)Math.Round((double)num3);
-                num4 = (float)(int)Math.Round((double)num4);
+                x = (int)Math.Round(x);
+                y = (int)Math.Round(y);
+                width = (int)Math.Round(width);
+                height = (int)Math.Round(height);
             }
 
-            return new Rectangle((int)num1, (int)num2, (int)num3, (int)num4);
+            return new Rectangle((int)x, (int)y, (int)width, (int)height);
         }
 
         public static bool Contains(this Rectangle rect, Vector2 position)

@@ -1255,11 +1255,11 @@ namespace Prilerel.GameObjects
             if (dot <= 0)
                 return;
 
-		    float keaters = dot * dot - (15 * 15);
-            if (FootVoxel != VoxelType.PowerGenerator && keaters > 0)
+		    float excessSpeedSq = dot * dot - (15 * 15);
+            if (FootVoxel != VoxelType.PowerGenerator && excessSpeedSq > 0)
             {
                 PlaySound("HardFall");
-                var per = keaters / (32 * 32 - 15 * 15);
+                var per = excessSpeedSq / (32 * 32 - 15 * 15);
                 var handler = FallDamageHandler;
                 if (handler != null)
                 {

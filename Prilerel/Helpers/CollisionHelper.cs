@@ -137,7 +137,7 @@ namespace Prilerel.Helpers
             // PersonalDown squared zeroes padding on the down axis; for down (0,-1,0) padding
             // becomes (0.3,0,0.3), so boxes widen sideways but not vertically.
             padding *= Vector3.One - PersonalDown * PersonalDown;
-            Vector3i temp = default(Vector3i);
+            Vector3i movedVoxel = default(Vector3i);
             for (int i = 0; i < dPositionCount; i++)
             {
                 x0 = Math.Min(iPositions[i].X, x0);
@@ -146,15 +146,15 @@ namespace Prilerel.Helpers
                 y1 = Math.Max(iPositions[i].Y, y1);
                 z0 = Math.Min(iPositions[i].Z, z0);
                 z1 = Math.Max(iPositions[i].Z, z1);
-                temp.X = (int)(dPositions[i].X + moveVector.X);
-                temp.Y = (int)(dPositions[i].Y + moveVector.Y);
-                temp.Z = (int)(dPositions[i].Z + moveVector.Z);
-                x0 = Math.Min(temp.X, x0);
-                x1 = Math.Max(temp.X, x1);
-                y0 = Math.Min(temp.Y, y0);
-                y1 = Math.Max(temp.Y, y1);
-                z0 = Math.Min(temp.Z, z0);
-                z1 = Math.Max(temp.Z, z1);
+                movedVoxel.X = (int)(dPositions[i].X + moveVector.X);
+                movedVoxel.Y = (int)(dPositions[i].Y + moveVector.Y);
+                movedVoxel.Z = (int)(dPositions[i].Z + moveVector.Z);
+                x0 = Math.Min(movedVoxel.X, x0);
+                x1 = Math.Max(movedVoxel.X, x1);
+                y0 = Math.Min(movedVoxel.Y, y0);
+                y1 = Math.Max(movedVoxel.Y, y1);
+                z0 = Math.Min(movedVoxel.Z, z0);
+                z1 = Math.Max(movedVoxel.Z, z1);
             }
             x0--;
             x1++;
@@ -174,9 +174,9 @@ namespace Prilerel.Helpers
                         {
                             if (m_bbIndexes == bbArray.Length)
                             {
-                                BoundingBox[] array = new BoundingBox[m_bbIndexes + 10];
-                                Array.Copy(bbArray, array, bbArray.Length);
-                                bbArray = array;
+                                BoundingBox[] grownArray = new BoundingBox[m_bbIndexes + 10];
+                                Array.Copy(bbArray, grownArray, bbArray.Length);
+                                bbArray = grownArray;
                             }
                             // Box coordinates are relative to (x0,y0,z0); the rays get the same
                             // offset below, which keeps float values small.
@@ -222,12 +222,12 @@ namespace Prilerel.Helpers
                 minBBIndex[i] = -1;
                 for (int j = 0; j < m_bbIndexes; j++)
                 {
-                    float? num = bbArray[j].Intersects(pRays[i]);
+                    float? hitDistance = bbArray[j].Intersects(pRays[i]);
                     // Hits at distance 0 are ignored, so a ray starting on a box face does not
                     // count it.
-                    if (num.HasValue && num.Value > 0f && num.Value < minDist[i])
+                    if (hitDistance.HasValue && hitDistance.Value > 0f && hitDistance.Value < minDist[i])
                     {
-                        minDist[i] = num.Value;
+                        minDist[i] = hitDistance.Value;
                         minBBIndex[i] = j;
                     }
                 }
@@ -249,56 +249,56 @@ namespace Prilerel.Helpers
         private Vector3 GenerateDirectionMask(int rayHitIndex, Vector3 thisMove, Vector3 dir)
         {
             Vector3 result = Vector3.One;
-            Vector3 a = pRays[rayHitIndex].Position + thisMove;
-            Vector3 a2 = a - bbArray[minBBIndex[rayHitIndex]].Min;
-            Vector3 a3 = a - bbArray[minBBIndex[rayHitIndex]].Max;
-            a2 *= a2;
-            a3 *= a3;
-            float num = 9999f;
-            int num2 = 0;
+            Vector3 contactPoint = pRays[rayHitIndex].Position + thisMove;
+            Vector3 fromMin = contactPoint - bbArray[minBBIndex[rayHitIndex]].Min;
+            Vector3 fromMax = contactPoint - bbArray[minBBIndex[rayHitIndex]].Max;
+            fromMin *= fromMin;
+            fromMax *= fromMax;
+            float nearestFaceDistSq = 9999f;
+            int blockedAxis = 0;
             if (dir.X != 0f)
             {
-                if (a2.X < num)
+                if (fromMin.X < nearestFaceDistSq)
                 {
-                    num = a2.X;
-                    num2 = 0;
+                    nearestFaceDistSq = fromMin.X;
+                    blockedAxis = 0;
                 }
-                if (a3.X < num)
+                if (fromMax.X < nearestFaceDistSq)
                 {
-                    num = a3.X;
-                    num2 = 0;
+                    nearestFaceDistSq = fromMax.X;
+                    blockedAxis = 0;
                 }
             }
             if (dir.Y != 0f)
             {
-                if (a2.Y < num)
+                if (fromMin.Y < nearestFaceDistSq)
                 {
-                    num = a2.Y;
-                    num2 = 1;
+                    nearestFaceDistSq = fromMin.Y;
+                    blockedAxis = 1;
                 }
-                if (a3.Y < num)
+                if (fromMax.Y < nearestFaceDistSq)
                 {
-                    num = a3.Y;
-                    num2 = 1;
+                    nearestFaceDistSq = fromMax.Y;
+                    blockedAxis = 1;
                 }
             }
             if (dir.Z != 0f)
             {
-                if (a2.Z < num)
+                if (fromMin.Z < nearestFaceDistSq)
                 {
-                    num = a2.Z;
-                    num2 = 2;
+                    nearestFaceDistSq = fromMin.Z;
+                    blockedAxis = 2;
                 }
-                if (a3.Z < num)
+                if (fromMax.Z < nearestFaceDistSq)
                 {
-                    num2 = 2;
+                    blockedAxis = 2;
                 }
             }
-            if (num2 == 0)
+            if (blockedAxis == 0)
             {
                 result.X = 0f;
             }
-            else if (num2 == 1)
+            else if (blockedAxis == 1)
             {
                 result.Y = 0f;
             }

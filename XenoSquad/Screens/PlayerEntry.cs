@@ -23,13 +23,13 @@ namespace XenoSquad.Screens
 			: base(font, null)
 		{
 			Gamer = gamer;
-			var text2 = gamer.Gamertag;
+			var displayName = gamer.Gamertag;
 			
 			// Developer names get a tag appended to the shown text.
-			if(XnaExtensions.IsDeveloper(text2))
-				text2 += " [Devteam]";
+			if(XnaExtensions.IsDeveloper(displayName))
+				displayName += " [Devteam]";
 			
-			this.Text = text2;
+			this.Text = displayName;
 			
 			// Width is stored already scaled by MenuEntry.Scale.
 			this.Width = width * MenuEntry.Scale;
