@@ -107,7 +107,7 @@ namespace XenoSquad.Tests
             return (WorldAvatar)BulletSystem.GetMethod("Fire").Invoke(null, args);
         }
 
-        // ---- J2, J19, J18: map selection -> loading -> briefing -> battle ----
+        // ---- Map selection -> loading -> briefing -> battle ----
 
         [Fact]
         public void SinglePlayerLoadsTheArenaBriefsSpawnsAndFights()
@@ -204,7 +204,7 @@ namespace XenoSquad.Tests
             });
         }
 
-        // ---- J22: death -> RespawnScreen -> back at a spawn with immunity ----
+        // ---- Death -> RespawnScreen -> back at a spawn with immunity ----
 
         [Fact]
         public void DeathOpensTheRespawnScreenAndTheDroneReturnsImmune()
@@ -350,7 +350,7 @@ namespace XenoSquad.Tests
             });
         }
 
-        // ---- Control points, the score limit and J23 ----
+        // ---- Control points, the score limit and the match end ----
 
         [Fact]
         public void AHeldControlPointScoresAndTheScoreLimitEndsTheMatchBackToTheTitle()

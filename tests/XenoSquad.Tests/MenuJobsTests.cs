@@ -150,7 +150,7 @@ namespace XenoSquad.Tests
 
         static object Call(object target, string method, params object[] args) => target.GetType().GetMethod(method, Hidden).Invoke(target, args);
 
-        // ---- J12 User options ----
+        // ---- User options ----
 
         [Fact]
         public void UserOptions_SaveWritesTheChoices_ARestartReadsThemBack()
@@ -189,7 +189,7 @@ namespace XenoSquad.Tests
             Assert.Equal("Failed to save game settings", MessageOf(Added().OfType<MessageBox>().Last()));
         }
 
-        // ---- J13 News pages, J14 Credits ----
+        // ---- News pages, credits ----
 
         [Theory]
         [InlineData("Coming Soon", "ComingSoon-xbox")]
@@ -228,7 +228,7 @@ namespace XenoSquad.Tests
                 Assert.Equal(before[i] - 5, lines[i].Position.Y, 3);
         }
 
-        // ---- J15 Promo code ----
+        // ---- Promo code ----
 
         [Fact]
         public void PromoEntry_WrongOrEmptyCode_IsRefused_AndTheMenuSaysInvalidCode()
@@ -278,7 +278,7 @@ namespace XenoSquad.Tests
                 adjust("DownGate", 1), adjust("Xenominer", 1), adjust("ObveMex", 4), adjust(null, 0) });
         }
 
-        // ---- J16 Quit ----
+        // ---- Quit ----
 
         [Fact]
         public void QuitBox_NoClosesIt_YesQuitsAndClosesTheStorageThenExits()
@@ -296,7 +296,7 @@ namespace XenoSquad.Tests
             Assert.True((bool)typeof(Game).GetField("_shouldExit", Hidden).GetValue(_game));
         }
 
-        // ---- J25 Crash screen ----
+        // ---- Crash screen ----
 
         [Fact]
         public void ErrorReporter_StartsNoMenus_AndItsControllerStartsNoGame()

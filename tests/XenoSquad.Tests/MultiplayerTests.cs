@@ -18,7 +18,7 @@ using Xunit;
 namespace XenoSquad.Tests
 {
     /// <summary>
-    /// J3, J4, J11, J17, J24: multiplayer, invites and the session list, from the main menu of the
+    /// Multiplayer, invites and the session list, from the main menu of the
     /// process's one game (TestGame: its thread, its data folder under XENOSQUAD_DATA).
     /// Trial stays on unless a test sets it off, always back on in a finally.
     /// </summary>
@@ -102,7 +102,7 @@ namespace XenoSquad.Tests
         }
 
         [Fact]
-        public void J3_JoiningHostsWhenNoneIsFound_TheLobbyCountsDownAtTwo_TheMatchLoads_AndALeaverIsDropped()
+        public void JoiningHostsWhenNoneIsFound_TheLobbyCountsDownAtTwo_TheMatchLoads_AndALeaverIsDropped()
         {
             Trial(false, () =>
             {
@@ -141,7 +141,7 @@ namespace XenoSquad.Tests
         }
 
         [Fact]
-        public void J24_TheHostEndingTheSessionSavesAndShowsDisconnected()
+        public void TheHostEndingTheSessionSavesAndShowsDisconnected()
         {
             NetworkSession other = NetworkSession.Create(NetworkSessionType.PlayerMatch, 1, 16);
             try
@@ -170,7 +170,7 @@ namespace XenoSquad.Tests
         }
 
         [Fact]
-        public void J4_AcceptingAnInviteResetsAndJoinsTheInvitingSession_ACurrentOneChangesNothing_AClosedOneFails()
+        public void AcceptingAnInviteResetsAndJoinsTheInvitingSession_ACurrentOneChangesNothing_AClosedOneFails()
         {
             NetworkSession other = NetworkSession.Create(NetworkSessionType.PlayerMatch, 1, 16);
             NetworkSession closed = NetworkSession.Create(NetworkSessionType.PlayerMatch, 1, 16);
@@ -208,7 +208,7 @@ namespace XenoSquad.Tests
         }
 
         [Fact]
-        public void J11_InviteOpensTheGuideAndCountsInTheSavedProfile()
+        public void InviteOpensTheGuideAndCountsInTheSavedProfile()
         {
             Trial(false, () =>
             {
@@ -225,7 +225,7 @@ namespace XenoSquad.Tests
         }
 
         [Fact]
-        public void J17_TheSessionListShowsTheSessionsOfThisProcess()
+        public void TheSessionListShowsTheSessionsOfThisProcess()
         {
             NetworkSession a = NetworkSession.Create(NetworkSessionType.PlayerMatch, 1, 16);
             NetworkSession b = NetworkSession.Create(NetworkSessionType.PlayerMatch, 1, 16);

@@ -18,7 +18,7 @@ using Xunit;
 namespace XenoSquad.Tests
 {
     /// <summary>
-    /// J1, J5-J10: ExoDrone profiles through the screens of the process's one game (TestGame, its
+    /// ExoDrone profiles through the screens of the process's one game (TestGame, its
     /// storage under XENOSQUAD_DATA). Each test plays a gamer of its own, so its profiles start empty.
     /// </summary>
     [Collection("Game")]
@@ -99,7 +99,7 @@ namespace XenoSquad.Tests
             Assert.True(FramesUntil(() => !GameManager.Game.ScreenManager.GetScreens().Contains(create)));
         }
 
-        /// <summary>The forced creation of the first ExoDrone (J1).</summary>
+        /// <summary>The forced creation of the first ExoDrone.</summary>
         static void FirstProfile(string name)
         {
             ShowMainMenu();
@@ -120,7 +120,7 @@ namespace XenoSquad.Tests
         static ButtonEntryList Slots(EditClassScreen screen) { return (ButtonEntryList)Get(screen, "ProfileList"); }
 
         [Fact]
-        public void J1_WithNoProfileCreationIsForced_AnEmptyNameIsRefused_TheTypedNameAndClassAreSaved()
+        public void WithNoProfileCreationIsForced_AnEmptyNameIsRefused_TheTypedNameAndClassAreSaved()
         {
             AsNewGamer(tag =>
             {
@@ -143,7 +143,7 @@ namespace XenoSquad.Tests
         }
 
         [Fact]
-        public void J5_SlotsOpenByPromoCodeHoursAndInvites()
+        public void SlotsOpenByPromoCodeHoursAndInvites()
         {
             AsNewGamer(tag =>
             {
@@ -180,7 +180,7 @@ namespace XenoSquad.Tests
         }
 
         [Fact]
-        public void J6_J7_CreateInAnEmptySlot_DeleteIt_TheLastProfileStays()
+        public void CreateInAnEmptySlot_DeleteIt_TheLastProfileStays()
         {
             AsNewGamer(tag =>
             {
@@ -211,7 +211,7 @@ namespace XenoSquad.Tests
         }
 
         [Fact]
-        public void J8_ItemsAboveTheLevelStayLocked_APickedHelmetAndPerkAreSaved()
+        public void ItemsAboveTheLevelStayLocked_APickedHelmetAndPerkAreSaved()
         {
             AsNewGamer(tag =>
             {
@@ -246,7 +246,7 @@ namespace XenoSquad.Tests
         }
 
         [Fact]
-        public void J9_WithTwoProfilesJoinBattleAsksWhichAndSelectsIt()
+        public void WithTwoProfilesJoinBattleAsksWhichAndSelectsIt()
         {
             AsNewGamer(tag =>
             {
@@ -270,7 +270,7 @@ namespace XenoSquad.Tests
         }
 
         [Fact]
-        public void J10_TheAmmoGuideDescribesTheNineAmmoTypes()
+        public void TheAmmoGuideDescribesTheNineAmmoTypes()
         {
             AsNewGamer(tag =>
             {
