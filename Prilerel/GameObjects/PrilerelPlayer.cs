@@ -259,10 +259,10 @@ namespace Prilerel.GameObjects
             PrevPosition = Position;
             _playerController.Update(gameTime);
             var timeSpan = gameTime.ElapsedGameTime;
-            var num = (float) timeSpan.TotalSeconds;
+            var elapsedSeconds = (float) timeSpan.TotalSeconds;
             if (Dead)
             {
-                DeadDT += num;
+                DeadDT += elapsedSeconds;
             }
             BoostManager.Update(gameTime);
 
@@ -298,8 +298,8 @@ namespace Prilerel.GameObjects
             // Must run after damage detection and healing, so healing is not mistaken for damage
             // on the next frame.
             LastHitPoints = HitPoints;
-            StunnedAmount = Math.Max(0, StunnedAmount - num);
-            SeeingRedAmount = Math.Max(0, SeeingRedAmount - num);
+            StunnedAmount = Math.Max(0, StunnedAmount - elapsedSeconds);
+            SeeingRedAmount = Math.Max(0, SeeingRedAmount - elapsedSeconds);
         }
 
         protected void UpdateAnimatedModel(GameTime gameTime)

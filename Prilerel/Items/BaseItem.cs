@@ -107,15 +107,15 @@ namespace Prilerel.Items
 				Velocity = GravityUtility.ApplyGravity(new Vector3d(fPosition), velocity, Vector3.Down*0.5f, (float) time.ElapsedGameTime.TotalSeconds, out debug);
 				// Looks 0.5 units ahead in the horizontal direction of travel, so the item halts
 				// half a unit short of a wall.
-				Vector3 nextRot = fPosition + Velocity*(float) time.ElapsedGameTime.TotalSeconds;
-				Vector3 yltFlatVelV = Velocity;
-				yltFlatVelV.Y = 0;
-				if (yltFlatVelV != Vector3.Zero)
+				Vector3 nextPosition = fPosition + Velocity*(float) time.ElapsedGameTime.TotalSeconds;
+				Vector3 horizontalLookAhead = Velocity;
+				horizontalLookAhead.Y = 0;
+				if (horizontalLookAhead != Vector3.Zero)
 				{
-					yltFlatVelV = Vector3.Normalize(yltFlatVelV)*0.5f;
-					nextRot += yltFlatVelV;
+					horizontalLookAhead = Vector3.Normalize(horizontalLookAhead)*0.5f;
+					nextPosition += horizontalLookAhead;
 				}
-				if (!world.IsWalkable(nextRot))
+				if (!world.IsWalkable(nextPosition))
 				{
 					// When the item is blocked, its velocity becomes a tiny upward push and the
 					// position is not changed.
@@ -124,7 +124,7 @@ namespace Prilerel.Items
 				else
 				{
 					// Removes the look-ahead so that only the real step is applied.
-					fPosition = nextRot - yltFlatVelV;
+					fPosition = nextPosition - horizontalLookAhead;
 				}
 			}
 			// The integer cell follows fPosition. Lighting in Draw reads it.
@@ -148,10 +148,10 @@ namespace Prilerel.Items
 			var offset = Vector3.Transform(new Vector3(0, 0.1f, 0), drawCamera.cameraRotation);
 
 			Vector3 lightDir = Vector3.Normalize(drawCamera.LookVector + player.Down * 0.2f);
-			float time;
-			var color = PrilerelPlayer.GetLightColor(out time);
+			float lightRadius;
+			var color = PrilerelPlayer.GetLightColor(out lightRadius);
 			_model.Render(drawCamera, world_, world.SunDir, world.DayLightLevel(), 1, gameTime, 
-				lightDir, offset, color, time, 1f, false, world.Brightness, 
+				lightDir, offset, color, lightRadius, 1f, false, world.Brightness, 
 				world.LightLevel(Position.asVector3()));
 		}
 		#endregion

@@ -59,8 +59,8 @@ namespace Prilerel.Network
 
         protected override void Deserialize(object deserialized)
         {
-            var obj = deserialized as ObserverModeIO;
-            NonObservers = obj.NonObservers;
+            var loaded = deserialized as ObserverModeIO;
+            NonObservers = loaded.NonObservers;
         }
 
         public static ObserverMode GetObserverMode(String gamerTag)

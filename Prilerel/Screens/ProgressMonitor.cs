@@ -93,8 +93,8 @@ namespace Prilerel.Screens
             }
             else
             {
-                Thread progressalize = new Thread(BeginMonitor);
-                progressalize.Start();
+                Thread monitorThread = new Thread(BeginMonitor);
+                monitorThread.Start();
             }
         }
 

@@ -171,7 +171,7 @@ namespace Prilerel.World
             // The daylight term is 0 at night and 1 at full day, so radiation is only present in
             // daylight; e.g. deepness 3 at noon gives a cap of 19.98 and a floor of 9.98.
             float maxRad = deepness * 6.66f * ((DayLightLevel() - 0.5f) / 0.5f);
-            rad = MathHelper.Clamp(rad, (float)Math.Max(0, maxRad - 10), maxRad);
+            rad = MathHelper.Clamp(rad, Math.Max(0, maxRad - 10), maxRad);
 
             player.Radiation = rad;
             return rad;
@@ -279,9 +279,9 @@ namespace Prilerel.World
             _world.GetRenderList(ref _renderList);
 
             var dayLight = DayLightLevel();
-            float blueBalance;
-            var cubeTint = PrilerelPlayer.GetLightColor(out blueBalance);
-            EffectVoxMap.EffectsHelper.RenderVChunks(drawCamera, _renderList, player.Down, dayLight, Brightness, cubeTint, blueBalance, SunDir, _drawFrustrum);
+            float lightRadius;
+            var cubeTint = PrilerelPlayer.GetLightColor(out lightRadius);
+            EffectVoxMap.EffectsHelper.RenderVChunks(drawCamera, _renderList, player.Down, dayLight, Brightness, cubeTint, lightRadius, SunDir, _drawFrustrum);
             EffectVoxMap.EffectsHelper.RenderVoxelCubes(drawCamera.viewMatrix, drawCamera.projectionMatrix, drawCamera.position);
 
             
@@ -302,7 +302,7 @@ namespace Prilerel.World
           
 
             // Draw glass chunks
-            EffectVoxMap.EffectsHelper.RenderGlassVChunks(drawCamera, _renderList, player.Down, dayLight, Brightness, cubeTint, blueBalance, SunDir, _drawFrustrum);
+            EffectVoxMap.EffectsHelper.RenderGlassVChunks(drawCamera, _renderList, player.Down, dayLight, Brightness, cubeTint, lightRadius, SunDir, _drawFrustrum);
 
             // Draw GlowCubes
             if (GlowCubeAnimate.RenderReady)

@@ -60,7 +60,7 @@ namespace Prilerel.World
 
 
         //terrain items added by the terrain gen generators (could also be used for fire items)
-        private object _tlock = new object();
+        private object _terrainGenItemsLock = new object();
         private List<VoxelTypeItem> _terrainGenItems = new List<VoxelTypeItem>();
 
 
@@ -672,14 +672,14 @@ namespace Prilerel.World
         {
             if (_terrainGenItems.Count != 0)
             {
-                List<VoxelTypeItem> _tcpoy;
-                lock (_tlock)
+                List<VoxelTypeItem> pendingItems;
+                lock (_terrainGenItemsLock)
                 {
-                    _tcpoy = _terrainGenItems;
+                    pendingItems = _terrainGenItems;
                     _terrainGenItems = new List<VoxelTypeItem>();
                 }
 
-                foreach (var item in _tcpoy)
+                foreach (var item in pendingItems)
                 {
                     AddItemToWorldGridItems(item);
                 }
@@ -699,7 +699,7 @@ namespace Prilerel.World
                 return false;
             }
             VLockChangeLog.LogChange(item.Position.X, item.Position.Y, item.Position.Z, (byte)item.VoxType);
-            lock (_tlock)
+            lock (_terrainGenItemsLock)
             {
                 _terrainGenItems.Add(item);
             }

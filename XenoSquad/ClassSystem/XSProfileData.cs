@@ -23,7 +23,7 @@ namespace XenoSquad.ClassSystem
         {
             GamerName = gamerTag;
             
-            int num = 0;
+            int validCount = 0;
             long totalXp = 0;
 
             StorageContainerIO.LoadFile(LoadMainProfile, gamerTag);
@@ -38,25 +38,25 @@ namespace XenoSquad.ClassSystem
 
                 if (profile.IsValid)
                 {
-                    num++;
+                    validCount++;
                 }
             }
-            ValidProfiles = num;
+            ValidProfiles = validCount;
             TotalExperience = totalXp;
         }
 
         public void UpdateValidCount()
         {
-            int num = 0;
+            int validCount = 0;
 
             foreach (XSPlayerCharacter xsPlayerCharacter in this.Profiles)
             {
                 if (xsPlayerCharacter.IsValid)
                 {
-                    num++;
+                    validCount++;
                 }
             }
-            ValidProfiles = num;
+            ValidProfiles = validCount;
         }
 
         /// <summary>

@@ -1164,12 +1164,12 @@ namespace XenoSquad.GameObjects
                 {
                     // Hits after the first pick random body locations, so the same location can be
                     // hit more than once.
-                    int num = GlobalRandom.Next((int)HitLocation.DamageColdZone1);    // All non-zone hit locations
+                    int locationIndex = GlobalRandom.Next((int)HitLocation.DamageColdZone1);    // All non-zone hit locations
                     if (i == 0)
                     {
-                        num = (int)hitLocation; // First iteration is the center where the bomb distance calc is made, remaining are random locations
+                        locationIndex = (int)hitLocation; // First iteration is the center where the bomb distance calc is made, remaining are random locations
                     }
-                    DamageLocation(myArmor, bullet, num, value, ref playedArmorSound, ref playedGruntSound);
+                    DamageLocation(myArmor, bullet, locationIndex, value, ref playedArmorSound, ref playedGruntSound);
                 }
                 MaybeDoScreenShake(ShakeType.EXPLOSION);
             }

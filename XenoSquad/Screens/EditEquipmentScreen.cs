@@ -335,7 +335,7 @@ namespace XenoSquad.Screens
 		/// <returns></returns>
 		bool IsItemAvailable(IClassItem item)
 		{
-			var flag = false;
+			var available = false;
 
 			var currentClassType = _currentProfile.Class;
 
@@ -348,12 +348,12 @@ namespace XenoSquad.Screens
 				// The secondary slot only takes pistols, and non-weapon items pass once the class
 				// check succeeds.
 				if (weapon != null && IsSecondarySelected())
-					flag = weapon.WeaponType == WeaponType.Pistol;
+					available = weapon.WeaponType == WeaponType.Pistol;
 				else
-					flag = true;
+					available = true;
 			}
 
-			return flag;
+			return available;
 		}
 
 		void CloseItems(bool clearStack)

@@ -197,8 +197,8 @@ namespace XenoSquad.Screens
         /// </summary>
         private float SliderValue(string text)
         {
-            var obj = MenuEntries.FirstOrDefault(x => x.Text == text);
-            var result = obj as Slider;
+            var entry = MenuEntries.FirstOrDefault(x => x.Text == text);
+            var result = entry as Slider;
             return result == null ? 0 : result.Value;
         }
     }

@@ -296,14 +296,14 @@ namespace Prilerel.Screens.Menu
                 // Only buttons still at Vector2.Zero get auto-placed, so a button given an
                 // explicit position keeps it. The query is lazy and is evaluated again in the
                 // foreach, where it still sees the positions as they were before.
-                var qtest = from b in XboxDisplayButtons
+                var unplacedButtons = from b in XboxDisplayButtons
                             where b.Position == Vector2.Zero
                             select b;
-                float totalLength = qtest.Sum(b => b.Width + 40) - 40;
+                float totalLength = unplacedButtons.Sum(b => b.Width + 40) - 40;
 
                 float currentX = Bounds.X + (Bounds.Width - totalLength) / 2;
 
-                foreach (var button in qtest)
+                foreach (var button in unplacedButtons)
                 {
                     button.Position = new Vector2(currentX, Bounds.Bottom);
                     currentX += button.Width + 40;

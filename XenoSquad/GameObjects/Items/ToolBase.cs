@@ -393,8 +393,8 @@ namespace XenoSquad.GameObjects.Items
 			// The lighting look direction is tilted slightly toward Down.
 			Vector3 lookAtDir = Vector3.Normalize(c.LookVector + player.Down * 0.2f);
 			
-			float nextFreeSpecial;
-			Vector4 lightColor = PrilerelPlayer.GetLightColor(out nextFreeSpecial);
+			float lightRadius;
+			Vector4 lightColor = PrilerelPlayer.GetLightColor(out lightRadius);
 			Vector4 vectorLight = world.LightLevel(player.Position);
 			
 			ToolModel.Render(
@@ -404,7 +404,7 @@ namespace XenoSquad.GameObjects.Items
 				Level,
 				gameTime,
 				lookAtDir, vec,
-				lightColor,nextFreeSpecial,
+				lightColor,lightRadius,
 				.6f,
 				false,
 				world.Brightness,

@@ -339,10 +339,10 @@ namespace XenoSquad.GameObjects.Mobs
             Vector3 offset = Vector3.Transform(new Vector3(0, 0.1f, 0.0f), camera.cameraRotation);
             Vector3 camReflectDir = Vector3.Normalize(camera.LookVector + this.Down * 0.2f);
 
-            Single lightLevel;
+            Single lightRadius;
             Vector4 lightColor;
 
-            lightColor = PrilerelPlayer.GetLightColor(out lightLevel);
+            lightColor = PrilerelPlayer.GetLightColor(out lightRadius);
 
             Vector3 pOffset = mobCenter * 1.5f;
 
@@ -360,7 +360,7 @@ namespace XenoSquad.GameObjects.Mobs
                 camReflectDir,
                 offset,
                 lightColor,
-                lightLevel,
+                lightRadius,
                 world.LightLevel(this.Position),
                 world.Brightness);
         }

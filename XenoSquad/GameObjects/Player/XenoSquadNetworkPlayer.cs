@@ -120,11 +120,11 @@ namespace XenoSquad.GameObjects.Player
 
 
 			Vector3 personalDown = Down;
-			Vector3 camdd = Vector3.Transform(new Vector3(0, 0.1f, 0), camera.cameraRotation);
+			Vector3 headLightPos = Vector3.Transform(new Vector3(0, 0.1f, 0), camera.cameraRotation);
 			Vector3 dir = Vector3.Normalize(camera.LookVector + personalDown * 0.2f);
 
-			float timeSinceLastShot;
-			Vector4 color = PrilerelPlayer.GetLightColor(out timeSinceLastShot);
+			float lightRadius;
+			Vector4 color = PrilerelPlayer.GetLightColor(out lightRadius);
 
 			Vector3 pOffset = personalDown * (1.5f);
 
@@ -134,7 +134,7 @@ namespace XenoSquad.GameObjects.Player
 													 Matrix.CreateTranslation(Position - camera.position + pOffset);
 
 				PlayerModel.m_texture = GameModels.MarineTeamTextures[(int)TeamId];
-				PlayerModel.Draw(camera, worldViewProjection, world.SunDir, world.SunLevel(Position), dir, camdd, color, timeSinceLastShot, world.LightLevel(Position), world.Brightness);
+				PlayerModel.Draw(camera, worldViewProjection, world.SunDir, world.SunLevel(Position), dir, headLightPos, color, lightRadius, world.LightLevel(Position), world.Brightness);
 
 			EnergyWeapon ilr = _networkWeapon as EnergyWeapon;
 			if (ilr != null)

@@ -55,11 +55,11 @@ namespace XenoSquad.Network.NetMessages
             var teams = new Dictionary<int, byte>();
             // When the sender's byte order differs from this machine's, the id is read with
             // conversion.
-            bool copmat = NetworkMessage.EndianNess != msg.BigEndian;
+            bool swapBytes = NetworkMessage.EndianNess != msg.BigEndian;
             while (count-- > 0)
             {
                 // A duplicate id overwrites the earlier entry, so the last team sent wins.
-                teams[data.ReadInt32(copmat)] = data.ReadByte();
+                teams[data.ReadInt32(swapBytes)] = data.ReadByte();
             }
             var teamMsg = new TeamMessage
             {
