@@ -15,7 +15,7 @@ namespace Terrain.XM_TerrainSystem.Biome_01
         public RockMap()
         {
             // 4352 = 17 * 16 * 16, laid out as layer*256 + row*16 + column.
-            RockLayers = new byte[4352];
+            RockLayers = new byte[HALF_CHUNKS_HIGH * HALF_CHUNKS_WIDE * HALF_CHUNKS_WIDE];
         }
 
         public byte[] RockLayers;
@@ -32,7 +32,7 @@ namespace Terrain.XM_TerrainSystem.Biome_01
                 RockLayers[x] = 8;
             }
 
-            for (int x = 512; x < 4352; x++)
+            for (int x = 512; x < HALF_CHUNKS_HIGH * HALF_CHUNKS_WIDE * HALF_CHUNKS_WIDE; x++)
             {
                 RockLayers[x] = 62;
             }
@@ -44,47 +44,47 @@ namespace Terrain.XM_TerrainSystem.Biome_01
             for (int x = 0; x < xCaverns; x++)
             {
                 randR = CellNoise.lcgRandom(randR);
-                int i = (int)(randR % 16);
+                int centerCol = (int)(randR % HALF_CHUNKS_WIDE);
                 randR = CellNoise.lcgRandom(randR);
-                int j = (int)0;
-                int k = (int)(randR % 16);
-                // The value left from drawing k also gives the layer offset, so layer and kind are
+                int centerLayer = 0;
+                int cavernKind = (int)(randR % 16);
+                // The value left from drawing cavernKind also gives the layer offset, so layer and kind are
                 // linked.
-                if (k >= 14)
+                if (cavernKind >= 14)
                 { // under ocean caverns
-                    j = 12 + (int)(randR % 4);
+                    centerLayer = 12 + (int)(randR % 4);
                 }
-                else if (k >= 11)
+                else if (cavernKind >= 11)
                 { // normal caverns
-                    j = 8 + (int)(randR % 4);
+                    centerLayer = 8 + (int)(randR % 4);
                 }
-                else if (k >= 7)
+                else if (cavernKind >= 7)
                 { // lava out of mounts caverns
-                    j = 4 + (int)(randR % 4);
+                    centerLayer = 4 + (int)(randR % 4);
                 }
                 else
                 { // underground caverns
-                    j = 4 + (int)(randR % 4);
+                    centerLayer = 4 + (int)(randR % 4);
                 }
 
                 randR = CellNoise.lcgRandom(randR);
-                int l = (int)(randR % 16);
-                for (int j2 = -2; j2 <= 2; j2++)
+                int centerRow = (int)(randR % HALF_CHUNKS_WIDE);
+                for (int dLayer = -2; dLayer <= 2; dLayer++)
                 {
-                    for (int l2 = -1; l2 <= 1; l2++)
+                    for (int dRow = -1; dRow <= 1; dRow++)
                     {
-                        for (int k3 = -1; k3 <= 1; k3++)
+                        for (int dCol = -1; dCol <= 1; dCol++)
                         {
                             // Keeps only the centre and its four side cells, a plus shape in each
                             // layer, over five layers.
-                            if ((k3 * k3) + (l2 * l2) > 1) continue;
+                            if ((dCol * dCol) + (dRow * dRow) > 1) continue;
                             // The layer is clamped to 0 through 16, the 17 layers; rows and
                             // columns wrap at 16.
-                            int j4 = Math.Max(0, Math.Min((HALF_CHUNKS_WIDE), j + j2));
-                            int l4 = (i + k3 + 16) % 16;
-                            int j5 = (l + l2 + 16) % 16;
-                            int i6 = (j4 * 16 * HALF_CHUNKS_WIDE) + (j5 * HALF_CHUNKS_WIDE) + (l4 + 0);
-                            RockLayers[i6] = 8;
+                            int layer = Math.Max(0, Math.Min((HALF_CHUNKS_WIDE), centerLayer + dLayer));
+                            int col = (centerCol + dCol + HALF_CHUNKS_WIDE) % HALF_CHUNKS_WIDE;
+                            int row = (centerRow + dRow + HALF_CHUNKS_WIDE) % HALF_CHUNKS_WIDE;
+                            int index = (layer * HALF_CHUNKS_WIDE * HALF_CHUNKS_WIDE) + (row * HALF_CHUNKS_WIDE) + (col + 0);
+                            RockLayers[index] = 8;
                         }
                     }
                 }
@@ -96,24 +96,23 @@ namespace Terrain.XM_TerrainSystem.Biome_01
             for (int x = 0; x < xBump; x++)
             {
                 randR = CellNoise.lcgRandom(randR);
-                int i4 = (int)(randR % HALF_CHUNKS_WIDE);
+                int centerCol = (int)(randR % HALF_CHUNKS_WIDE);
                 randR = CellNoise.lcgRandom(randR);
-                int j4 = (int)0;
-                j4 = (int)(randR % 17);
+                int centerLayer = (int)(randR % HALF_CHUNKS_HIGH);
                 randR = CellNoise.lcgRandom(randR);
-                int k5 = (int)(randR % HALF_CHUNKS_WIDE);
-                for (int j6 = -2; j6 <= 2; j6++)
+                int centerRow = (int)(randR % HALF_CHUNKS_WIDE);
+                for (int dLayer = -2; dLayer <= 2; dLayer++)
                 {
-                    for (int k6 = -2; k6 <= 2; k6++)
+                    for (int dRow = -2; dRow <= 2; dRow++)
                     {
-                        for (int l6 = -2; l6 <= 2; l6++)
+                        for (int dCol = -2; dCol <= 2; dCol++)
                         {
-                            if ((l6 * l6) + (k6 * k6) + (j6 * j6) > 4) continue;
-                            int i9 = Math.Max(0, Math.Min((HALF_CHUNKS_WIDE), j4 + j6));
-                            int k9 = (i4 + l6 + HALF_CHUNKS_WIDE) % HALF_CHUNKS_WIDE;
-                            int i10 = (k5 + k6 + HALF_CHUNKS_WIDE) % HALF_CHUNKS_WIDE;
-                            int k10 = (i9 * 16 * HALF_CHUNKS_WIDE) + (i10 * HALF_CHUNKS_WIDE) + (k9 + 0);
-                            RockLayers[k10] = 2;
+                            if ((dCol * dCol) + (dRow * dRow) + (dLayer * dLayer) > 4) continue;
+                            int layer = Math.Max(0, Math.Min((HALF_CHUNKS_WIDE), centerLayer + dLayer));
+                            int col = (centerCol + dCol + HALF_CHUNKS_WIDE) % HALF_CHUNKS_WIDE;
+                            int row = (centerRow + dRow + HALF_CHUNKS_WIDE) % HALF_CHUNKS_WIDE;
+                            int index = (layer * HALF_CHUNKS_WIDE * HALF_CHUNKS_WIDE) + (row * HALF_CHUNKS_WIDE) + (col + 0);
+                            RockLayers[index] = 2;
                         }
                     }
                 }
@@ -125,19 +124,18 @@ namespace Terrain.XM_TerrainSystem.Biome_01
             for (int x = 0; x < xStone; x++)
             {
                 randR = CellNoise.lcgRandom(randR);
-                int j5 = (int)(randR % HALF_CHUNKS_WIDE);
+                int centerCol = (int)(randR % HALF_CHUNKS_WIDE);
                 randR = CellNoise.lcgRandom(randR);
-                int k6 = (int)0;
-                k6 = (int)(randR % 17);
+                int centerLayer = (int)(randR % HALF_CHUNKS_HIGH);
                 randR = CellNoise.lcgRandom(randR);
-                int l6 = (int)(randR % 16);
-                for (int k8 = -5; k8 <= 5; k8++)
+                int centerRow = (int)(randR % HALF_CHUNKS_WIDE);
+                for (int dLayer = -5; dLayer <= 5; dLayer++)
                 {
-                    int k7 = Math.Max(0, Math.Min((HALF_CHUNKS_WIDE), k6 + k8));
-                    int l7 = (j5 + 0 + 16) % 16;
-                    int i8 = (l6 + 0 + 16) % 16;
-                    int k8i = (k7 * 16 * HALF_CHUNKS_WIDE) + (i8 * HALF_CHUNKS_WIDE) + (l7 + 0);
-                    RockLayers[k8i] = 7;
+                    int layer = Math.Max(0, Math.Min((HALF_CHUNKS_WIDE), centerLayer + dLayer));
+                    int col = (centerCol + 0 + HALF_CHUNKS_WIDE) % HALF_CHUNKS_WIDE;
+                    int row = (centerRow + 0 + HALF_CHUNKS_WIDE) % HALF_CHUNKS_WIDE;
+                    int index = (layer * HALF_CHUNKS_WIDE * HALF_CHUNKS_WIDE) + (row * HALF_CHUNKS_WIDE) + (col + 0);
+                    RockLayers[index] = 7;
                 }
             }
         }
