@@ -159,7 +159,7 @@ namespace Prilerel
                 }
                
                 // The fraction advances at half a unit per second, so a full turn takes 2 seconds.
-                _axisInterpolationFraction = (float)Math.Min(1.0f, _axisInterpolationFraction + (float)gameTime.ElapsedGameTime.TotalSeconds * 0.5f);
+                _axisInterpolationFraction = Math.Min(1.0f, _axisInterpolationFraction + (float)gameTime.ElapsedGameTime.TotalSeconds * 0.5f);
 
                 // Ease-out: at a fraction of 0.5, t = 1 - 0.25 = 0.75, so most of the turn happens
                 // early.

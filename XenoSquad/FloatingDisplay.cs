@@ -84,7 +84,7 @@ namespace XenoSquad
             // 0.8 * 0.5 = 0.6.
             _fade = 0.2f + 0.8f * (1f - (_time / DisplayTime));
             // The text rises one world unit per second of life.
-            _offset = new Vector3(0, (float)_time, 0);
+            _offset = new Vector3(0, _time, 0);
 
             var displayPos = WorldPosition + _offset;
 

@@ -184,7 +184,7 @@ namespace Prilerel.World
             float result = 0;
             foreach (float dist in aFloats)
             {
-                result += (float)dist;
+                result += dist;
             }
             return result;
         }

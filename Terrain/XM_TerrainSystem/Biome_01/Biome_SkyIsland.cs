@@ -185,7 +185,7 @@ namespace Terrain.XM_TerrainSystem.Biome_01
                                     // bytes.
                                     voxels[bIdx + (y_groundStart * 256)] = (byte)lType;
                                     VoxLight vLight;
-                                    VoxLight.GetVoxLight(lType, out vLight, new Vector3i((int)x, (int)y_groundStart, (int)z));
+                                    VoxLight.GetVoxLight(lType, out vLight, new Vector3i((int)x, y_groundStart, (int)z));
                                     vlock.SetLightSource_PreWorldCoord(vLight);
 
                                     y_groundStart++;
@@ -209,14 +209,14 @@ namespace Terrain.XM_TerrainSystem.Biome_01
                         { // apply blend
                             if (y > 0.95f)
                             {
-                                surfaceColor = (byte)blendSurfaceType;
+                                surfaceColor = blendSurfaceType;
                             }
                             else if (y > 0.75f)
                             {
                                 float n = y;
                                 if (n_2 * 0.2f < n - 0.75f)
                                 {
-                                    surfaceColor = (byte)blendSurfaceType;
+                                    surfaceColor = blendSurfaceType;
                                 }
                             }
                         }
@@ -267,7 +267,7 @@ namespace Terrain.XM_TerrainSystem.Biome_01
 
             int idx = (z * 16)+x;
 
-            vlock.HeightMap[(int)idx] = (byte)(hGround+ iceHeight);
+            vlock.HeightMap[idx] = (byte)(hGround+ iceHeight);
 
             byte[] kernel = kernel_skyisland_voxSand;
             if(stoneType == 1)
@@ -331,7 +331,7 @@ namespace Terrain.XM_TerrainSystem.Biome_01
 
             int idx = (z * 16) + x;
 
-            vlock.HeightMap[(int)idx] = (byte)h2;
+            vlock.HeightMap[idx] = (byte)h2;
 
             byte[] kernel = kernel_skyisland_voxSand;
             if (stoneType == 1)

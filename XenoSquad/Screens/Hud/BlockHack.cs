@@ -83,12 +83,12 @@ namespace XenoSquad.Screens.Hud
                     if (Prilerel.TerrainSystem.VET_TerrainSystem._voxelCodex.Translucent[(int)item])
                     {
                         Prilerel.World.EffectVoxMap.EffectsHelper.RenderVoxelCubeGlass(orthoCamera, m,
-                            (byte)item, camRot);
+                            item, camRot);
                     }
                     else
                     {
                         Prilerel.World.EffectVoxMap.EffectsHelper.RenderVoxelCube(orthoCamera, m,
-                            (byte)item, camRot);
+                            item, camRot);
                     }
                 }
 
