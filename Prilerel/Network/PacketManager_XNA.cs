@@ -122,7 +122,7 @@ namespace Prilerel.Network
                         NetworkMessage message = NetworkMessage.ReadMessage(_packetReader, gamer);
 
                         // Code 9 goes straight to the handler and never reaches the inbox.
-                        if (message.Code == 9)
+                        if (message.Code == NetCode.XNA_SOUND_OFF)
                             handler.HandleSoundOff(message);
                         else if (dataSender != nlGamer || AllowLocalMessages)
                             Inbox.Enqueue(message);

@@ -283,7 +283,7 @@ namespace Prilerel.Network
         /// Code 41 is a local join notice that goes straight into the receive queue and is not
         /// sent.
         /// </summary>
-        public void JoinedGame() { AppendToReceiveQueue(new NetworkMessage() { BigEndian = NetworkMessage.EndianNess, Code = 41 }); }
+        public void JoinedGame() { AppendToReceiveQueue(new NetworkMessage() { BigEndian = NetworkMessage.EndianNess, Code = NetworkOpcode.Request }); }
 
         public virtual bool HasJoinTimedOut(float seconds)
         {
@@ -302,7 +302,7 @@ namespace Prilerel.Network
             {
                 DynamicCustomBinaryBuffer buffer = new DynamicCustomBinaryBuffer(new byte[2 * 1000]);
                 player.Write(buffer);
-                NetworkMessage message = new NetworkMessage() { BigEndian = NetworkMessage.EndianNess, Code = 7, Buffer = buffer };
+                NetworkMessage message = new NetworkMessage() { BigEndian = NetworkMessage.EndianNess, Code = NetCode.AUTOSAVEPLAYERFILE, Buffer = buffer };
                 message.Gamer_To = Host;
                 SendMessageR(message);
                 ret = true;

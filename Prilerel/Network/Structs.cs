@@ -16,7 +16,7 @@ namespace Prilerel.Network
         {
             return new NetworkMessage()
             {   
-                Code = 1,
+                Code = NetCode.SYNCREQUEST,
                 BigEndian = NetworkMessage.EndianNess,
                 Broadcast = true,
                 Gamer_To = null,
@@ -49,7 +49,7 @@ namespace Prilerel.Network
             {
                 Buffer = buffer,
                 BigEndian = NetworkMessage.EndianNess,
-                Code = 8
+                Code = NetCode.SYNC_UNIQUEID
             };
         }
 
@@ -58,7 +58,7 @@ namespace Prilerel.Network
             // The sender's byte order travels in the message, so bytes are swapped only when it
             // differs from this machine's order.
             bool EndianSwap = (msg.BigEndian != NetworkMessage.EndianNess);
-            DynamicCustomBinaryBuffer buffer = (DynamicCustomBinaryBuffer)msg.Buffer;
+            DynamicCustomBinaryBuffer buffer = msg.Buffer;
 
             // Reads exactly the four bytes written by PackMessage; the buffer position must be at
             // the start of the payload.
@@ -81,7 +81,7 @@ namespace Prilerel.Network.NetworkMessages
             return new NetworkMessage()
             {
                 BigEndian = NetworkMessage.EndianNess,
-                Code = 10
+                Code = NetCode.HOST_ENDS_GAME
             };
         }
 

@@ -40,12 +40,12 @@ namespace Prilerel.Primitive {
         public static Int64 GenerateVLockHashKey(int vlckX, int vlckZ) {
             // Packs vlock coordinates as z*16000 + x. For example, (3,2) gives 32003. Keys stay
             // unique only while x is in [0,16000).
-            Int64 hashKey = vlckZ * (Int64)16000 + vlckX;
+            Int64 hashKey = vlckZ * Prilerel.World.VLockUtils.MAX_HASH_KEY + vlckX;
             return hashKey;
         }
 
         public static Int64 GenerateVLockHashKey(VLockData vlock) {
-            Int64 hashKey = vlock.VLockZ * (Int64)16000 + vlock.VLockX;
+            Int64 hashKey = vlock.VLockZ * Prilerel.World.VLockUtils.MAX_HASH_KEY + vlock.VLockX;
             return hashKey;
         }
 
@@ -53,12 +53,12 @@ namespace Prilerel.Primitive {
             // Reverses the hash and scales back to the world origin of the vlock. For example,
             // 32003 gives x=3, z=2, and the world position (48,0,32).
             var z = (int)Math.Floor(key / 16000d);
-            var x = (int)(key - z * (Int64)16000);
+            var x = (int)(key - z * Prilerel.World.VLockUtils.MAX_HASH_KEY);
             return new Vector3(x<<4,0,z<<4);
         }
         public static Vector3i UnpackVLockKeyToWorldPosition_v3i(Int64 key) {
             var z = (int)Math.Floor(key / 16000d);
-            var x = (int)(key - z * (Int64)16000);
+            var x = (int)(key - z * Prilerel.World.VLockUtils.MAX_HASH_KEY);
             return new Vector3i(x << 4, 0, z << 4);
         }
 

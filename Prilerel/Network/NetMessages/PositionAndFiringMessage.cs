@@ -69,7 +69,7 @@ namespace Prilerel.Network.NetMessages
             }
 
             // Flag 8 is read back as NoShowOnMiniMap.
-            if (player.GetSkillRank( 35 ) > 0)
+            if (player.GetSkillRank( (int)XenoSquad.ClassSystem.SkillSystem.XSStaticSkillTable.NoShowRadar ) > 0)
             {
                 bits |= 8;
             }

@@ -29,7 +29,7 @@ namespace Prilerel.Network.NetworkMessages
 
       var message = new NetworkMessage
       {
-        Code = 38,
+        Code = NetCode.MAPPOINT_ISSUE,
         BigEndian = NetworkMessage.EndianNess,
         Buffer = buffer
       };
@@ -117,7 +117,7 @@ namespace Prilerel.Network.NetworkMessages
 
       var message = new NetworkMessage
       {
-        Code = 40,
+        Code = NetCode.MAPPOINT_MODIFY,
         BigEndian = NetworkMessage.EndianNess,
         Buffer = buffer
       };

@@ -15,7 +15,7 @@ namespace Prilerel.Network.NetworkMessages
       return new NetworkMessage
       {
         BigEndian = NetworkMessage.EndianNess,
-        Code = 37
+        Code = NetCode.MAPPOINT_SYNC
       };
     }
 

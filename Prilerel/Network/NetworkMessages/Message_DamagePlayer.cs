@@ -61,7 +61,7 @@ namespace Prilerel.Network.NetworkMessages
             return new NetworkMessage
             {
                 Buffer = buffer,
-                Code = 35,
+                Code = NetCode.DAMAGE_PLAYER,
                 BigEndian = NetworkMessage.EndianNess,
                 Gamer_To = null
             };

@@ -39,7 +39,7 @@ namespace Prilerel.Network.NetworkMessages
             {
                 Buffer = buffer,
                 BigEndian = NetworkMessage.EndianNess,
-                Code = 34,
+                Code = NetCode.EXPLOSION_HIT_PLAYER,
                 Gamer_To = null
             };
         }

@@ -4,6 +4,7 @@ using System.Linq;
 using Prilerel.Maps;
 using Prilerel.Primitive;
 using Prilerel.World;
+using PrilerelContentProcesser;
 using Terrain.XM_TerrainSystem.Biome_01;
 
 namespace Terrain.XM_TerrainSystem.Arena_01
@@ -154,18 +155,18 @@ namespace Terrain.XM_TerrainSystem.Arena_01
 
             // The heightmap entry is narrowed to a byte, so heights above 255 wrap.
             localHeightMap[stride] = (byte)h;
-            voxelData[stride] = 9;
+            voxelData[stride] = (byte)VoxelType.BEDROCK;
             stride += 256;
             for (int i = 1; i <= darkBasaltLine && i <= h; i++)
             {
-                voxelData[stride] = 8;
+                voxelData[stride] = (byte)VoxelType.DARK_BASALT;
                 stride += 256;
             }
             // Each loop continues the stride from the one before, so the layer order must stay as
             // it is.
             for (int i = darkBasaltLine + 1; i <= h; i++)
             {
-                voxelData[stride] = 7;
+                voxelData[stride] = (byte)VoxelType.LIGHT_BASALT;
                 stride += 256;
             }
 
@@ -188,16 +189,16 @@ namespace Terrain.XM_TerrainSystem.Arena_01
             byte[] voxelData = vlock.VoxelData;
             vlock.HeightMap[stride] = (byte)h;
 
-            voxelData[stride] = 9;
+            voxelData[stride] = (byte)VoxelType.BEDROCK;
             stride += 256;
             for (int i = 1; i <= darkBasaltLine; i++)
             {
-                voxelData[stride] = 8;
+                voxelData[stride] = (byte)VoxelType.DARK_BASALT;
                 stride += 256;
             }
             for (int i = darkBasaltLine + 1; i <= h; i++)
             {
-                voxelData[stride] = 7;
+                voxelData[stride] = (byte)VoxelType.LIGHT_BASALT;
                 stride += 256;
             }
 

@@ -165,7 +165,7 @@ namespace Terrain.XM_TerrainSystem.Biome_01
             vlock.HeightMap[vlockHeightMapOffset] = (byte)h;
 
             //set the bottom voxel to unbreakable.
-            voxelData[vlockHeightMapOffset] = 9;
+            voxelData[vlockHeightMapOffset] = (byte)PrilerelContentProcesser.VoxelType.BEDROCK;
 
             // The loops below write y = 1 through 127, which assumes a column height of 128; h
             // must stay below 128 or the writes run past the column.
@@ -221,7 +221,7 @@ namespace Terrain.XM_TerrainSystem.Biome_01
             vlock.HeightMap[vlockHeightMapOffset] = (byte)Math.Max(h1, h2);
 
             //set the bottom voxel to unbreakable.
-            voxelData[vlockHeightMapOffset] = 9;
+            voxelData[vlockHeightMapOffset] = (byte)PrilerelContentProcesser.VoxelType.BEDROCK;
 
             vlockHeightMapOffset += 256;
 
@@ -1285,9 +1285,9 @@ namespace Terrain.XM_TerrainSystem.Biome_01
                 float linearFalloff2 = PerlinSimplexNoise.noise((vlock.VLockZ + i * 10) * 0.678f, (vlock.VLockX - i * 10) * 0.432f);
 
                 float offset1 = (linearFalloff1 - 0.5f) * 16f;
-                offset1 = (float)Math.Min(4, Math.Max(-4, offset1));
+                offset1 = Math.Min(4, Math.Max(-4, offset1));
                 float offset2 = (linearFalloff2 - 0.5f) * 16f;
-                offset2 = (float)Math.Min(4, Math.Max(-4, offset2));
+                offset2 = Math.Min(4, Math.Max(-4, offset2));
 
                 seeds[i] = center + new Vector3i((int)offset1, 0, (int)offset2);
             }

@@ -2,6 +2,7 @@ using Prilerel.GameObjects;
 using PrilerelContentProcesser;
 using Prilerel.Maps;
 using XenoSquad.GameWorld;
+using XenoSquad.ClassSystem.SkillSystem;
 
 namespace XenoSquad.GameObjects.Items {
     public class EnergyWeaponStorage {
@@ -22,7 +23,7 @@ namespace XenoSquad.GameObjects.Items {
 		
         public EnergyWeaponStorage(EnergyWeaponSetup setup, XenoSquadPlayer owner) {
             // Skill 25 adds one slot per rank; with no owner only the setup's slots exist.
-            Items = new VoxelType[owner != null ? setup.Slots + owner.GetSkillRank(25) : setup.Slots];
+            Items = new VoxelType[owner != null ? setup.Slots + owner.GetSkillRank((int)XSStaticSkillTable.ExtraPickSlot) : setup.Slots];
 			var consumables = new[]{setup.Voxel1, setup.Voxel2, setup.Voxel3};
 			// Non-empty setup voxels fill the first slots in order, and their count becomes
 			// DefaultCount, the fixed slots Add never touches.

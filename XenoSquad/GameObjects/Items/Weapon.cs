@@ -11,6 +11,7 @@ using Prilerel.Primitive;
 using Prilerel.World;
 using PrilerelContentProcesser;
 using XenoSquad.GameObjects.Player;
+using XenoSquad.ClassSystem.SkillSystem;
 
 namespace XenoSquad.GameObjects.Items
 {
@@ -151,7 +152,7 @@ namespace XenoSquad.GameObjects.Items
             // Local owners shorten the reset time by one percent per rank of skill 37, e.g. 0.5 s
             // at rank 20 becomes 0.4 s; network players use the raw value.
             float resetTime = (Owner != null && !(Owner is XenoSquadNetworkPlayer)) ?
-                ActivationResetTimeS - (ActivationResetTimeS*((Owner as PrilerelPlayer).GetSkillRank(37)*.01f)) :
+                ActivationResetTimeS - (ActivationResetTimeS*((Owner as PrilerelPlayer).GetSkillRank((int)XSStaticSkillTable.FireRateIncrease)*.01f)) :
                 ActivationResetTimeS;
 
             // With a reset time of zero or less the flag is never updated here, so it keeps

@@ -317,12 +317,12 @@ namespace XenoSquad.GameObjects.Player
             if (shooter.IsMob)
             {
                 MarineMob mob = shooter as MarineMob;
-                float dmg = mob.CalculateDamage(bullet, weapon, BoneIntersectSphere.HitLocation.Explosion, (short)damageAtPosition);
+                float dmg = mob.CalculateDamage(bullet, weapon, BoneIntersectSphere.HitLocation.Explosion, damageAtPosition);
             }
             else
             {
                 xsp = shooter as XenoSquadPlayer;
-                damage = xsp.CalculateDamage(shooter, bullet, weapon, BoneIntersectSphere.HitLocation.Explosion, (short)damageAtPosition, ref maimed);
+                damage = xsp.CalculateDamage(shooter, bullet, weapon, BoneIntersectSphere.HitLocation.Explosion, damageAtPosition, ref maimed);
                 DoHitAnotherPlayerFeedback(xsp, hitPlayer);
             }
 
@@ -462,10 +462,10 @@ namespace XenoSquad.GameObjects.Player
                 {
                     wasKill = true;
                     
-                    if (xsp != null && xsp.GetSkillRank(16) > 0)
+                    if (xsp != null && xsp.GetSkillRank((int)XSStaticSkillTable.ReviveOnDeath) > 0)
                     {
                         // Apply to shooter
-                        if (GlobalRandom.Next(100) <= xsp.GetSkillRank(16))
+                        if (GlobalRandom.Next(100) <= xsp.GetSkillRank((int)XSStaticSkillTable.ReviveOnDeath))
                         {
                             hitPlayer.Heal(Math.Max(0, 0f - hitPlayer.HitPoints) + (float)hitPlayer.MaxHitPoints * 0.1f);
                             wasKill = false;
@@ -582,8 +582,8 @@ namespace XenoSquad.GameObjects.Player
             {
                 ArenaEvents.IncrementEvent(msg.HitPlayerID, ExoDroneEventType.Killed);
                 PrilerelPlayer shooter = GetPlayer(msg.ShooterID);
-                bool retal = shooter != null && player.TeamId == shooter.TeamId;
-                if (!retal)
+                bool sameTeamKill = shooter != null && player.TeamId == shooter.TeamId;
+                if (!sameTeamKill)
                 {
                     ArenaEvents.IncrementEvent(msg.ShooterID, ExoDroneEventType.Kills);
                 }
@@ -604,7 +604,7 @@ namespace XenoSquad.GameObjects.Player
 
                     if (val != 0)
                     {
-                        if (!retal)
+                        if (!sameTeamKill)
                         {
                             wac.AddFloatingMessage(string.Format("Kill! +{0}", val), player.Position, Color.Red);
                         }
@@ -624,10 +624,10 @@ namespace XenoSquad.GameObjects.Player
                     if (shooter.TeamId == player.TeamId)
                         return;
                     
-                    int berserkRank = shooter.GetSkillRank(19);
+                    int berserkRank = shooter.GetSkillRank((int)XSStaticSkillTable.KillDamageBonus);
                     if (berserkRank > 0)
                     {
-                        Boost damageBoost = XSBoost.TempBoost(BoostType.Berserk, "Berserk", new List<Skill>() { new Skill(31, berserkRank, 0) }, 3, "5% Damage Bonus", "");
+                        Boost damageBoost = XSBoost.TempBoost(BoostType.Berserk, "Berserk", new List<Skill>() { new Skill(XSStaticSkillTable.DamageBonus, berserkRank, 0) }, 3, "5% Damage Bonus", "");
                         shooter.BoostManager.AddTempBoost(damageBoost);
                     }
                     

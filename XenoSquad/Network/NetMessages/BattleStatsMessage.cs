@@ -17,7 +17,7 @@ namespace XenoSquad.Network.NetMessages
             {
                 Buffer = buffer,
                 BigEndian = NetworkMessage.EndianNess,
-                Code = 58,
+                Code = SquadNetCode.BATTLE_STATS,
             };
         }
     }

@@ -19,7 +19,7 @@ namespace XenoSquad.Network.NetMessages
 
       return new NetworkMessage()
       {
-        Code = 56,
+        Code = SquadNetCode.BEGIN_BATTLE,
         BigEndian = NetworkMessage.EndianNess,
         Buffer = writeBuffer,
       };

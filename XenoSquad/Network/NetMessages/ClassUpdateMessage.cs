@@ -36,7 +36,7 @@ namespace XenoSquad.Network.NetMessages
 			{
 				Buffer = buffer,
 				BigEndian = NetworkMessage.EndianNess,
-				Code = 55
+				Code = SquadNetCode.CLASS_UPDATE
 			};
 		}
 

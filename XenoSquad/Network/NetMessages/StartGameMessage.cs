@@ -21,7 +21,7 @@ namespace XenoSquad.Network.NetMessages
 			{
 				Buffer = buffer,
 				BigEndian = NetworkMessage.EndianNess,
-				Code = 53,
+				Code = SquadNetCode.START_GAME_READY,
 			};
 
 			return msg;

@@ -211,7 +211,7 @@ namespace XenoSquad.Screens.Hud
                 // Enemies within the range given by skill rank 36 count as scanned; rank 0 scans
                 // only the exact same spot.
                 bool playerScanned = Vector3.DistanceSquared(screen.Player.Position, player.Position) <=
-                                     screen.Player.GetSkillRank(36)*screen.Player.GetSkillRank(36);
+                                     screen.Player.GetSkillRank((int)XenoSquad.ClassSystem.SkillSystem.XSStaticSkillTable.ShowAllRadar)*screen.Player.GetSkillRank((int)XenoSquad.ClassSystem.SkillSystem.XSStaticSkillTable.ShowAllRadar);
                 if (player.TeamId == screen.Player.TeamId ||
                     player.MiniMapActiveDT > 0 || (player.Dead && player.DeadDT < 3)|| playerScanned)
                 {//draw own team players in team color; draw enemies that died within 3 seconds, were recently active or are scanned in enemy color
