@@ -44,12 +44,13 @@ namespace Prilerel.Helpers
 
         private static void GenerateXpTable()
         {
+            long neededLevelXP = 0;
             for (int i = 0; i < MAX_LEVEL + 1; i++)
             {
                 // Each level adds its own cost to the total of the level below. For level 1:
                 // 3*(0.28*(1+325*2^0)) is 273.84, which truncates to 273.
                 long CostForLevel = i == 0 ? 0 :  CalcCostForLevel(i);
-                long neededLevelXP = CostForLevel + (i == 0 ? 0 : i == 2 ? CalcCostForLevel(1) : LevelXpTable[i - 1]);
+                neededLevelXP += CostForLevel;
 
                 // Skill rank 1 gets an extra 30 XP, so rank 1 needs 31 in total and rank 2 needs
                 // 33.
