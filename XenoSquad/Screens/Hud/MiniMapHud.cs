@@ -259,18 +259,19 @@ namespace XenoSquad.Screens.Hud
             // draw map bounds
             MiniMapResource._minimapEffect.Texture = ClipResource.LinePixel;
             MiniMapResource._minimapEffect.DotColor = MapBoundsColor;
-            // Edge inset from 0 in world units; the map spans 0 to 512 with its centre at 256.
+            // Edge inset from 0 in world units; the map spans 0 to 512 with its centre at 256. The
+            // insets match VDataManager's xzMin (113, 161, 209), so a larger map gets a larger square.
             float edgeZ = 0;
             switch (screen.World.Setup.Size)
             {
                 case Prilerel.Maps.MapSetup.MapSize.LARGE:
-                    edgeZ = 256 * 0.8125f;
+                    edgeZ = 256 * 0.4375f;
                     break;
                 case Prilerel.Maps.MapSetup.MapSize.MEDIUM:
                     edgeZ = 256 * 0.625f;
                     break;
                 case Prilerel.Maps.MapSetup.MapSize.SMALL:
-                    edgeZ = 256 * 0.4375f;
+                    edgeZ = 256 * 0.8125f;
                     break;
             }
             Vector3 mapEdgePosition = new Vector3(256, 256, edgeZ);
