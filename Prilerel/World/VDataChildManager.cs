@@ -134,7 +134,8 @@ namespace Prilerel.World
             {
                 QueueLatentTasks(avatars, shuttingDown);
             }  
-            // Runs even when avatars is null, and PurgeOutOfRange then reads avatars.Length.
+            // Runs even when avatars is null, and PurgeOutOfRange then finds every VLock out of
+            // range.
             PurgeOutOfRange(avatars,shuttingDown);
         }
         
@@ -292,7 +293,7 @@ namespace Prilerel.World
                 VLockData vlData = _VlockDict[key];
                 bool bOutOfRange = true;
                 
-                for (Int32 i = 0; i < avatars.Length; i++)
+                for (Int32 i = 0; avatars != null && i < avatars.Length; i++)
                 {
                     if (avatars.UnsafeAccess(i).CacheLocationInWorld == false)
                         continue;
