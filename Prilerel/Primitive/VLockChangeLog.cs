@@ -14,6 +14,8 @@ namespace Prilerel.Primitive {
     public class VLockChangeLog {
         private const int _MagicPrefix = 31693;
         private const byte ERROR = 254;
+        // An entry's byte length is stored as a ushort, so one entry holds at most this many changes.
+        private const int MaxEntryChanges = ushort.MaxValue / 4;
 
         /// <summary>
         /// The map goes from a packed local position to a block type. A later edit at the same
@@ -114,6 +116,10 @@ namespace Prilerel.Primitive {
                     len += 4;//vlockz
                     len += 2;// entry data length
                     len += entry.byteLength();//entries
+                    // A vlock with more changes than one entry holds goes out as several entries.
+                    var extraEntries = Math.Max(0, entry._changeLog.Count - 1) / MaxEntryChanges;
+                    logLen += extraEntries;
+                    len += extraEntries * (4 + 4 + 2);
                 }
                 buffer = new DynamicCustomBinaryBuffer(new Byte[len]);
                 // This constant differs from _MagicPrefix. Both deserializers read the magic
@@ -123,10 +129,16 @@ namespace Prilerel.Primitive {
                 foreach (var entry in _worldChangeLog.Values) {
                     buffer.Write(entry._vlockX);
                     buffer.Write(entry._vlockZ);
-                    // The length is stored as a ushort, so a vlock with more than 16383 changes
-                    // would overflow this field.
-                    buffer.Write((ushort)entry.byteLength());
+                    buffer.Write((ushort)(Math.Min(MaxEntryChanges, entry._changeLog.Count) * 4));
+                    var written = 0;
                     foreach (var change in entry._changeLog) {
+                        // Each further MaxEntryChanges changes of this vlock start its next entry.
+                        if (written != 0 && written % MaxEntryChanges == 0) {
+                            buffer.Write(entry._vlockX);
+                            buffer.Write(entry._vlockZ);
+                            buffer.Write((ushort)(Math.Min(MaxEntryChanges, entry._changeLog.Count - written) * 4));
+                        }
+                        written++;
                         var key = change.Key;
                         var x = (byte)(key >> 12);
                         var z = (byte)((key >> 8) & 15);
@@ -155,7 +167,10 @@ namespace Prilerel.Primitive {
                     var key = GenerateVLockHashKey(vlockX, vlockZ);
                     var logEntryLength = buffer.ReadUshort(swapBytes);
 
-                    var changelog = new VLockChangeLog(vlockX, vlockZ);
+                    // A vlock written as several entries gathers them all in one changelog.
+                    VLockChangeLog changelog;
+                    if (!_worldChangeLog.TryGetValue(key, out changelog))
+                        changelog = new VLockChangeLog(vlockX, vlockZ);
                     // The count is in bytes, so the loop advances four bytes for each record.
                     for (var j = 0; j < logEntryLength; j += 4) {
                         var x = buffer.ReadByte();

@@ -85,6 +85,10 @@ namespace XenoSquad.Tests
             VLockChangeLog.LogChange(20, 5, 35, 9);   // a later edit at the same place wins
             VLockChangeLog.LogChange(21, 6, 35, 58);  // a light
             VLockChangeLog.LogChange(22, 7, 35, 50);  // a mob spawn
+            // vlock (3, 4) gets more edits than one entry's ushort byte length holds (16383)
+            for (int y = 0; y < 65; y++)
+                for (int i = 0; i < 256; i++)
+                    VLockChangeLog.LogChange(48 + (i & 15), y, 64 + (i >> 4), 9);
             DynamicCustomBinaryBuffer buffer = VLockChangeLog.SerializeLog();
             buffer.Position = 0;
             VLockChangeLog.DeserializeLog(buffer, false);
@@ -108,6 +112,12 @@ namespace XenoSquad.Tests
             other.Init(1, 2, false);
             VLockChangeLog.ApplyLog(other, new List<Vector3i>(), items);
             Assert.Equal(0, other.GetVoxel_Forced(4, 5, 3));
+
+            var edited = new VLockData();
+            edited.Init(3, 4, false);
+            VLockChangeLog.ApplyLog(edited, spawns, items);
+            Assert.Equal(9, edited.GetVoxel_Forced(0, 0, 0));
+            Assert.Equal(9, edited.GetVoxel_Forced(15, 64, 15));
         }
 
         [Fact]
