@@ -217,14 +217,11 @@ namespace Prilerel
                     _customBuffer.Position = 0;
 
                     Boolean swapBytes = false;
-                    // Header bytes in the opposite byte order are detected by the magic prefix
-                    // sitting in the low bytes with a small version, so the reader swaps every
-                    // later Int32.
-                    if (_customBuffer.m_buffer[3] == '{' &&
-                        _customBuffer.m_buffer[2] == 205 &&
-                        _customBuffer.m_buffer[0] <= 2 &&
-                        _customBuffer.m_buffer[1] == 0)
+                    // A header whose upper half is not the magic prefix in this machine's byte
+                    // order was written in the opposite one, so the reader swaps every later Int32.
+                    if ((_customBuffer.ReadInt32(false) >> 16) != _MagicPrefix)
                         swapBytes = true;
+                    _customBuffer.Position = 0;
 
                     int version = _customBuffer.ReadInt32(swapBytes);
                     // The upper 16 bits hold the magic prefix and are ignored; only the version in
