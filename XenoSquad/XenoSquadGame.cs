@@ -41,8 +41,8 @@ namespace XenoSquad
         {
             base.Initialize();
 
-            // The terrain version must be set before LoadContent, because the terrain system loads
-            // the arena generator from it.
+            // LoadContent (run by base.Initialize) does not read the terrain version; InitializeSystem
+            // reads it when a match builds its terrain, so setting it here is in time.
             Terrain.XM_TerrainSystem.Xenominer_TerrainSystem._TerrainVersion = Terrain.XM_TerrainSystem.Xenominer_TerrainSystem.TerrainVersion.ARENA_1;   // For Arena Maps
 
             // The base net codes are registered first, then the squad-specific ones, so both sets
