@@ -127,17 +127,12 @@ namespace Prilerel.Primitive {
                 buffer.Write(2077032451);
                 buffer.Write(logLen);
                 foreach (var entry in _worldChangeLog.Values) {
-                    buffer.Write(entry._vlockX);
-                    buffer.Write(entry._vlockZ);
-                    buffer.Write((ushort)(Math.Min(MaxEntryChanges, entry._changeLog.Count) * 4));
+                    WriteEntryHeader(buffer, entry, entry._changeLog.Count);
                     var written = 0;
                     foreach (var change in entry._changeLog) {
                         // Each further MaxEntryChanges changes of this vlock start its next entry.
-                        if (written != 0 && written % MaxEntryChanges == 0) {
-                            buffer.Write(entry._vlockX);
-                            buffer.Write(entry._vlockZ);
-                            buffer.Write((ushort)(Math.Min(MaxEntryChanges, entry._changeLog.Count - written) * 4));
-                        }
+                        if (written != 0 && written % MaxEntryChanges == 0)
+                            WriteEntryHeader(buffer, entry, entry._changeLog.Count - written);
                         written++;
                         var key = change.Key;
                         var x = (byte)(key >> 12);
@@ -152,6 +147,13 @@ namespace Prilerel.Primitive {
                 }
             }
             return buffer;
+        }
+        // An entry's header: the vlock, then the byte length of the next changes, at most
+        // MaxEntryChanges of those still to write.
+        private static void WriteEntryHeader(DynamicCustomBinaryBuffer buffer, VLockChangeLog entry, int changesLeft) {
+            buffer.Write(entry._vlockX);
+            buffer.Write(entry._vlockZ);
+            buffer.Write((ushort)(Math.Min(MaxEntryChanges, changesLeft) * 4));
         }
         public static void DeserializeLog(DynamicCustomBinaryBuffer buffer, bool swapBytes) {
             lock (_worldChangeLog_Lock) {
