@@ -216,11 +216,9 @@ namespace Prilerel
                     _customBuffer.ReadFromStream(fs, (Int32)4);
                     _customBuffer.Position = 0;
 
-                    Boolean swapBytes = false;
                     // A header whose upper half is not the magic prefix in this machine's byte
                     // order was written in the opposite one, so the reader swaps every later Int32.
-                    if ((_customBuffer.ReadInt32(false) >> 16) != _MagicPrefix)
-                        swapBytes = true;
+                    Boolean swapBytes = (_customBuffer.ReadInt32(false) >> 16) != _MagicPrefix;
                     _customBuffer.Position = 0;
 
                     int version = _customBuffer.ReadInt32(swapBytes);
